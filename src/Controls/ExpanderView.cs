@@ -1,0 +1,146 @@
+using System.Collections.Generic;
+
+namespace PelraNor.Controls;
+
+public partial class ExpanderView : ContentView
+{
+	/// <summary>
+	/// Sender is the group that owns the tapped item. The argument is that item from Items.
+	/// </summary>
+	public event EventHandler<object> DocumentClicked;
+
+	private IEnumerable<ExpanderView> _subGroups;
+
+    public ExpanderView()
+	{
+		InitializeComponent();
+		lblHeader.Text = Header;
+		
+		ExpandImage.Source = Helpers.ImagesCache.PlusForListsImage;
+	}
+
+	public ExpanderView(ControlTemplate itemTemplate)
+	{
+		InitializeComponent();
+
+		// Set this before Items, because PopulateData reads ItemTemplate while it builds each
+		// ItemView.
+		ItemTemplate = itemTemplate;
+		ExpandImage.Source = Helpers.ImagesCache.PlusForListsImage;
+	}
+
+	public string Header
+	{
+		get { return (string)GetValue(HeaderProperty); }
+		set 
+		{ 
+			SetValue(HeaderProperty, value);
+			lblHeader.Text = Header;
+		}
+	}
+
+	public IEnumerable<object> Items
+	{
+		get { return (IEnumerable<object>)GetValue(ItemsProperty); }
+		set 
+		{
+			SetValue(ItemsProperty, value); 
+			// A binding sets ItemsProperty directly and skips this setter, so then no views are
+			// built. Each call appends to stackItems.
+			PopulateData();
+		}
+	}
+
+	public IEnumerable<ExpanderView> SubGroups
+	{
+		get { return _subGroups; }
+		set 
+		{
+			_subGroups = value;
+			// Subgroups go after any items already in stackItems, so the display order follows the
+			// assignment order.
+			PopulateData(_subGroups);
+		}
+	}
+
+	public ControlTemplate ItemTemplate { get; set; }
+
+	public static readonly BindableProperty ItemsProperty = BindableProperty.Create(
+		"Items",
+		typeof(IEnumerable<object>),
+		typeof(ExpanderView));
+
+	public static readonly BindableProperty HeaderProperty = BindableProperty.Create(
+		"Header",
+		typeof(string),
+		typeof(ItemView),
+		string.Empty);
+
+	
+	private void PopulateData()
+	{
+		foreach (var item in Items)
+		{
+			var itemView = new ItemView
+			{
+				CardTitle = item.ToString(),
+				ControlTemplate = ItemTemplate
+			};
+
+			var tapGestureRecognizer = new TapGestureRecognizer();
+			// Each loop pass captures its own item, so a tap reports the document shown in that
+			// view.
+			tapGestureRecognizer.Tapped +=(s, e) =>
+			{
+				OnDocumentClicked(item);
+			};
+
+			itemView.GestureRecognizers.Add(tapGestureRecognizer);
+
+			stackItems.Children.Add(itemView);
+		}
+	}
+	
+	private void PopulateData(IEnumerable<ExpanderView> subGroups)
+	{
+		foreach (var group in subGroups)
+		{
+			stackItems.Children.Add(group);
+		}
+	}
+
+	private void TapGestureRecognizer_Tapped(object sender, TappedEventArgs e)
+	{
+		// Items and subgroups share stackItems, so one tap collapses or expands both.
+		stackItems.IsVisible = !stackItems.IsVisible;
+		ExpandImage.Source = stackItems.IsVisible ? Helpers.ImagesCache.MinusForListsImage : Helpers.ImagesCache.PlusForListsImage;
+	}
+
+	private void OnDocumentClicked(object clickedDoc)
+	{
+		// Fires only for this group's own items. Subgroups raise their own event, so listeners
+		// subscribe to each one.
+		DocumentClicked?.Invoke(this, clickedDoc);
+	}
+
+	public class ItemView : ContentView
+    {
+        public static readonly BindableProperty CardTitleProperty = BindableProperty.Create(
+            nameof(CardTitle),
+            typeof(string),
+			typeof(ItemView),
+			string.Empty);
+
+		public string CardTitle
+        {
+			get => (string)GetValue(CardTitleProperty);
+			set => SetValue(CardTitleProperty, value);
+		}
+
+		public ImageSource FileImage
+        {
+			get => Helpers.ImagesCache.FileImage; 
+        }
+
+	}
+}

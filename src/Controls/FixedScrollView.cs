@@ -1,0 +1,12 @@
+namespace PelraNor.Controls
+{
+    /// <summary>
+    /// Adds nothing to ScrollView; a distinct type that styles or handlers can target.
+    /// </summary>
+    public class FixedScrollView : ScrollView
+    {
+        public FixedScrollView()
+        {
+        }
+    }
+}

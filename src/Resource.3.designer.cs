@@ -1,0 +1,20 @@
+namespace PelraNor;
+
+#pragma warning disable 1591
+
+public partial class Resource
+{
+	public partial class Style
+	{
+		
+		static Style()
+		{
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+		
+		private Style()
+		{
+		}
+	}
+}
+#pragma warning restore 1591

@@ -1,0 +1,111 @@
+using PelraNor.Models;
+using PelraNor.Views;
+using Microsoft.Maui.Controls;
+using System;
+using System.Windows.Input;
+
+namespace PelraNor.ViewModels
+{
+    /// <summary>
+    /// Sends a free-text feature suggestion together with the resident's stored account and contact
+    /// details.
+    /// </summary>
+    public class SuggestFeatureViewModel : BaseViewModel
+    {
+        #region Fields
+
+        private string _message;
+
+        #endregion
+
+        #region Constructor
+
+        public SuggestFeatureViewModel()
+        {
+            SuggestFeatureCommand = new Command(SuggestFeature, () => _canExecuteCommands);
+        }
+
+        #endregion
+
+        #region Properties
+
+        public ICommand SuggestFeatureCommand { get; protected set; }
+
+        public string Message
+        {
+            get => _message;
+            set
+            {
+                _message = value;
+                OnPropertyChanged(nameof(Message));
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        private async void SuggestFeature()
+        {
+            if (Conn)
+            {
+                IsBusy = true;
+                
+                // A null or empty message only shows the fill-up alert, and nothing is sent.
+                if (!string.IsNullOrEmpty(Message))
+                {
+                    var messageToSend = new FeatureSuggest
+                    {
+                        MessageText = AddUserData(),
+                        Community = Data.PropertiesManager.GetValue<Community>("Community") as Community,
+                        replyTo = Data.PropertiesManager.GetValue<string>("Email").ToString()
+                    };
+
+                    // The send result is not checked; the success alert and the navigation follow
+                    // whenever the call returns.
+                    await new Data.RestManager().SuggestFeature(messageToSend);
+                    IsBusy = false;
+                    Message = string.Empty;
+                    await Helpers.AlertMessageHelper.ShowAlertWithAction(string.Empty, Localization.Resource.SuggestHasBeenSent, Localization.Resource.OK, () => 
+                    {
+                        Data.NavigationManager.NavigateTo(new Microsoft.Maui.Controls.NavigationPage(new LandingPage()));
+                    });
+                }
+                else
+                {
+                    await Helpers.AlertMessageHelper.ShowAlert(string.Empty, Localization.Resource.FillUpForm, Localization.Resource.OK);
+                    IsBusy = false;
+                }
+            }
+        }
+
+        private string AddUserData()
+        {
+            string messageToSend;
+            // Every platform other than iOS is reported as "Android".
+            var mobilePlatform = Microsoft.Maui.Devices.DeviceInfo.Platform == Microsoft.Maui.Devices.DevicePlatform.iOS ? "iOS" : "Android";
+            var community = Data.PropertiesManager.GetValue<Community>("Community") as Community;
+            // A missing stored community throws here, before anything is sent.
+            long residentKey = community.ResidentKey;
+            // Appends two blank lines, then "Account # <key>" with the name, the address, the
+            // e-mail and the platform; missing stored values become empty strings.
+            messageToSend = Message + System.Environment.NewLine + System.Environment.NewLine +
+                            string.Format("Account # {0} ", residentKey) +
+                            Data.PropertiesManager.GetValue<string>("FirstName")?.ToString() + " " +
+                            Data.PropertiesManager.GetValue<string>("LastName")?.ToString() +
+                            System.Environment.NewLine +
+                            Data.PropertiesManager.GetValue<string>("StreetAndUnitNumber")?.ToString() + ", " +
+                            Data.PropertiesManager.GetValue<string>("City")?.ToString() + ", " +
+                            Data.PropertiesManager.GetValue<string>("State")?.ToString() +
+                            System.Environment.NewLine +
+                            Data.PropertiesManager.GetValue<string>("Email")?.ToString()
+                            + System.Environment.NewLine
+                            + System.Environment.NewLine
+                            + "Platform: " + mobilePlatform;
+
+            return messageToSend;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,19 @@
+using PelraNor.Helpers;
+
+namespace PelraNor.Views;
+
+public partial class MainPage : FlyoutPage
+{
+    public MainPage()
+    {
+        InitializeComponent();
+        CheckActualAppVersion();
+    }
+
+    private async void CheckActualAppVersion()
+    {
+        // Yields so the constructor returns before the update check runs.
+        await Task.Delay(250);
+        CheckAppVersionHelper.ShowUpdateAppDialogIfNeed();
+    }
+}

@@ -98,6 +98,12 @@ public partial class CommunityPicker : ContentView
 
 public class EntryWithDone : Entry
 {
+    public EntryWithDone()
+    {
+        // Enter on the keyboard completes the entry like the Done button.
+        base.Completed += (sender, e) => InvokeCompleted();
+    }
+
     public string ButtonText
     {
         get { return (string)GetValue(ButtonTextProperty); }
@@ -106,7 +112,7 @@ public class EntryWithDone : Entry
 
     public static readonly BindableProperty ButtonTextProperty =
         BindableProperty.Create(nameof(ButtonTextProperty), typeof(string), typeof(EntryWithDone), default(string));
-    public event EventHandler<EventArgs> Completed;
+    public new event EventHandler<EventArgs> Completed;
     /// <summary>
     /// Completed is raised with null event args, so handlers must not read them.
     /// </summary>
@@ -119,6 +125,12 @@ public class EntryWithDone : Entry
 
 public class EntryWithDoneForMasked : Entry
 {
+    public EntryWithDoneForMasked()
+    {
+        // Enter on the keyboard completes the entry like the Done button.
+        base.Completed += (sender, e) => InvokeCompleted();
+    }
+
     public string ButtonText
     {
         get { return (string)GetValue(ButtonTextProperty); }
@@ -127,7 +139,7 @@ public class EntryWithDoneForMasked : Entry
 
     public static readonly BindableProperty ButtonTextProperty =
         BindableProperty.Create(nameof(ButtonTextProperty), typeof(string), typeof(EntryWithDone), default(string));
-    public event EventHandler<EventArgs> Completed;
+    public new event EventHandler<EventArgs> Completed;
     public void InvokeCompleted()
     {
         if (Completed != null)

@@ -1,4 +1,3 @@
-using PelraNor.Controllers;
 using PelraNor.Helpers;
 using PelraNor.Models;
 using Mopups.Pages;

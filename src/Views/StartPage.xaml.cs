@@ -81,7 +81,7 @@ public partial class StartPage : ContentPage
                 BackgroundImg.Source = imgVT;
                 // Proportional bounds: centered, 4% down, full width, 35% of the page height on a
                 // portrait tablet.
-                AbsoluteLayout.SetLayoutBounds(LogoImg, new Rect(.5, .04, 1, .35));
+                AbsoluteLayout.SetLayoutBounds((IView)LogoImg, new Rect(.5, .04, 1, .35));
                 if (_vm.StartPageButtonsIsVisible)
                 {
                     StackVerticalPhone.IsVisible = true;
@@ -96,7 +96,7 @@ public partial class StartPage : ContentPage
             else
             {
                 BackgroundImg.Source = imgVP;
-                AbsoluteLayout.SetLayoutBounds(LogoImg,
+                AbsoluteLayout.SetLayoutBounds((IView)LogoImg,
                     new Rect(.5, .04, 1, .25));
                 if (_vm.StartPageButtonsIsVisible)
                 {
@@ -115,7 +115,7 @@ public partial class StartPage : ContentPage
             if (DeviceInfo.Idiom == DeviceIdiom.Tablet)
             {
                 BackgroundImg.Source = imgHT;
-                AbsoluteLayout.SetLayoutBounds(LogoImg, new Rect(.5, .035, 1, .3));
+                AbsoluteLayout.SetLayoutBounds((IView)LogoImg, new Rect(.5, .035, 1, .3));
                 if (_vm.StartPageButtonsIsVisible)
                 {
                     StackVerticalPhone.IsVisible = false;
@@ -130,7 +130,7 @@ public partial class StartPage : ContentPage
             else
             {
                 BackgroundImg.Source = imgHP;
-                AbsoluteLayout.SetLayoutBounds(LogoImg, new Rect(.5, .03, 1, .4));
+                AbsoluteLayout.SetLayoutBounds((IView)LogoImg, new Rect(.5, .03, 1, .4));
                 if (_vm.StartPageButtonsIsVisible)
                 {
                     StackVerticalPhone.IsVisible = false;

@@ -1,0 +1,56 @@
+using System.Windows.Input;
+using PelraNor.Data;
+using PelraNor.Helpers;
+using PelraNor.Models;
+
+namespace PelraNor.ViewModels;
+
+/// <summary>
+/// The flyout menu: the same entries as the landing tiles, refreshed whenever the community's
+/// features are fetched.
+/// </summary>
+public class MenuViewModel : BaseViewModel
+{
+    private List<QuickAccessGroup> _groups;
+
+    public ICommand ItemTappedCommand { get; protected set; }
+
+    public MenuViewModel()
+    {
+        ItemTappedCommand = new Command<QuickAccessItemData>(Open);
+        Groups = VisibleGroups();
+        CommunityFeaturesHelper.FeaturesData.CommunityFeaturesUpdated += (sender, e) => Groups = VisibleGroups();
+    }
+
+    public List<QuickAccessGroup> Groups
+    {
+        get => _groups;
+        set => SetProperty(ref _groups, value);
+    }
+
+    /// <summary>
+    /// The items whose menu feature is on for the current community, in their groups.
+    /// </summary>
+    public static List<QuickAccessGroup> VisibleGroups()
+    {
+        var features = CommunityFeaturesHelper.FeaturesData.GetMenuFeaturesDictionary();
+        return CommunityFeaturesHelper.FeaturesData.AllQuickAccessItems
+            .Where(item => features.TryGetValue(item.MenuFeature, out var isActive) && isActive)
+            .GroupBy(item => item.Group)
+            .Select(group => new QuickAccessGroup(group.Key, group))
+            .ToList();
+    }
+
+    /// <summary>
+    /// Opens the page an item's Tag names; SignOut ends the session.
+    /// </summary>
+    public static void Open(QuickAccessItemData item)
+    {
+        switch (item.Tag)
+        {
+            case "SignOut":
+                UserViewModel.SignOut();
+                break;
+        }
+    }
+}

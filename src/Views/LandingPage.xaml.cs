@@ -1,0 +1,12 @@
+using PelraNor.ViewModels;
+
+namespace PelraNor.Views;
+
+public partial class LandingPage : ContentPage
+{
+    public LandingPage()
+    {
+        InitializeComponent();
+        BindingContext = new LandingViewModel();
+    }
+}

@@ -1,0 +1,9 @@
+namespace PelraNor.Views;
+
+public partial class MenuPage : ContentPage
+{
+    public MenuPage()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,49 @@
+// Stand-in for the Mopups package (popup pages over the app), which no registry here serves.
+// Popups are kept in a stack; the host (stubs/Device) shows the top one above the app's pages.
+using Mopups.Pages;
+
+namespace Mopups.Pages
+{
+    public class PopupPage : ContentPage
+    {
+    }
+}
+
+namespace Mopups.Services
+{
+    public class MopupService
+    {
+        public static MopupService Instance { get; } = new MopupService();
+
+        readonly List<PopupPage> _stack = new();
+
+        public IReadOnlyList<PopupPage> PopupStack => _stack;
+
+        public Task PushAsync(PopupPage page, bool animate = true)
+        {
+            // A popup is not in the window's tree, so it takes the app's resources through its parent.
+            page.Parent ??= Application.Current;
+            _stack.Add(page);
+            return Task.CompletedTask;
+        }
+
+        public Task PopAsync(bool animate = true)
+        {
+            if (_stack.Count > 0)
+                _stack.RemoveAt(_stack.Count - 1);
+            return Task.CompletedTask;
+        }
+
+        public Task PopAllAsync(bool animate = true)
+        {
+            _stack.Clear();
+            return Task.CompletedTask;
+        }
+
+        public Task RemovePageAsync(PopupPage page, bool animate = true)
+        {
+            _stack.Remove(page);
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using Microsoft.AspNetCore.Builder;
+using PelraNor.Device;
+using PelraNor.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PelraNor.Tests;
+
+/// <summary>
+/// The server stand-in on a free loopback port and one phone running the app against it. The
+/// app's services are process-wide, so every test shares this phone and starts the app anew.
+/// </summary>
+public sealed class AppFixture : IAsyncLifetime
+{
+    public const string Homeowner = "homeowner@example.com";
+    public const string HomeownerPassword = "Homeowner1";
+    public const string BoardMember = "board@example.com";
+    public const string BoardMemberPassword = "Board1234";
+
+    WebApplication _server;
+
+    public Phone Phone { get; private set; }
+    public ServerData Data => ServerApp.Data;
+
+    public async Task InitializeAsync()
+    {
+        _server = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        await _server.StartAsync();
+        var url = _server.Urls.First().TrimEnd('/');
+        Environment.SetEnvironmentVariable("PELRANOR_REST_URL", url + "/api/");
+        Environment.SetEnvironmentVariable("PELRANOR_IDP_URL", url + "/idp/");
+
+        Phone = new Phone(Path.Combine(Path.GetTempPath(), "pelranor-tests-" + Guid.NewGuid().ToString("N"))) { Out = TextWriter.Null };
+        Phone.Start();
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _server.StopAsync();
+        Directory.Delete(Phone.DataDir, true);
+    }
+
+    /// <summary>The app as just installed: nothing saved on the phone.</summary>
+    public Phone FreshStart()
+    {
+        Phone.Invoke(() => Preferences.Default.Clear());
+        Phone.Restart();
+        return Phone;
+    }
+
+    /// <summary>A fresh start, then SIGN IN on the start page and the login page.</summary>
+    public Phone SignIn(string email, string password)
+    {
+        FreshStart();
+        Phone.Tap("SIGN IN");
+        Phone.Fill("Email Address", email);
+        Phone.Fill("Password", password);
+        Phone.Tap("SIGN IN");
+        return Phone;
+    }
+
+    public string Screen => Phone.Render();
+
+    public string PageTitle => Screen.Split('\n')[0];
+}
+
+[CollectionDefinition("app")]
+public class AppCollection : ICollectionFixture<AppFixture>
+{
+}

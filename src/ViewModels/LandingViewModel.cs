@@ -24,7 +24,6 @@ public class LandingViewModel : BaseViewModel
 
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
         SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id)
-            ?? Communities.FirstOrDefault(x => x.CommunityId == Settings.LastCommunityIdForUser)
             ?? Communities.FirstOrDefault();
     }
 

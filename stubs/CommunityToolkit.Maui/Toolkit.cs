@@ -9,23 +9,7 @@ namespace CommunityToolkit.Maui.Behaviors
     public class EmailValidationBehavior : Behavior<Entry>
     {
     }
-}
 
-namespace CommunityToolkit.Maui.Views
-{
-    /// <summary>A header that shows or hides its content.</summary>
-    public class Expander : ContentView
-    {
-        public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(View), typeof(Expander));
-        public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false, BindingMode.TwoWay);
-
-        public View Header { get => (View)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-        public bool IsExpanded { get => (bool)GetValue(IsExpandedProperty); set => SetValue(IsExpandedProperty, value); }
-    }
-}
-
-namespace CommunityToolkit.Maui.Behaviors
-{
     /// <summary>
     /// Keeps an entry's text in the shape of Mask: each X takes the next typed character, and the
     /// mask's other characters are put in between, e.g. "5125550100" becomes "512-555-0100".
@@ -66,5 +50,13 @@ namespace CommunityToolkit.Maui.Behaviors
             if (entry.Text != result.ToString())
                 entry.Text = result.ToString();
         }
+    }
+}
+
+namespace CommunityToolkit.Maui.Views
+{
+    /// <summary>A header that shows or hides its content; the pages that use it bring its members.</summary>
+    public class Expander : ContentView
+    {
     }
 }

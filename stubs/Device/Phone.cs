@@ -27,8 +27,6 @@ public sealed class Phone
     public TextWriter Out { get; set; } = Console.Out;
     /// <summary>What the app asked the phone to open (links, mails, maps, calls).</summary>
     public List<string> Opened { get; } = new();
-    /// <summary>Exceptions thrown by app code on the UI thread, as printed.</summary>
-    public List<string> Errors { get; } = new();
     /// <summary>The file pickers answer with this file; null means the user cancels.</summary>
     public string PickedFile { get; set; }
     public TimeSpan IdleTimeout { get; set; } = TimeSpan.FromSeconds(10);
@@ -110,20 +108,10 @@ public sealed class Phone
 
     // Commands. Each returns false (and prints why) when it could not be done.
 
-    /// <summary>Taps the first visible button, tappable label or image, or list row whose text contains text.
-    /// "ROW > TEXT" taps TEXT inside the first row whose text contains ROW.</summary>
+    /// <summary>Taps the first visible button, tappable label or image, or list row whose text contains text.</summary>
     public bool Tap(string text) => Do(() =>
     {
         var spots = Spots();
-        var parts = text.Split(" > ", 2);
-        if (parts.Length == 2)
-        {
-            var row = Find(spots.Where(s => s.Kind == SpotKind.Row), parts[0], s => Screen.RowText(s, spots));
-            if (row == null)
-                return Fail($"no row with \"{parts[0]}\"");
-            spots = spots.Where(s => s.Row == row).ToList();
-            text = parts[1];
-        }
         var spot = Find(spots.Where(s => s.Kind is SpotKind.Button or SpotKind.Tap or SpotKind.Row), text,
             s => s.Kind == SpotKind.Row ? Screen.RowText(s, spots) : s.Text);
         if (spot == null)
@@ -327,7 +315,7 @@ public sealed class Phone
                 Say(PickedFile == null ? "(pickers will cancel)" : $"(pickers will answer {PickedFile})");
                 break;
             default:
-                Say("? commands: tap TEXT | tap ROW > TEXT | fill PLACEHOLDER = TEXT | pick TITLE = ITEM | toggle N"
+                Say("? commands: tap TEXT | fill PLACEHOLDER = TEXT | pick TITLE = ITEM | toggle N"
                     + " | date N = yyyy-mm-dd | menu | back | link URL | file PATH | web URL | resume | quit");
                 break;
         }
@@ -375,8 +363,6 @@ public sealed class Phone
         while (e is TargetInvocationException or AggregateException && e.InnerException != null)
             e = e.InnerException;
         var text = $"! {e.GetType().Name}: {e.Message}";
-        lock (Errors)
-            Errors.Add(text);
         Say(text);
         foreach (var frame in (e.StackTrace ?? "").Split('\n').Take(6))
             Say("!   " + frame.Trim());

@@ -6,8 +6,7 @@ namespace PelraNor.Server
 {
     /// <summary>
     /// Everything the stand-in server knows, loaded from seed.json and changed in memory by the
-    /// calls. Every read and write goes under Lock (the methods here take it themselves; code
-    /// that walks the lists directly uses Read/Change).
+    /// calls. Every read and write goes under Lock (the methods here take it themselves).
     /// </summary>
     public class ServerData
     {
@@ -41,16 +40,6 @@ namespace PelraNor.Server
             return JsonSerializer.Deserialize<ServerData>(File.ReadAllText(path), SeedOptions);
         }
 
-        public T Read<T>(Func<ServerData, T> read)
-        {
-            lock (Lock) return read(this);
-        }
-
-        public void Change(Action<ServerData> change)
-        {
-            lock (Lock) change(this);
-        }
-
         /// <summary>
         /// The app's version number: major and minor digits joined, padded right with zeros to
         /// four digits, plus the build number ("1.2.3" -> 1203).
@@ -65,30 +54,10 @@ namespace PelraNor.Server
             return number;
         }
 
-        public int LatestAppVersionNumber => VersionNumber(LatestAppVersion);
-
         public UserRecord FindUserByEmail(string email)
         {
             lock (Lock)
                 return Users.FirstOrDefault(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase));
-        }
-
-        public UserRecord FindUser(long id)
-        {
-            lock (Lock)
-                return Users.FirstOrDefault(u => u.Id == id);
-        }
-
-        public CommunityRecord FindCommunity(long id)
-        {
-            lock (Lock)
-                return Communities.FirstOrDefault(c => c.Id == id);
-        }
-
-        public List<MembershipRecord> MembershipsOf(long userId)
-        {
-            lock (Lock)
-                return Memberships.Where(m => m.UserId == userId).ToList();
         }
 
         public bool IsMember(long userId, long communityId)
@@ -97,31 +66,11 @@ namespace PelraNor.Server
                 return Memberships.Any(m => m.UserId == userId && m.CommunityId == communityId);
         }
 
-        public List<FeatureRecord> FeaturesOf(long communityId)
+        /// <summary>Turns one of a community's features on or off.</summary>
+        public void SetFeatureActive(long communityId, int featureId, bool isActive)
         {
             lock (Lock)
-                return Features.Where(f => f.CommunityId == communityId).ToList();
-        }
-
-        /// <summary>Turns a community's feature on or off, adding the entry if it has none.</summary>
-        public void SetFeatureActive(long communityId, int featureId, bool isActive, string name = null)
-        {
-            lock (Lock)
-            {
-                var feature = Features.FirstOrDefault(f => f.CommunityId == communityId && f.FeatureId == featureId);
-                if (feature == null)
-                {
-                    feature = new FeatureRecord
-                    {
-                        Id = Features.Count == 0 ? 1 : Features.Max(f => f.Id) + 1,
-                        CommunityId = communityId,
-                        FeatureId = featureId,
-                        Feature = name ?? featureId.ToString()
-                    };
-                    Features.Add(feature);
-                }
-                feature.IsActive = isActive;
-            }
+                Features.First(f => f.CommunityId == communityId && f.FeatureId == featureId).IsActive = isActive;
         }
 
         public string IssueToken(long userId)

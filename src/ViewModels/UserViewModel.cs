@@ -82,6 +82,8 @@ public class UserViewModel : BaseViewModel
     private async void SilentLogin()
     {
         StartPageButtonsIsVisible = false;
+        // Called from the constructor: the result must land after App has set its first page.
+        await Task.Yield();
         if (!await Login(Settings.LastEmail, Settings.LastPassword))
             StartPageButtonsIsVisible = true;
     }

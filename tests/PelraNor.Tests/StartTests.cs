@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using PelraNor.Data;
 using PelraNor.Views;
 using Xunit;
@@ -88,20 +87,10 @@ public class StartTests
         var phone = _app.SignIn(Homeowner, HomeownerPassword);
         Assert.StartsWith("== LandingPage ==", _app.Screen);
 
-        // A new start of the phone's program, on the same phone data.
-        var program = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "PelraNor.Tests"), Path.Combine("stubs", "Device")), "PelraNor.Device.dll");
-        var start = new ProcessStartInfo("dotnet", $"\"{program}\" --data \"{phone.DataDir}\"")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-        };
-        using var device = Process.Start(start);
-        device.StandardInput.WriteLine("quit");
-        var screen = device.StandardOutput.ReadToEnd();
-        device.WaitForExit();
+        phone.Restart();
 
-        Assert.StartsWith("== LandingPage ==", screen);
-        Assert.Contains("Willow Creek HOA", screen);
+        Assert.StartsWith("== LandingPage ==", _app.Screen);
+        Assert.Contains("Willow Creek HOA", _app.Screen);
     }
 
     [Fact]

@@ -17,6 +17,15 @@ public static class NavigationManager
 
     public static bool HasCustomBackLogic { get; set; }
 
+    /// <summary>The back key: true when a page with its own back logic took it.</summary>
+    public static bool OnBackKeyPressed()
+    {
+        if (!HasCustomBackLogic)
+            return false;
+        CustomBackKeyLogicNeeded?.Invoke(null, EventArgs.Empty);
+        return true;
+    }
+
     static FlyoutPage MasterPage => Application.Current?.MainPage as FlyoutPage;
 
     public static Task NavigateTo(Page page)

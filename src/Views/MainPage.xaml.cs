@@ -1,3 +1,4 @@
+using PelraNor.Data;
 using PelraNor.Helpers;
 
 namespace PelraNor.Views;
@@ -8,6 +9,11 @@ public partial class MainPage : FlyoutPage
     {
         InitializeComponent();
         CheckActualAppVersion();
+    }
+
+    protected override bool OnBackButtonPressed()
+    {
+        return NavigationManager.OnBackKeyPressed() || base.OnBackButtonPressed();
     }
 
     private async void CheckActualAppVersion()

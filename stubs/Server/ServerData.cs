@@ -8,7 +8,7 @@ namespace PelraNor.Server
     /// Everything the stand-in server knows, loaded from seed.json and changed in memory by the
     /// calls. Every read and write goes under Lock (the methods here take it themselves).
     /// </summary>
-    public class ServerData
+    public partial class ServerData
     {
         public object Lock { get; } = new object();
 

@@ -23,6 +23,8 @@ public static class Constants
     public const long EntryAccessRequestMenuFeature = 25;
     public const long Etrack_3_0MenuFeature = 30;
 
+    public const int MaxAttachedFilesCount = 10;
+
     static string Setting(string variable, string path) =>
         Environment.GetEnvironmentVariable(variable) ?? "http://localhost:5080/" + path;
 }

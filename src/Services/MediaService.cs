@@ -12,7 +12,7 @@ public class MediaService
     {
         byte[]? resizedImage = null;
 
-        IImage image;
+        Microsoft.Maui.Graphics.IImage image;
         using (Stream stream = new MemoryStream(imageData))
         {
             image = PlatformImage.FromStream(stream);

@@ -1,8 +1,6 @@
 using PelraNor.Data;
-using PelraNor.Extensions;
 using PelraNor.Helpers;
 using PelraNor.Services;
-using PelraNor.Interfaces;
 using PelraNor.Views;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

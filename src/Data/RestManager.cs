@@ -46,4 +46,9 @@ public class RestManager
             request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         return request;
     }
+
+    public Task<HttpResponseMessage> GetResidentDirectoryProfile(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "directory/" + community.Id + "/profile/" + community.UserId));
+    }
 }

@@ -24,6 +24,8 @@ public static class Constants
     public const long Etrack_3_0MenuFeature = 30;
 
     public const int MaxAttachedFilesCount = 10;
+    public const long ContactInfoChangeMenuFeature = 20;
+    public const string ComplianceConcernPhoneNumber = "800-555-0199";
 
     static string Setting(string variable, string path) =>
         Environment.GetEnvironmentVariable(variable) ?? "http://localhost:5080/" + path;

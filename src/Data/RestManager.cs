@@ -51,4 +51,40 @@ public class RestManager
     {
         return _client.SendAsync(Request(HttpMethod.Get, "directory/" + community.Id + "/profile/" + community.UserId));
     }
+
+    public Task<HttpResponseMessage> FeeWaiver(FeeWaiver feeWaiver)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "forms/feewaiver", feeWaiver));
+    }
+
+    public Task<HttpResponseMessage> EntryAccessRequest(EntryAccessRequest entryAccessRequest)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "forms/entryaccessrequest", entryAccessRequest));
+    }
+
+    public Task<HttpResponseMessage> ComplianceConcern(ComplianceConcern complianceConcern)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "forms/complianceconcern", complianceConcern));
+    }
+
+    public Task<HttpResponseMessage> MaintenanceRequest(MaintenanceRequest maintenanceRequest)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "forms/maintenancerequest", maintenanceRequest));
+    }
+
+    /// <summary>The user's compliance concerns, or maintenance requests, sent in the community.</summary>
+    public Task<HttpResponseMessage> GetFormsHistory(Community community, bool isMaintenance)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "forms/history/" + community.Id + "?maintenance=" + isMaintenance.ToString().ToLower()));
+    }
+
+    public Task<HttpResponseMessage> GetContactInfo(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "forms/contactinfo/" + community.Id));
+    }
+
+    public Task<HttpResponseMessage> ChangeofAddress(ChangeofAddress changeofAddress)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "forms/contactinfo", changeofAddress));
+    }
 }

@@ -139,7 +139,7 @@ namespace PelraNor.Helpers
                 }
                 else
                 {
-                    await AlertMessageHelper.ShowAlert("", Resource.NoCameraAccessTitle, Resource.NoCameraAccessMessage);
+                    await AlertMessageHelper.ShowAlert(Resource.NoCameraAccessTitle, Resource.NoCameraAccessMessage, Resource.OK);
                     return null;
                 }
             }
@@ -149,7 +149,7 @@ namespace PelraNor.Helpers
                 // exception text.
                 if (exc is PermissionException)
                 {
-                    await AlertMessageHelper.ShowAlert("", Resource.NoCameraAccessTitle, Resource.NoCameraAccessMessage);
+                    await AlertMessageHelper.ShowAlert(Resource.NoCameraAccessTitle, Resource.NoCameraAccessMessage, Resource.OK);
                     return null;
                 }
                 await AlertMessageHelper.ShowAlert("", exc.Message, "");

@@ -248,7 +248,7 @@ public class EntryAccessRequestViewModel : FormBaseViewModel
         else
         {
             EmailAddress = PropertiesManager.GetValue<string>("Email").ToString();
-            DayTimePhoneNumber = community?.Phone.Replace("(", "").Replace(")", "");
+            DayTimePhoneNumber = community?.Phone?.Replace("(", "").Replace(")", "");
         }
     }
 
@@ -280,7 +280,7 @@ public class EntryAccessRequestViewModel : FormBaseViewModel
                     EmailAddress = EmailAddress,
                     Description = Description,
                     StartDate = DateTime.Now.Date,
-                    DueDate= DateTime.Now.AddDays(1).AddMinutes(1439),
+                    DueDate= DateTime.Now.Date.AddDays(1).AddMinutes(1439),
                     SelectedEntryAccessitem = SelectedEntryAccessItem
                 });
                 if (res.IsSuccessStatusCode)

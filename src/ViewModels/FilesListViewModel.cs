@@ -135,8 +135,8 @@ public class FilesListViewModel : BaseViewModel
 			}
 			LocalFile pickedFile = await AttachmentsHelper.GetFileForAttachment();
 
-			// A cancelled or empty pick gives no data and adds nothing.
-			if (pickedFile.Data != null && pickedFile.Data.Length != 0)
+			// A cancelled, refused or empty pick gives no file or no data and adds nothing.
+			if (pickedFile?.Data != null && pickedFile.Data.Length != 0)
 			{
 				LocalFile localFile = new LocalFile
 				{
@@ -205,7 +205,7 @@ public class FilesListViewModel : BaseViewModel
                     // preview edits the image.
                     _tmpFiles = Files.ToList();
 
-                    NavigationManager.NavigateTo(new NavigationPage(new ImagePreviewPage(new ImagePreviewViewModel(file.Name, images))));
+                    NavigationManager.NavigateTo(new NavigationPage(new ImagePreviewPage(new ImagePreviewViewModel(file.Name, images[0], (image, ndx) => UpdateLocalFile(image, file.Name), 0))));
                 }
                 else
                 {
@@ -299,7 +299,7 @@ public class FilesListViewModel : BaseViewModel
 			LocalFile pickedFile = await AttachmentsHelper.PickPhotoForAttachment();
 
 			
-			if (pickedFile.Data != null && pickedFile.Data.Length != 0)
+			if (pickedFile?.Data != null && pickedFile.Data.Length != 0)
 			{
 				LocalFile localFile = new LocalFile
 				{
@@ -331,7 +331,7 @@ public class FilesListViewModel : BaseViewModel
             LocalFile pickedFile = await AttachmentsHelper.TakePhotoForAttachment();
 
 
-            if (pickedFile.Data != null && pickedFile.Data.Length != 0)
+            if (pickedFile?.Data != null && pickedFile.Data.Length != 0)
             {
                 LocalFile localFile = new LocalFile
                 {

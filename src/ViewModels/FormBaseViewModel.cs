@@ -44,7 +44,41 @@ namespace PelraNor.ViewModels
         public FormBaseViewModel()
         {
             PickImageVisibility = DeviceInfo.Platform == DevicePlatform.iOS;
+            FileAddCommand = new Command(() => AddAttachment(AttachmentsHelper.GetFileForAttachment), () => _canExecuteCommands);
+            PickPhotoCommand = new Command(() => AddAttachment(AttachmentsHelper.PickPhotoForAttachment), () => _canExecuteCommands);
+            TakePhotoCommand = new Command(() => AddAttachment(AttachmentsHelper.TakePhotoForAttachment), () => _canExecuteCommands);
+            FileRemoveCommand = new Command<LocalFile>(file => Files.Remove(file), _ => _canExecuteCommands);
+            OpenAttachmentCommand = new Command<LocalFile>(OpenAttachment, _ => _canExecuteCommands);
         }
+
+        /// <summary>Adds the picked file to Files, up to Constants.MaxAttachedFilesCount; nothing when the pick gave none.</summary>
+        private async void AddAttachment(Func<Task<LocalFile>> pick)
+        {
+            if (Files.Count >= Constants.MaxAttachedFilesCount)
+            {
+                await AlertMessageHelper.ShowAlert(string.Empty, Resource.AttachFileError, Resource.OK);
+                return;
+            }
+            var file = await pick();
+            if (file?.Data != null && file.Data.Length != 0)
+                Files.Add(file);
+        }
+
+        /// <summary>Images open in the preview, whose rotation comes back through UpdateLocalFile; other files open outside the app.</summary>
+        private async void OpenAttachment(LocalFile file)
+        {
+            if (file.Type == FileTypes.Internal)
+            {
+                FilesListToUpdate = Files;
+                var image = new LocalImage { ImageSource = file.ImageInternal, FileData = file.Data, RotationDegree = 0 };
+                await NavigationManager.NavigateTo(new NavigationPage(new ImagePreviewPage(new ImagePreviewViewModel(file.Name, image, UpdateLocalFile, Files.IndexOf(file)))));
+            }
+            else
+                await FileManagerHelper.SaveAndOpen(file.Name, file.Data);
+        }
+
+        protected List<Attachment> FilesToAttachments() =>
+            Files.Select(f => new Attachment { Name = f.Name, Data = f.Data }).ToList();
 
         protected void UpdateLocalFile(LocalImage image, int ndx)
         {

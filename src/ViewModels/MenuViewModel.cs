@@ -48,6 +48,21 @@ public class MenuViewModel : BaseViewModel
     {
         switch (item.Tag)
         {
+            case "ComplianceConcern":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.ComplianceConcernPage()));
+                break;
+            case "MaintenanceRequest":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.MaintenanceRequestPage()));
+                break;
+            case "ChangeofAddress":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.ChangeofAddressPage()));
+                break;
+            case "FeeWaiver":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.FeeWaiverPage()));
+                break;
+            case "EntryAccessRequest":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.EntryAccessRequestPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

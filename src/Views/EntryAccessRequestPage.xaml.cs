@@ -17,7 +17,7 @@ public partial class EntryAccessRequestPage : ContentPage
 		_vm = BindingContext as EntryAccessRequestViewModel;
 	}
 
-	private void DayTimePhoneNumberEntry_Completed(object sender, FocusEventArgs e)
+	private void DayTimePhoneNumberEntry_Completed(object sender, EventArgs e)
 	{
         DeviceHelper.RunOnMainThreadAsync(async () =>
         {
@@ -28,7 +28,7 @@ public partial class EntryAccessRequestPage : ContentPage
         });
     }
 
-    private void EmailAddressEntry_Completed(object sender, FocusEventArgs e)
+    private void EmailAddressEntry_Completed(object sender, EventArgs e)
     {
         DeviceHelper.RunOnMainThreadAsync(async () =>
         {

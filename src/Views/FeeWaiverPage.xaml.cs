@@ -57,7 +57,7 @@ public partial class FeeWaiverPage : ContentPage
             }
             else if(entryValue.Length > 0)
             {
-                if (entryValue.Length == 1)
+                if (entryValue == "$")
                 {
                     entryValue += "0";
                 }

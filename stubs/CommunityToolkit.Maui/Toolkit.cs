@@ -60,3 +60,18 @@ namespace CommunityToolkit.Maui.Views
     {
     }
 }
+
+// Imported by the app's view models, which use nothing from them.
+namespace CommunityToolkit.Maui.Alerts
+{
+    internal static class Namespace
+    {
+    }
+}
+
+namespace CommunityToolkit.Maui.Core
+{
+    internal static class Namespace
+    {
+    }
+}

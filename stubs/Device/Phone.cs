@@ -126,6 +126,10 @@ public sealed class Phone
                 button.SendReleased();
                 button.SendClicked();
                 return true;
+            case SpotKind.Tap when spot.Element is Span span:
+                foreach (var tap in span.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    tap.Command?.Execute(tap.CommandParameter);
+                return true;
             case SpotKind.Tap:
                 return SendTapped((View)spot.Element);
             default:
@@ -181,7 +185,10 @@ public sealed class Phone
     public bool Pick(string title, string item) => Do(() =>
     {
         var pickers = Spots().Where(s => s.Kind == SpotKind.Picker).ToList();
-        var spot = Find(pickers, title, s => s.Text) ?? pickers.FirstOrDefault();
+        // No picker with that title: the first that holds the item.
+        var spot = Find(pickers, title, s => s.Text)
+            ?? pickers.FirstOrDefault(s => ((Microsoft.Maui.Controls.Picker)s.Element).Items.Any(i => i?.Contains(item, StringComparison.OrdinalIgnoreCase) == true))
+            ?? pickers.FirstOrDefault();
         if (spot == null)
             return Fail("no picker on this screen");
         var picker = (Microsoft.Maui.Controls.Picker)spot.Element;

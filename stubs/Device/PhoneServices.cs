@@ -214,7 +214,7 @@ static class PhoneServices
     /// <summary>File and media pickers: answer with the file named by the last `file` command, or cancel.</summary>
     sealed class FilePickers(Phone phone) : IFilePicker, IMediaPicker
     {
-        Task<FileResult> Pick() => Task.FromResult(phone.PickedFile == null ? null : new FileResult(phone.PickedFile));
+        Task<FileResult> Pick() => Task.FromResult(phone.PickedFile == null ? null : (FileResult)Activator.CreateInstance(PickedFileType, phone.PickedFile));
         async Task<List<FileResult>> PickList() => await Pick() is { } file ? [file] : [];
 
         public Task<FileResult> PickAsync(PickOptions options) => Pick();
@@ -226,5 +226,37 @@ static class PhoneServices
         public Task<FileResult> PickVideoAsync(MediaPickerOptions options) => Pick();
         public Task<List<FileResult>> PickVideosAsync(MediaPickerOptions options) => PickList();
         public Task<FileResult> CaptureVideoAsync(MediaPickerOptions options) => Pick();
+    }
+
+    /// <summary>
+    /// A FileResult whose OpenReadAsync reads the file, as a platform's does (the portable one
+    /// throws): it overrides Essentials' internal PlatformOpenReadAsync, which only a type made at
+    /// run time that ignores the access checks can.
+    /// </summary>
+    static readonly Type PickedFileType = MakePickedFileType();
+
+    static Type MakePickedFileType()
+    {
+        var assembly = System.Reflection.Emit.AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PhoneFiles"), System.Reflection.Emit.AssemblyBuilderAccess.Run);
+        assembly.SetCustomAttribute(new System.Reflection.Emit.CustomAttributeBuilder(
+            typeof(System.Runtime.CompilerServices.IgnoresAccessChecksToAttribute).GetConstructor([typeof(string)]), [typeof(FileBase).Assembly.GetName().Name]));
+        var type = assembly.DefineDynamicModule("PhoneFiles").DefineType("PhoneFile", TypeAttributes.Public, typeof(FileResult));
+
+        var il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, [typeof(string)]).GetILGenerator();
+        il.Emit(System.Reflection.Emit.OpCodes.Ldarg_0);
+        il.Emit(System.Reflection.Emit.OpCodes.Ldarg_1);
+        il.Emit(System.Reflection.Emit.OpCodes.Call, typeof(FileResult).GetConstructor([typeof(string)]));
+        il.Emit(System.Reflection.Emit.OpCodes.Ret);
+
+        var platformOpen = typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.Instance | BindingFlags.NonPublic);
+        var open = type.DefineMethod(platformOpen.Name, MethodAttributes.Assembly | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(Task<Stream>), Type.EmptyTypes);
+        il = open.GetILGenerator();
+        il.Emit(System.Reflection.Emit.OpCodes.Ldarg_0);
+        il.Emit(System.Reflection.Emit.OpCodes.Call, typeof(FileBase).GetProperty(nameof(FileBase.FullPath)).GetMethod);
+        il.Emit(System.Reflection.Emit.OpCodes.Call, typeof(File).GetMethod(nameof(File.OpenRead), [typeof(string)]));
+        il.Emit(System.Reflection.Emit.OpCodes.Call, typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(typeof(Stream)));
+        il.Emit(System.Reflection.Emit.OpCodes.Ret);
+        type.DefineMethodOverride(open, platformOpen);
+        return type.CreateType();
     }
 }

@@ -114,6 +114,9 @@ static class Screen
                     else
                         Add(SpotKind.Text, text, label, text.Trim());
                 }
+                // A span with its own tap (a phone number in a sentence) is tapped on its own.
+                foreach (var span in label.FormattedText?.Spans.Where(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) ?? [])
+                    Add(SpotKind.Tap, span.Text, span, $"<{span.Text}>");
                 return;
             case Button button:
                 Add(SpotKind.Button, button.Text ?? "", button, $"<{button.Text}>" + (button.IsEnabled ? "" : " (disabled)"));

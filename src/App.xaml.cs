@@ -15,6 +15,21 @@ public partial class App : Application
         MainPage = new NavigationPage(new StartPage(new UserViewModel()));
     }
 
+    /// <summary>
+    /// The links the identity server mails: pelranor://register?code=... completes a registration,
+    /// pelranor://resetpassword?code=... sets a new password.
+    /// </summary>
+    protected override void OnAppLinkRequestReceived(Uri uri)
+    {
+        var code = System.Web.HttpUtility.ParseQueryString(uri.Query)["code"];
+        if (string.IsNullOrEmpty(code))
+            return;
+        if (uri.Host == "register")
+            MainPage = new NavigationPage(new CompleteRegistrationPage(new RegistrationCompletionViewModel(code)));
+        else if (uri.Host == "resetpassword")
+            MainPage = new NavigationPage(new SetNewPasswordPage(new RegistrationCompletionViewModel(code, true)));
+    }
+
     protected override void OnResume()
     {
         CommunityFeaturesHelper.FeaturesData.SendAppResumed();

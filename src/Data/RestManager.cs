@@ -46,4 +46,29 @@ public class RestManager
             request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         return request;
     }
+
+    public Task<HttpResponseMessage> RemoveUserAccount(long userId)
+    {
+        return _client.SendAsync(Request(HttpMethod.Delete, "user/" + userId));
+    }
+
+    public Task<HttpResponseMessage> ChangePassword(string currentPassword, string newPassword)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "user/changepassword", new { CurrentPassword = currentPassword, NewPassword = newPassword }));
+    }
+
+    public Task<HttpResponseMessage> SuggestFeature(FeatureSuggest suggest)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "feedback", suggest));
+    }
+
+    public Task<HttpResponseMessage> GetNotifications(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "community/" + community.Id + "/notifications"));
+    }
+
+    public Task<HttpResponseMessage> RemoveNotification(long notificationId)
+    {
+        return _client.SendAsync(Request(HttpMethod.Delete, "notifications/" + notificationId));
+    }
 }

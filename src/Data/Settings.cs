@@ -35,6 +35,12 @@ public static class Settings
         set => Preferences.Default.Set(nameof(RunsToShowAppUpdateMessage), value);
     }
 
+    public static bool UseFingerprintAuthentication
+    {
+        get => Preferences.Default.Get(nameof(UseFingerprintAuthentication), false);
+        set => Preferences.Default.Set(nameof(UseFingerprintAuthentication), value);
+    }
+
     static void Set(string key, string value)
     {
         if (value == null)

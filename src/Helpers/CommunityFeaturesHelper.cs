@@ -98,7 +98,8 @@ namespace PelraNor.Helpers
             new QuickAccessItemData{ Name =  Localization.Resource.Notifications, Tag = "Notifications", Icon = "notifications.png", MenuFeature = "SettingsMenuFeature", Group = "Settings" },
             new QuickAccessItemData{ Name =  Localization.Resource.Security, Tag = "ChangePassword", Icon = "password.png", MenuFeature = "SettingsMenuFeature", Group = "Settings" },
             new QuickAccessItemData{ Name =  Localization.Resource.Feedback, Tag = "Feedback", Icon = "feedback.png", MenuFeature = "SettingsMenuFeature", Group = "Settings" },
-            new QuickAccessItemData{ Name =  Localization.Resource.SignOut, Tag = "SignOut", Icon = "signout.png", MenuFeature = "SettingsMenuFeature", Group = "Settings" }
+            new QuickAccessItemData{ Name =  Localization.Resource.SignOut, Tag = "SignOut", Icon = "signout.png", MenuFeature = "SettingsMenuFeature", Group = "Settings" },
+            new QuickAccessItemData{ Name =  "Remove Account", Tag = "RemoveAccount", Icon = "signout.png", MenuFeature = "SettingsMenuFeature", Group = "Settings" }
 
         };
             

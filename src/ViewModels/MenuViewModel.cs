@@ -2,6 +2,7 @@ using System.Windows.Input;
 using PelraNor.Data;
 using PelraNor.Helpers;
 using PelraNor.Models;
+using PelraNor.Views;
 
 namespace PelraNor.ViewModels;
 
@@ -48,6 +49,18 @@ public class MenuViewModel : BaseViewModel
     {
         switch (item.Tag)
         {
+            case "Notifications":
+                NavigationManager.NavigateTo(new NavigationPage(new NotificationsPage()));
+                break;
+            case "ChangePassword":
+                NavigationManager.NavigateTo(new NavigationPage(new ChangePasswordPage()));
+                break;
+            case "Feedback":
+                NavigationManager.NavigateTo(new NavigationPage(new SuggestFeaturePage()));
+                break;
+            case "RemoveAccount":
+                NavigationManager.NavigateTo(new NavigationPage(new RemoveAccountPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

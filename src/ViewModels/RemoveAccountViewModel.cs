@@ -20,7 +20,7 @@ public class RemoveAccountViewModel : BaseViewModel
     private async void RemoveAccountQuestion()
     {
         await AlertMessageHelper.ShowAlertWithAction("", "Are you sure you want to delete your account?", "Remove",
-            "Cancel", RemoveAccount);
+            "Cancel", RemoveAccount, null);
     }
 
     private async void RemoveAccount()

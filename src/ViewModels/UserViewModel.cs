@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using PelraNor.Data;
 using PelraNor.Helpers;
 using PelraNor.Models;
+using PelraNor.Services;
 using PelraNor.Views;
 
 namespace PelraNor.ViewModels;
@@ -22,11 +23,18 @@ public class UserViewModel : BaseViewModel
     public ICommand LoginPageCommand { get; protected set; }
     public ICommand LoginSubmitCommand { get; protected set; }
     public ICommand SignInWithAppleCommand { get; protected set; }
+    public ICommand RegisterCommand { get; protected set; }
+    public ICommand ResetPasswordCommand { get; protected set; }
+    public ICommand FingerprintLoginCommand { get; protected set; }
 
     public UserViewModel()
     {
         LoginPageCommand = new Command(OpenLoginPage, () => _canExecuteCommands);
         LoginSubmitCommand = new Command(LoginSubmit, () => _canExecuteCommands);
+        RegisterCommand = new Command(OpenRegistrationPage, () => _canExecuteCommands);
+        ResetPasswordCommand = new Command(ResetPassword, () => _canExecuteCommands);
+        FingerprintLoginCommand = new Command(FingerprintLogin, () => _canExecuteCommands);
+        SignInWithAppleCommand = new Command(SignInWithApple, () => _canExecuteCommands);
 
         Email = Settings.LastEmail;
         // Saved credentials sign in by themselves; the start buttons show only when that is not possible.
@@ -65,6 +73,85 @@ public class UserViewModel : BaseViewModel
         await Application.Current.MainPage.Navigation.PushAsync(new LoginPage(this));
     }
 
+    private async void OpenRegistrationPage()
+    {
+        await Application.Current.MainPage.Navigation.PushAsync(new RegistrationPage(new RegisterViewModel()));
+    }
+
+    /// <summary>
+    /// The server mails a one-time link for setting a new password to the typed e-mail; its
+    /// answer is shown either way.
+    /// </summary>
+    private async void ResetPassword()
+    {
+        if (string.IsNullOrWhiteSpace(Email))
+        {
+            RetypedPasswordPlaceholderColor = "Red";
+            await AlertMessageHelper.ShowAlert("", "Please enter your email address, then tap Forgot Password.", Localization.Resource.OK);
+            return;
+        }
+        if (!Conn)
+            return;
+
+        IsBusy = true;
+        CanExecuteCommands(false);
+        try
+        {
+            var response = await new IdpRestManager().ForgotPassword(Email.Trim());
+            var result = JsonConvert.DeserializeObject<ReturnIdpTransport>(await response.Content.ReadAsStringAsync());
+            await AlertMessageHelper.ShowAlert("", result?.Message ?? "The password reset failed. Please try again later.", Localization.Resource.OK);
+        }
+        catch (HttpRequestException)
+        {
+            await AlertMessageHelper.ShowAlert("", "The password reset failed. Please try again later.", Localization.Resource.OK);
+        }
+        finally
+        {
+            CanExecuteCommands(true);
+            IsBusy = false;
+        }
+    }
+
+    /// <summary>
+    /// Signs in with the credentials kept when fingerprint sign-in was turned on (Security screen),
+    /// once the device has checked the fingerprint.
+    /// </summary>
+    private async void FingerprintLogin()
+    {
+        var email = await SecureStorage.Default.GetAsync(FingerprintEmailKey);
+        var password = await SecureStorage.Default.GetAsync(FingerprintPasswordKey);
+        if (!Settings.UseFingerprintAuthentication || string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password))
+        {
+            await AlertMessageHelper.ShowAlert("", "Turn on fingerprint sign-in on the Security screen first.", Localization.Resource.OK);
+            return;
+        }
+        if (!await DependencyService.Get<IFingerprintService>().AuthenticateAsync("Sign in to PelraNor"))
+            return;
+        if (!await Login(email, password))
+            await AlertMessageHelper.ShowAlert("", Localization.Resource.IncorrectEmailOrPassword, Localization.Resource.OK);
+    }
+
+    /// <summary>
+    /// Apple's sign-in page answers with an identity token that the identity server exchanges for
+    /// the user; no password is kept, so the next start does not sign in by itself.
+    /// </summary>
+    private async void SignInWithApple()
+    {
+        try
+        {
+            var result = await WebAuthenticator.Default.AuthenticateAsync(
+                new Uri(Constants.IdpUrl + "apple/signin"), new Uri("pelranor://apple"));
+            if (!await Login(() => new IdpRestManager().SignInWithApple(result.IdToken ?? result.AccessToken), null))
+                await AlertMessageHelper.ShowAlert("", "Sign in with Apple failed.", Localization.Resource.OK);
+        }
+        catch (TaskCanceledException)
+        {
+        }
+    }
+
+    public const string FingerprintEmailKey = "FingerprintEmail";
+    public const string FingerprintPasswordKey = "FingerprintPassword";
+
     private async void LoginSubmit()
     {
         if (string.IsNullOrWhiteSpace(Email) || string.IsNullOrEmpty(Password))
@@ -92,7 +179,10 @@ public class UserViewModel : BaseViewModel
     /// Keeps the session and the credentials, selects the last community used (else the first)
     /// and opens MainPage. False when the server refuses the credentials or cannot be reached.
     /// </summary>
-    private async Task<bool> Login(string email, string password)
+    private Task<bool> Login(string email, string password) =>
+        Login(() => new RestManager().Login(email, password), password);
+
+    private async Task<bool> Login(Func<Task<HttpResponseMessage>> signIn, string password)
     {
         if (!Conn)
             return false;
@@ -101,7 +191,7 @@ public class UserViewModel : BaseViewModel
         CanExecuteCommands(false);
         try
         {
-            var response = await new RestManager().Login(email, password);
+            var response = await signIn();
             if (response.StatusCode != HttpStatusCode.OK)
                 return false;
 
@@ -115,7 +205,7 @@ public class UserViewModel : BaseViewModel
             PropertiesManager.SetValue("StreetAndUnitNumber", user.StreetAndUnitNumber);
             PropertiesManager.SetValue("City", user.City);
             PropertiesManager.SetValue("State", user.State);
-            Settings.LastEmail = email;
+            Settings.LastEmail = user.Email;
             Settings.LastPassword = password;
 
             CommunityListHelpers.ResetCommunityList();
@@ -171,5 +261,9 @@ public class UserViewModel : BaseViewModel
         _canExecuteCommands = value;
         ((Command)LoginPageCommand).ChangeCanExecute();
         ((Command)LoginSubmitCommand).ChangeCanExecute();
+        ((Command)RegisterCommand).ChangeCanExecute();
+        ((Command)ResetPasswordCommand).ChangeCanExecute();
+        ((Command)FingerprintLoginCommand).ChangeCanExecute();
+        ((Command)SignInWithAppleCommand).ChangeCanExecute();
     }
 }

@@ -27,7 +27,7 @@ static class PhoneServices
         SetStatic(typeof(SecureStorage), "SetDefault", new JsonFile(Path.Combine(phone.DataDir, "securestorage.json")));
         SetStatic(typeof(FileSystem), "SetCurrent", new PhoneFileSystem(phone.DataDir));
         SetStatic(typeof(Connectivity), "SetCurrent", new PhoneConnectivity());
-        SetStatic(typeof(AppInfo), "SetCurrent", new PhoneAppInfo());
+        SetStatic(typeof(AppInfo), "SetCurrent", new PhoneAppInfo(phone));
         SetStatic(typeof(DeviceInfo), "SetCurrent", new PhoneDeviceInfo());
         var opener = new Opener(phone);
         foreach (var type in new[] { typeof(Launcher), typeof(Browser), typeof(Email), typeof(Map), typeof(PhoneDialer), typeof(WebAuthenticator) })
@@ -38,6 +38,8 @@ static class PhoneServices
         // Device.GetNamedSize (FontSize="Medium" in XAML) asks the DependencyService for this.
 #pragma warning disable CS0612, CS0618
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new NamedSizes());
+        DependencyService.RegisterSingleton<PelraNor.Services.IFingerprintService>(new Biometrics());
+        DependencyService.RegisterSingleton<PelraNor.Services.INotificationSettingsService>(new Biometrics());
     }
 
     sealed class NamedSizes : IFontNamedSizeService
@@ -54,6 +56,13 @@ static class PhoneServices
         };
     }
 #pragma warning restore CS0612, CS0618
+
+    /// <summary>The fingerprint check always passes; the app's notifications are allowed.</summary>
+    sealed class Biometrics : PelraNor.Services.IFingerprintService, PelraNor.Services.INotificationSettingsService
+    {
+        public Task<bool> AuthenticateAsync(string reason) => Task.FromResult(true);
+        public bool AreNotificationsEnabled => true;
+    }
 
     static void SetStatic(Type type, string method, params object[] args) =>
         (type.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
@@ -148,14 +157,14 @@ static class PhoneServices
         public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
     }
 
-    sealed class PhoneAppInfo : IAppInfo
+    sealed class PhoneAppInfo(Phone phone) : IAppInfo
     {
         public string PackageName => "com.pelranor.app";
         public string Name => "PelraNor";
         public Version Version { get; } = typeof(MauiProgram).Assembly.GetName().Version;
         public string VersionString => Version.ToString(3);
         public string BuildString => Version.Build.ToString(CultureInfo.InvariantCulture);
-        public void ShowSettingsUI() => Console.WriteLine("(would open: app settings)");
+        public void ShowSettingsUI() => phone.NoteOpened("app settings");
         public AppTheme RequestedTheme => AppTheme.Light;
         public AppPackagingModel PackagingModel => AppPackagingModel.Packaged;
         public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;

@@ -37,6 +37,8 @@ namespace PelraNor.Server
 
             var app = builder.Build();
             app.MapAssociationApi();
+            app.MapIdentityApi();
+            app.MapAccountApi();
             return app;
         }
     }

@@ -23,6 +23,16 @@ public static class Constants
     public const long EntryAccessRequestMenuFeature = 25;
     public const long Etrack_3_0MenuFeature = 30;
 
+    /// <summary>
+    /// The records service (SOAP), on the REST server's host unless its variable says otherwise.
+    /// </summary>
+    public static string RecordsServiceUrl => Environment.GetEnvironmentVariable("PELRANOR_RECORDS_URL")
+        ?? new Uri(new Uri(RestUrl), "/APIService/ExpressoAPIService.asmx").ToString();
+    public static string ApiUserName => "pelranor-app";
+    public static string ApiAccessCode => "records-access-2024";
+    public static int ClientId => 42;
+    public static string UserType => "Board";
+
     static string Setting(string variable, string path) =>
         Environment.GetEnvironmentVariable(variable) ?? "http://localhost:5080/" + path;
 }

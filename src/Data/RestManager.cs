@@ -46,4 +46,37 @@ public class RestManager
             request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         return request;
     }
+
+    public Task<HttpResponseMessage> GetSharePointTaskStatusesListAsync(Tuple<string, string, string> communityOfficeList)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "sharepoint/tasks/statuses", communityOfficeList));
+    }
+
+    public Task<HttpResponseMessage> GetSharePointTaskListAsync(Tuple<string, string, string, string, string> communityOfficeListStatusName)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "sharepoint/tasks", communityOfficeListStatusName));
+    }
+
+    public Task<HttpResponseMessage> GetSharePointTaskListBlockAsync(Tuple<string, string, string> communityOfficeBlockUrl)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "sharepoint/tasks/block", communityOfficeBlockUrl));
+    }
+
+    public Task<HttpResponseMessage> GetSharePointUsersFromOfficeAsync(string office)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "sharepoint/users?office=" + Uri.EscapeDataString(office ?? "")));
+    }
+
+    public Task<HttpResponseMessage> GetSharePointTermsAsync()
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "sharepoint/terms"));
+    }
+
+    /// <summary>
+    /// Creates the task when its Id is 0, else updates it; the answer is the saved task.
+    /// </summary>
+    public Task<HttpResponseMessage> SaveSharePointTaskAsync(Tuple<string, string, LocalTask> communityOfficeTask)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "sharepoint/tasks/save", communityOfficeTask));
+    }
 }

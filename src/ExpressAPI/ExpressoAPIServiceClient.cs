@@ -270,7 +270,7 @@ namespace ExpressAPI {
                 System.ServiceModel.Channels.TextMessageEncodingBindingElement textBindingElement = new System.ServiceModel.Channels.TextMessageEncodingBindingElement();
                 textBindingElement.MessageVersion = System.ServiceModel.Channels.MessageVersion.CreateVersion(System.ServiceModel.EnvelopeVersion.Soap12, System.ServiceModel.Channels.AddressingVersion.None);
                 result.Elements.Add(textBindingElement);
-                System.ServiceModel.Channels.HttpsTransportBindingElement httpBindingElement = new System.ServiceModel.Channels.HttpsTransportBindingElement();
+                System.ServiceModel.Channels.HttpTransportBindingElement httpBindingElement = PelraNor.Data.Constants.RecordsServiceUrl.StartsWith("https:") ? new System.ServiceModel.Channels.HttpsTransportBindingElement() : new System.ServiceModel.Channels.HttpTransportBindingElement();
                 httpBindingElement.AllowCookies = true;
                 httpBindingElement.MaxBufferSize = int.MaxValue;
                 httpBindingElement.MaxReceivedMessageSize = 2147483647;
@@ -282,10 +282,10 @@ namespace ExpressAPI {
         
         private static System.ServiceModel.EndpointAddress GetEndpointAddress(EndpointConfiguration endpointConfiguration) {
             if ((endpointConfiguration == EndpointConfiguration.ExpressoAPIServiceSoap)) {
-                return new System.ServiceModel.EndpointAddress("https://www.records-service.example:4433/APIService/ExpressoAPIService.asmx");
+                return new System.ServiceModel.EndpointAddress(PelraNor.Data.Constants.RecordsServiceUrl);
             }
             if ((endpointConfiguration == EndpointConfiguration.ExpressoAPIServiceSoap12)) {
-                return new System.ServiceModel.EndpointAddress("https://www.records-service.example:4433/APIService/ExpressoAPIService.asmx");
+                return new System.ServiceModel.EndpointAddress(PelraNor.Data.Constants.RecordsServiceUrl);
             }
             throw new System.InvalidOperationException(string.Format("Не удалось найти конечную точку с именем \"{0}\".", endpointConfiguration));
         }

@@ -1,0 +1,9 @@
+namespace PelraNor.Views;
+
+public partial class TasksPage : ContentPage
+{
+    public TasksPage()
+    {
+        InitializeComponent();
+    }
+}

@@ -32,6 +32,7 @@ public static class Constants
     public static string ApiAccessCode => "records-access-2024";
     public static int ClientId => 42;
     public static string UserType => "Board";
+    public const int MaxAttachedFilesCount = 10;
 
     static string Setting(string variable, string path) =>
         Environment.GetEnvironmentVariable(variable) ?? "http://localhost:5080/" + path;

@@ -79,4 +79,9 @@ public class RestManager
     {
         return _client.SendAsync(Request(HttpMethod.Post, "sharepoint/tasks/save", communityOfficeTask));
     }
+
+    public Task<HttpResponseMessage> GetSharePointTaskAttachmentAsync(int taskId, string guid)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, $"sharepoint/tasks/{taskId}/attachments/{Uri.EscapeDataString(guid ?? "")}"));
+    }
 }

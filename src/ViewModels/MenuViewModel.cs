@@ -48,6 +48,12 @@ public class MenuViewModel : BaseViewModel
     {
         switch (item.Tag)
         {
+            case "BoardTasks":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.TasksPage()));
+                break;
+            case "RecordArchive":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.RecordArchivePage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

@@ -252,6 +252,14 @@ namespace PelraNor.ViewModels
         {
             if (SharePointConstants.CommunityCommittees == null)
             {
+                CanExecuteCommands(false);
+                await SharePointConstants.InitUsers();
+                await SharePointConstants.InitTerms();
+                CanExecuteCommands(true);
+            }
+
+            if (SharePointConstants.CommunityCommittees == null)
+            {
                 await AlertMessageHelper.ShowAlert("", "Server communication error occurred. Please try again later.", Resource.OK);
                 return;
             }

@@ -253,8 +253,10 @@ namespace PelraNor.ViewModels
             if (SharePointConstants.CommunityCommittees == null)
             {
                 CanExecuteCommands(false);
+                IsBusy = true;
                 await SharePointConstants.InitUsers();
                 await SharePointConstants.InitTerms();
+                IsBusy = false;
                 CanExecuteCommands(true);
             }
 

@@ -76,6 +76,12 @@ public class MenuViewModel : BaseViewModel
             case "EntryAccessRequest":
                 NavigationManager.NavigateTo(new NavigationPage(new Views.EntryAccessRequestPage()));
                 break;
+            case "BoardTasks":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.TasksPage()));
+                break;
+            case "RecordArchive":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.RecordArchivePage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

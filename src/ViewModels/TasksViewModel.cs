@@ -252,6 +252,16 @@ namespace PelraNor.ViewModels
         {
             if (SharePointConstants.CommunityCommittees == null)
             {
+                CanExecuteCommands(false);
+                IsBusy = true;
+                await SharePointConstants.InitUsers();
+                await SharePointConstants.InitTerms();
+                IsBusy = false;
+                CanExecuteCommands(true);
+            }
+
+            if (SharePointConstants.CommunityCommittees == null)
+            {
                 await AlertMessageHelper.ShowAlert("", "Server communication error occurred. Please try again later.", Resource.OK);
                 return;
             }

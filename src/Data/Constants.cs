@@ -22,6 +22,7 @@ public static class Constants
     public const long MaintenanceRequest_SPMenuFeature = 24;
     public const long EntryAccessRequestMenuFeature = 25;
     public const long Etrack_3_0MenuFeature = 30;
+    public const long CommunityGuestPassesABDiMenuFeature = 27;
 
     static string Setting(string variable, string path) =>
         Environment.GetEnvironmentVariable(variable) ?? "http://localhost:5080/" + path;

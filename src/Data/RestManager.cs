@@ -51,4 +51,60 @@ public class RestManager
     {
         return _client.SendAsync(Request(HttpMethod.Get, "directory/" + community.Id + "/profile/" + community.UserId));
     }
+
+    public Task<HttpResponseMessage> GetDwellingAuthString(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "dwelling/" + community.Id + "/auth"));
+    }
+
+    public Task<HttpResponseMessage> GetDwellingCommunityData(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "dwelling/" + community.Id + "/data"));
+    }
+
+    public Task<HttpResponseMessage> GetDwGuestsInCommunity(GuestDataTransport transport)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "dwelling/guests", transport));
+    }
+
+    public Task<HttpResponseMessage> GetDwEpassForGuest(GuestDataTransport transport)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "dwelling/epass", transport));
+    }
+
+    public Task<HttpResponseMessage> GetDwPassTypes(GuestDataTransport transport)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "dwelling/passtypes", transport));
+    }
+
+    /// <summary>Adds the guest, or changes it when GuestId is set.</summary>
+    public Task<HttpResponseMessage> PostDwGuest(GuestDataTransport transport)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "dwelling/guest", transport));
+    }
+
+    public Task<HttpResponseMessage> RevokeDwGuest(GuestDataTransport transport)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "dwelling/guest/revoke", transport));
+    }
+
+    public Task<HttpResponseMessage> GetABDiPassImage(Community community, string passDownloadToken)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "abdi/" + community.Id + "/pass/" + Uri.EscapeDataString(passDownloadToken)));
+    }
+
+    public Task<HttpResponseMessage> GetCommunityResidentDirectory(Community community, int startRow)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "directory/" + community.Id + "?startRow=" + startRow));
+    }
+
+    public Task<HttpResponseMessage> SearchInCommunityResidentDirectory(Community community, string search, int startRow)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "directory/" + community.Id + "/search?term=" + Uri.EscapeDataString(search) + "&startRow=" + startRow));
+    }
+
+    public Task<HttpResponseMessage> SaveResidentDirectoryProfile(Community community, ResidentDirectoryProfile profile)
+    {
+        return _client.SendAsync(Request(HttpMethod.Put, "directory/" + community.Id + "/profile/" + community.UserId, profile));
+    }
 }

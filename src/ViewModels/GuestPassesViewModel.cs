@@ -276,8 +276,7 @@ public class GuestPassesViewModel : BaseViewModel
             var content = await response.Content.ReadAsStringAsync();
             var data = JsonConvert.DeserializeObject<GetGuestsResponse>(content);
 
-            if (data.Guests != null)
-                _guestList = new List<Guest>(data.Guests.OrderBy(it => it.IsExpired).ThenBy(it => it.LastName));
+            _guestList = new List<Guest>((data.Guests ?? new List<Guest>()).OrderBy(it => it.IsExpired).ThenBy(it => it.LastName));
         }
         catch
         {

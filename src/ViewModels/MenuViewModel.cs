@@ -48,6 +48,15 @@ public class MenuViewModel : BaseViewModel
     {
         switch (item.Tag)
         {
+            case "GuestPasses":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.GuestPassesPage()));
+                break;
+            case "GuestPassesABDi":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.ABDiPassesPage()));
+                break;
+            case "ResidentDirectory":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.ResidentDirectoryPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

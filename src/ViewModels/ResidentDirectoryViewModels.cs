@@ -290,8 +290,6 @@ namespace PelraNor.ViewModels
                 CanExecuteCommands(false);
                 IsBusy = true;
 
-                // Always fetches the unfiltered list; paging with Prev/Next after a search
-                // therefore leaves the search results.
                 var response = await new Data.RestManager().GetCommunityResidentDirectory(SelectedCommunity, _currentStartRow);
 
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
@@ -496,7 +494,7 @@ namespace PelraNor.ViewModels
                 // 0.
                 _currentStartRow = _currentStartRow > 99 ? _currentStartRow - 100 : 0;
 
-                UpdateResidentDirectory();
+                LoadPage();
             }
         }
 
@@ -511,8 +509,20 @@ namespace PelraNor.ViewModels
                 // 0 gives a next start of 100.
                 _currentStartRow += FilteredResidents.Count;
 
-                UpdateResidentDirectory();
+                LoadPage();
             }
+        }
+
+        /// <summary>
+        /// Loads the rows from the current start row, of the search results while a search term is
+        /// entered.
+        /// </summary>
+        private void LoadPage()
+        {
+            if (string.IsNullOrEmpty(SearchParam.Trim()))
+                UpdateResidentDirectory();
+            else
+                LoadResidentDirectoryWithSearch();
         }
         /// <summary>
         /// Updates the shared flag and re-queries every command so bound controls enable or disable

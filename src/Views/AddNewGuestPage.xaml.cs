@@ -38,7 +38,7 @@ public partial class AddNewGuestPage : ContentPage
 	{
 		// 1900-01-01 is the DatePicker's default minimum date; an old date equal to it means the
 		// first assignment, not a user pick, so focus does not jump to email.
-		if (e.OldDate.Date != new DateTime(1900, 1, 1))
+		if (e.OldDate?.Date != new DateTime(1900, 1, 1))
 			GuestEmailEntry.Focus();
 	}
 

@@ -30,20 +30,28 @@ namespace Mopups.Services
         public Task PopAsync(bool animate = true)
         {
             if (_stack.Count > 0)
-                _stack.RemoveAt(_stack.Count - 1);
+                Remove(_stack[^1]);
             return Task.CompletedTask;
         }
 
         public Task PopAllAsync(bool animate = true)
         {
-            _stack.Clear();
+            while (_stack.Count > 0)
+                Remove(_stack[^1]);
             return Task.CompletedTask;
         }
 
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
-            _stack.Remove(page);
+            Remove(page);
             return Task.CompletedTask;
+        }
+
+        // As the package does, a popup that leaves the screen raises its Disappearing event.
+        static void Remove(PopupPage page)
+        {
+            if (Instance._stack.Remove(page))
+                page.SendDisappearing();
         }
     }
 }

@@ -88,7 +88,8 @@ namespace PelraNor.Server
                             f.IsActive,
                             f.ExceptionText,
                             f.FeatureId,
-                            f.Endpoint,
+                            // "~/" stands for this server: the outside pages it stands in for.
+                            Endpoint = f.Endpoint.Replace("~/", $"{request.Scheme}://{request.Host}/"),
                             f.SharedSecret
                         })
                         .ToList();

@@ -38,6 +38,7 @@ namespace PelraNor.Server
             var app = builder.Build();
             app.MapAssociationApi();
             app.MapDirectoryApi();
+            app.MapGuestPassApi();
             return app;
         }
     }

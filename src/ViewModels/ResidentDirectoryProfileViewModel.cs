@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Net;
 using System.Windows.Input;
+using Mopups.Events;
 using Mopups.Services;
 using Newtonsoft.Json;
 using PelraNor.Data;
@@ -166,11 +167,17 @@ public class ResidentDirectoryProfileViewModel : BaseViewModel
         else
             await AlertMessageHelper.ShowInputStringDialog(input);
 
-        MopupService.Instance.PopupStack[^1].Disappearing += (s, e) =>
+        var popup = MopupService.Instance.PopupStack[^1];
+        EventHandler<PopupNavigationEventArgs> popped = null;
+        popped = (s, e) =>
         {
+            if (e.Page != popup)
+                return;
+            MopupService.Instance.Popped -= popped;
             if (!input.IsCancel)
                 setValue(input.EnteredString?.Trim());
         };
+        MopupService.Instance.Popped += popped;
     }
 
     private async void Submit()

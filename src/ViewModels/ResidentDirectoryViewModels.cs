@@ -198,6 +198,9 @@ namespace PelraNor.ViewModels
             }
             else
             {
+                // With the features already fetched this runs while the page is still being built:
+                // the page's own navigation goes first.
+                await System.Threading.Tasks.Task.Yield();
                 Data.NavigationManager.NavigateTo(new Microsoft.Maui.Controls.NavigationPage(new LandingPage()));
                 Data.NavigationManager.ClearNavigationStack();
             }

@@ -66,6 +66,8 @@ public sealed class Phone
             App = (Application)app;
             var window = app.CreateWindow(new ActivationState(new MauiContext(MauiApp.Services)));
             Window = (Window)window;
+            // The platform's window handler: it carries the app's services (animations) to the pages.
+            Window.Handler = new WindowHandler(new MauiContext(MauiApp.Services));
             // Android: OnPostCreate -> Created (App.OnStart), OnResume -> Activated (pages appear).
             window.Created();
             window.Activated();
@@ -74,6 +76,18 @@ public sealed class Phone
     }
 
     sealed record PlatformApplication(IServiceProvider Services, IApplication Application) : IPlatformApplication;
+
+    sealed class WindowHandler(IMauiContext context) : IElementHandler
+    {
+        public IMauiContext MauiContext { get; private set; } = context;
+        public IElement VirtualView { get; private set; }
+        public object PlatformView => null;
+        public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
+        public void SetVirtualView(IElement view) => VirtualView = view;
+        public void UpdateValue(string property) { }
+        public void Invoke(string command, object args = null) { }
+        public void DisconnectHandler() => VirtualView = null;
+    }
 
     /// <summary>Runs func on the UI thread and returns its result; exceptions are rethrown to the caller.</summary>
     public T Invoke<T>(Func<T> func) => _ui.Invoke(func);
@@ -339,6 +353,11 @@ public sealed class Phone
     static Spot Find(IEnumerable<Spot> spots, string text, Func<Spot, string> textOf)
     {
         var list = spots.ToList();
+        // "TEXT #N": the N-th of those whose text contains TEXT.
+        var nth = System.Text.RegularExpressions.Regex.Match(text, @"^(.+) #(\d+)$");
+        if (nth.Success)
+            return list.Where(s => textOf(s)?.Contains(nth.Groups[1].Value, StringComparison.OrdinalIgnoreCase) == true)
+                .ElementAtOrDefault(int.Parse(nth.Groups[2].Value) - 1);
         return list.FirstOrDefault(s => string.Equals(textOf(s)?.Trim(), text, StringComparison.OrdinalIgnoreCase))
             ?? list.FirstOrDefault(s => textOf(s)?.Contains(text, StringComparison.OrdinalIgnoreCase) == true);
     }

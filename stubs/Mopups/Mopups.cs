@@ -9,6 +9,21 @@ namespace Mopups.Pages
     }
 }
 
+namespace Mopups.Events
+{
+    public class PopupNavigationEventArgs : EventArgs
+    {
+        public PopupNavigationEventArgs(PopupPage page, bool isAnimated)
+        {
+            Page = page;
+            IsAnimated = isAnimated;
+        }
+
+        public PopupPage Page { get; }
+        public bool IsAnimated { get; }
+    }
+}
+
 namespace Mopups.Services
 {
     public class MopupService
@@ -27,31 +42,28 @@ namespace Mopups.Services
             return Task.CompletedTask;
         }
 
+        /// <summary>Raised after a popup left the stack.</summary>
+        public event EventHandler<Mopups.Events.PopupNavigationEventArgs> Popped;
+
         public Task PopAsync(bool animate = true)
         {
             if (_stack.Count > 0)
-                Remove(_stack[^1]);
+                RemovePageAsync(_stack[^1], animate);
             return Task.CompletedTask;
         }
 
         public Task PopAllAsync(bool animate = true)
         {
             while (_stack.Count > 0)
-                Remove(_stack[^1]);
+                RemovePageAsync(_stack[^1], animate);
             return Task.CompletedTask;
         }
 
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
-            Remove(page);
+            if (_stack.Remove(page))
+                Popped?.Invoke(this, new Mopups.Events.PopupNavigationEventArgs(page, animate));
             return Task.CompletedTask;
-        }
-
-        // As the package does, a popup that leaves the screen raises its Disappearing event.
-        static void Remove(PopupPage page)
-        {
-            if (Instance._stack.Remove(page))
-                page.SendDisappearing();
         }
     }
 }

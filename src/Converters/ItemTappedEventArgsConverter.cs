@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace PelraNor.Converters;
 
-/// <summary>The tapped row's item, for commands run by a list's ItemTapped event.</summary>
+/// <summary>Hands a command the tapped item of a list instead of the event arguments.</summary>
 public class ItemTappedEventArgsConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => (value as ItemTappedEventArgs)?.Item;

@@ -28,7 +28,7 @@ public class GuestPassAndDirectoryTests
         return phone;
     }
 
-    /// <summary>Shows only the guest named name, so its row is the first.</summary>
+    /// <summary>Narrows the list to the guests whose name holds name, so the first row is theirs.</summary>
     void SearchGuest(Phone phone, string name)
     {
         phone.Fill("Search", name);

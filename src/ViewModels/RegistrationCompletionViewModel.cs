@@ -140,6 +140,8 @@ public class RegistrationCompletionViewModel: BaseViewModel
     {
         IsBusy = true;
         CanExecuteCommands(false);
+        // Called from the constructor: a redirect must land after the caller has shown this page.
+        await Task.Yield();
 
         var response = await new IdpRestManager().CheckOneTimeLink(RegistrationCompletionCode);
 

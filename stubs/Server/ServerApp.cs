@@ -43,6 +43,7 @@ namespace PelraNor.Server
             app.MapAccountApi();
             app.MapFormsApi();
             app.MapDirectoryApi();
+            app.MapGuestPassApi();
             return app;
         }
     }

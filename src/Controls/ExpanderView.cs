@@ -73,7 +73,7 @@ public partial class ExpanderView : ContentView
 	public static readonly BindableProperty HeaderProperty = BindableProperty.Create(
 		"Header",
 		typeof(string),
-		typeof(ItemView),
+		typeof(ExpanderView),
 		string.Empty);
 
 	

@@ -25,4 +25,18 @@ public static class Constants
 
     static string Setting(string variable, string path) =>
         Environment.GetEnvironmentVariable(variable) ?? "http://localhost:5080/" + path;
+
+    public static TimeSpan Timeout => TimeSpan.FromSeconds(100);
+
+    /// <summary>
+    /// The cloud drives' API bases: from their environment variable, else on the server that
+    /// stands in for the association back end.
+    /// </summary>
+    public static string DropboxUrl => Beside("PELRANOR_DROPBOX_URL", "dropbox/");
+    public static string GoogleDriveUrl => Beside("PELRANOR_GOOGLE_DRIVE_URL", "googleapis/");
+    /// <summary>Where the drives' sign-in returns to the app.</summary>
+    public const string CloudCallbackUrl = "pelranor://oauth";
+
+    static string Beside(string variable, string path) =>
+        Environment.GetEnvironmentVariable(variable) ?? new Uri(new Uri(RestUrl), "/" + path).ToString();
 }

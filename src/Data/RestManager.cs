@@ -46,4 +46,55 @@ public class RestManager
             request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         return request;
     }
+
+    public Task<HttpResponseMessage> GetBoardVueInfo(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "board/" + community.Id + "/figures"));
+    }
+
+    /// <summary>
+    /// A dashboard figure's detail rows: path is "figures/operating", "figures/reserve",
+    /// "figures/ytd" or "figures/openar".
+    /// </summary>
+    public Task<HttpResponseMessage> GetBoardVueDetails(Community community, string path)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "board/" + community.Id + "/" + path));
+    }
+
+    public Task<HttpResponseMessage> GetAssociationDocuments(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "board/" + community.Id + "/association-documents"));
+    }
+
+    public Task<HttpResponseMessage> DownloadAssociationDocument(AssociationDocumentItem document)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "board/association-documents/" + document.Id));
+    }
+
+    /// <summary>
+    /// The first 100 entries of a board documents folder whose names contain fileName.
+    /// </summary>
+    public Task<HttpResponseMessage> GetBoardDocuments(Community community, string folder, string fileName)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "board/" + community.Id + "/documents?folder=" + Uri.EscapeDataString(folder ?? "")
+            + "&name=" + Uri.EscapeDataString(fileName ?? "")));
+    }
+
+    /// <summary>
+    /// A further page: blockUrl is the NextBlockUrl the server sent with the page before.
+    /// </summary>
+    public Task<HttpResponseMessage> GetBoardDocumentsBlock(string blockUrl)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, blockUrl));
+    }
+
+    public Task<HttpResponseMessage> DownloadBoardDocument(Community community, string path)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "board/" + community.Id + "/documents/file?path=" + Uri.EscapeDataString(path)));
+    }
+
+    public Task<HttpResponseMessage> UploadBoardDocument(Community community, string folder, LocalFile file)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "board/" + community.Id + "/documents", new { Folder = folder, file.Name, file.Data }));
+    }
 }

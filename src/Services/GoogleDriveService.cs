@@ -44,8 +44,27 @@ public class GoogleDriveService
         _httpClient.DefaultRequestHeaders.ExpectContinue = false;
     }
 
-    public void Authorize()
+    /// <summary>
+    /// Signs in through the web authenticator; the token then goes with every call and
+    /// OnAuthenticated is raised. A cancelled sign-in raises OnCancelAuth.
+    /// </summary>
+    public async void Authorize()
     {
+        try
+        {
+            var result = await WebAuthenticator.Default.AuthenticateAsync(
+                new Uri(PelraNor.Data.Constants.GoogleDriveUrl + "o/oauth2/auth?response_type=token&scope=" + Uri.EscapeDataString(GoogleDriveScope)),
+                new Uri(PelraNor.Data.Constants.CloudCallbackUrl));
+            AccessToken = result.AccessToken;
+            _isAuthenticated = true;
+        }
+        catch
+        {
+            OnCancelAuth?.Invoke();
+            return;
+        }
+
+        OnAuthenticated?.Invoke();
     }
 
     public bool IsAuthenticated()
@@ -61,9 +80,9 @@ public class GoogleDriveService
     {
         Uri lstUri;
         if (string.IsNullOrEmpty(folderId))
-            lstUri = new Uri("https://www.googleapis.com/drive/v3/files?q='root'+in+parents");
+            lstUri = new Uri(PelraNor.Data.Constants.GoogleDriveUrl + "drive/v3/files?q='root'+in+parents");
         else
-            lstUri = new Uri("https://www.googleapis.com/drive/v3/files?q='" + folderId + "'+in+parents");
+            lstUri = new Uri(PelraNor.Data.Constants.GoogleDriveUrl + "drive/v3/files?q='" + folderId + "'+in+parents");
 
         var items = new List<GDFileItem>();
 
@@ -91,7 +110,7 @@ public class GoogleDriveService
     /// </summary>
     public async Task<byte[]?> ReadFile(string fileId)
     {
-        Uri fileUri = new Uri("https://www.googleapis.com/drive/v3/files/" + fileId + "?alt=media");
+        Uri fileUri = new Uri(PelraNor.Data.Constants.GoogleDriveUrl + "drive/v3/files/" + fileId + "?alt=media");
 
         try
         {

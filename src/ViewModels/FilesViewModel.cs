@@ -173,8 +173,7 @@ public class FilesViewModel : BaseViewModel
     {
         if (!Conn) return;
 
-        // The branch is chosen from SelectedFile, not the command parameter, so the binding must
-        // set SelectedFile before the command runs.
+        SelectedFile = File;
         if (SelectedFile.Type == FileTypes.MoveUp && _fullPath != "")
         {
             var positionOfLastDelimeter = _fullPath.LastIndexOf('/');

@@ -48,6 +48,15 @@ public class MenuViewModel : BaseViewModel
     {
         switch (item.Tag)
         {
+            case "BoardDashbord":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.BoardVuePage()));
+                break;
+            case "AssociationDocs":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.AssociationDocumentsPage()));
+                break;
+            case "BoardDocuments":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.BoardDocumentsPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

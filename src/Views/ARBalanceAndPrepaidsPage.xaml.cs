@@ -6,7 +6,7 @@ public partial class ARBalanceAndPrepaidsPage : ContentPage
     /// This page binds to the shared BoardVueViewModel, which must expose
     /// ARBalanceAndPrepaidsDetailList and DetailsTitle for the XAML bindings.
     /// </summary>
-    public ARBalanceAndPrepaidsPage(BoardVueViewModel vm)
+    public ARBalanceAndPrepaidsPage(ViewModels.BoardVueViewModel vm)
     {
         // Build the XAML first, so its bindings attach when BindingContext is set.
         InitializeComponent();

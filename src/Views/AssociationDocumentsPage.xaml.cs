@@ -30,8 +30,8 @@ public partial class AssociationDocumentsPage : ContentPage
     }
     private void FillDocumentsList()
     {
-        // Appends to contentStack without clearing it, so each DocTypesList change adds another
-        // full set of sections below the existing ones.
+        // Each DocTypesList change replaces the sections shown.
+        contentStack.Children.Clear();
         foreach (FirstLevelGroup docType in _vm.DocTypesList)
         {
             // number one parent control

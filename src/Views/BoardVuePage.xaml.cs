@@ -13,9 +13,9 @@ public partial class BoardVuePage : ContentPage
     protected override void OnSizeAllocated(double width, double height)
     {
         base.OnSizeAllocated(width, height);
-        // Hidden while the dashboard child is swapped.
+        // Hidden while the dashboard child is swapped. The container's own visibility stays with
+        // its DashBoardIsVisible binding.
         buttonsStack.IsVisible = false;
-        BoardVueInformationContainer.IsVisible = false;
         // A square size (width equal to height) counts as landscape.
         if (width < height)
         {
@@ -45,7 +45,6 @@ public partial class BoardVuePage : ContentPage
         }
 
 
-        BoardVueInformationContainer.IsVisible = true;
         buttonsStack.IsVisible = true;
     }
 }

@@ -1,0 +1,8 @@
+namespace PelraNor.Enums
+{
+    public enum CloudStorages
+    {
+        Dropbox,
+        GoogleDrive
+    }
+}

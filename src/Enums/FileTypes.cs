@@ -1,0 +1,10 @@
+namespace PelraNor.Enums
+{
+    public enum FileTypes
+    {
+        File,
+        Folder,
+        MoveUp,
+        Internal
+    }
+}

@@ -331,7 +331,25 @@ public sealed class Phone
             catch (Exception e) { Report(e); return false; }
         });
         WaitIdle();
+        _ui.Invoke(() =>
+        {
+            try { LayOut(); }
+            catch (Exception e) { Report(e); }
+            return true;
+        });
+        WaitIdle();
         return done;
+    }
+
+    /// <summary>The screen's size, in device-independent units (a portrait phone).</summary>
+    public Size ScreenSize { get; set; } = new(412, 915);
+
+    /// <summary>Lays the page on show out on the screen, as the platform does before it draws.</summary>
+    void LayOut()
+    {
+        IView page = Screen.Current(Window).Page;
+        page?.Measure(ScreenSize.Width, ScreenSize.Height);
+        page?.Arrange(new Rect(Point.Zero, ScreenSize));
     }
 
     List<Spot> Spots() => Screen.Scan(Screen.Current(Window).Page);

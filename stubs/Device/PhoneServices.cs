@@ -21,6 +21,8 @@ static class PhoneServices
     public static void Install(Phone phone, UiThread ui)
     {
         DispatcherProvider.SetCurrent(ui);
+        // The phone's locale: US English (amounts as "$1,234.50").
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
         SetStatic(typeof(MainThread), "SetCustomImplementation",
             new Func<bool>(() => ui.IsCurrent), new Action<Action>(a => ui.Dispatch(a)));
         SetStatic(typeof(Preferences), "SetDefault", new JsonFile(Path.Combine(phone.DataDir, "preferences.json")));

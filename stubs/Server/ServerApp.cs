@@ -37,6 +37,8 @@ namespace PelraNor.Server
 
             var app = builder.Build();
             app.MapAssociationApi();
+            app.MapBoardApi();
+            app.MapCloudStorageApi();
             return app;
         }
     }

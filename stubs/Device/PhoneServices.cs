@@ -216,7 +216,7 @@ static class PhoneServices
     /// <summary>File and media pickers: answer with the file named by the last `file` command, or cancel.</summary>
     sealed class FilePickers(Phone phone) : IFilePicker, IMediaPicker
     {
-        Task<FileResult> Pick() => Task.FromResult(phone.PickedFile == null ? null : new FileResult(phone.PickedFile));
+        Task<FileResult> Pick() => Task.FromResult(phone.PickedFile == null ? null : PhoneFile.Create(phone.PickedFile));
         async Task<List<FileResult>> PickList() => await Pick() is { } file ? [file] : [];
 
         public Task<FileResult> PickAsync(PickOptions options) => Pick();

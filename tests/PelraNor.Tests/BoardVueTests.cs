@@ -240,6 +240,39 @@ public class BoardVueTests
     }
 
     [Fact]
+    public void BoardDocuments_LocalFile_IsUploadedIntoTheFolderShown_ReplacingOneOfTheSameName()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "Agenda-" + Guid.NewGuid().ToString("N")[..8] + ".pdf");
+        var name = Path.GetFileName(path);
+        try
+        {
+            var phone = Open("Board Documents");
+            phone.Tap("Minutes");
+            File.WriteAllText(path, "first agenda");
+            phone.PickedFile = path;
+
+            phone.Tap("plus.png");
+
+            Assert.Contains($"<{name}>", _app.Screen);
+            Assert.Contains("<January Minutes.pdf>", _app.Screen);
+            Assert.Equal("first agenda", Encoding.UTF8.GetString(_app.Data.BoardDocuments.Single(d => d.Path == "/Minutes/" + name).Data));
+
+            File.WriteAllText(path, "second agenda");
+            phone.Tap("plus.png");
+
+            Assert.Single(Regex.Matches(_app.Screen, Regex.Escape($"<{name}>")));
+            Assert.Equal("second agenda", Encoding.UTF8.GetString(_app.Data.BoardDocuments.Single(d => d.Path == "/Minutes/" + name).Data));
+        }
+        finally
+        {
+            _app.Phone.PickedFile = null;
+            File.Delete(path);
+            lock (_app.Data.Lock)
+                _app.Data.BoardDocuments.RemoveAll(d => d.Path == "/Minutes/" + name);
+        }
+    }
+
+    [Fact]
     public void BoardDocuments_DropboxFile_IsUploadedIntoTheFolderShown()
     {
         try

@@ -3,6 +3,7 @@ namespace PelraNor.Controls;
 /// <summary>
 /// Wraps a page's content and lays a busy overlay over it while the page's view model IsBusy.
 /// </summary>
+[ContentProperty(nameof(ActivityIndicatorContent))]
 public class ActivityIndicator : ContentView
 {
     public static readonly BindableProperty ActivityIndicatorContentProperty =

@@ -91,6 +91,15 @@ public class MenuViewModel : BaseViewModel
             case "ResidentDirectory":
                 NavigationManager.NavigateTo(new NavigationPage(new Views.ResidentDirectoryPage()));
                 break;
+            case "BoardDashbord":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.BoardVuePage()));
+                break;
+            case "AssociationDocs":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.AssociationDocumentsPage()));
+                break;
+            case "BoardDocuments":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.BoardDocumentsPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

@@ -46,4 +46,20 @@ public class RestManager
             request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         return request;
     }
+
+    public Task<HttpResponseMessage> GetMembershipCardName(string email, long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "membershipcard/" + residentKey + "?email=" + Uri.EscapeDataString(email)));
+    }
+
+    public Task<HttpResponseMessage> GetAppleWalletPass(Tuple<Community, string> communityAndCode)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "membershipcard/applewallet", communityAndCode));
+    }
+
+    public Task<HttpResponseMessage> GetGPayWalletPass(Tuple<Community, string> communityAndCode)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "membershipcard/gpay", communityAndCode));
+    }
 }
+

@@ -27,14 +27,14 @@ public class MembershipCardViewModel : BaseViewModel
         CanExecuteCommands(false);
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
 
+        // Code shows "0" until a card is loaded.
+        Code = "0";
+
         // This restores the saved community by Id and falls back to the first entry.
         // Communities[0] throws if the list is empty. The assignment goes through the setter, so
         // the feature check and card load run here too.
         SelectedCommunity = Communities.FirstOrDefault(x =>
             x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
-
-        // Code shows "0" until a card is loaded.
-        Code = "0";
     }
 
     private string _code;
@@ -231,7 +231,7 @@ public class MembershipCardViewModel : BaseViewModel
 
             try
             {
-                await Email.Default.ComposeAsync(emailMessage);
+                await Microsoft.Maui.ApplicationModel.Communication.Email.Default.ComposeAsync(emailMessage);
                 await Task.Delay(1000);
             }
             catch (Exception)

@@ -2,6 +2,7 @@ using System.Windows.Input;
 using PelraNor.Data;
 using PelraNor.Helpers;
 using PelraNor.Models;
+using PelraNor.Views;
 
 namespace PelraNor.ViewModels;
 
@@ -48,6 +49,9 @@ public class MenuViewModel : BaseViewModel
     {
         switch (item.Tag)
         {
+            case "MembershipCard":
+                NavigationManager.NavigateTo(new NavigationPage(new MembershipCardPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

@@ -37,6 +37,7 @@ namespace PelraNor.Server
 
             var app = builder.Build();
             app.MapAssociationApi();
+            app.MapAccountTilesApi();
             return app;
         }
     }

@@ -60,6 +60,8 @@ public class RestManager
     public Task<HttpResponseMessage> GetGPayWalletPass(Tuple<Community, string> communityAndCode)
     {
         return _client.SendAsync(Request(HttpMethod.Post, "membershipcard/gpay", communityAndCode));
+    }
+
     public Task<HttpResponseMessage> GetResidentDirectoryProfile(Community community)
     {
         return _client.SendAsync(Request(HttpMethod.Get, "directory/" + community.Id + "/profile/" + community.UserId));

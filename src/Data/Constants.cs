@@ -27,4 +27,16 @@ public static class Constants
 
     static string Setting(string variable, string path) =>
         Environment.GetEnvironmentVariable(variable) ?? "http://localhost:5080/" + path;
+
+    public const long CreateArchitecturalRequestFeature = 1;
+    public const long InvoiceMenuFeature = 3;
+    public const long PayAndViewBalanceMenuFeature = 12;
+    public const long ComplianceMenuFeature = 13;
+    public const long ArchitecturalRequestsMenuFeature = 14;
+
+    // The owner-contact service's vendor accounts (eStatements picks one by RestUrl).
+    public static string productionVendor => Environment.GetEnvironmentVariable("PELRANOR_VENDOR") ?? "pelranor";
+    public static string productionPassword => Environment.GetEnvironmentVariable("PELRANOR_VENDOR_PASSWORD") ?? "pelranor";
+    public static string testVendor => Environment.GetEnvironmentVariable("PELRANOR_TEST_VENDOR") ?? "pelranor-test";
+    public static string testPassword => Environment.GetEnvironmentVariable("PELRANOR_TEST_VENDOR_PASSWORD") ?? "pelranor-test";
 }

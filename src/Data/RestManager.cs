@@ -66,5 +66,29 @@ public class RestManager
     {
         return _client.SendAsync(Request(HttpMethod.Get, "directory/" + community.Id + "/profile/" + community.UserId));
     }
-}
 
+    public Task<HttpResponseMessage> GetIdForeStatements(string residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "estatements/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> GetOwnerContacts(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "ownercontacts/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> UpdateOwnerContact(string ownerContactXml)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "ownercontact", ownerContactXml));
+    }
+
+    public Task<HttpResponseMessage> CreateResidentNote(string ownerNoteXml)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "residentnote", ownerNoteXml));
+    }
+
+    public Task<HttpResponseMessage> SendEstatementsNotification(Services.UpdatedPreferences updatedPreferences)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "estatements/notification", updatedPreferences));
+    }
+}

@@ -9,7 +9,7 @@ public class ResidentPreferences
 {
     public string? EmailAddress { get; set; }
 
-    public int ResidentKey { get; set; }
+    public long ResidentKey { get; set; }
 
     public string? FirstName { get; set; }
 

@@ -52,6 +52,9 @@ public class MenuViewModel : BaseViewModel
             case "MembershipCard":
                 NavigationManager.NavigateTo(new NavigationPage(new MembershipCardPage()));
                 break;
+            case "eStatements":
+                NavigationManager.NavigateTo(new NavigationPage(new eStatementsPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

@@ -209,8 +209,8 @@ public class eStatementsViewModel : BaseViewModel
                 {
                     var contentq = responses.Content.ReadAsStringAsync().Result;
                     var ownerContacts = JsonConvert.DeserializeObject<List<OwnerContact>>(contentq);
-                    // Becomes null when no returned contact has the same ContactID.
-                    ownerContact = ownerContacts.FirstOrDefault(b => b.ContactID == ownerContact.ContactID);
+                    // Keeps the snapshot when no returned contact has the same ContactID.
+                    ownerContact = ownerContacts.FirstOrDefault(b => b.ContactID == ownerContact.ContactID) ?? ownerContact;
                 }
             }
             else
@@ -286,7 +286,7 @@ public class eStatementsViewModel : BaseViewModel
                     {
                         var contentq = responses.Content.ReadAsStringAsync().Result;
                         var ownerContacts = JsonConvert.DeserializeObject<List<OwnerContact>>(contentq);
-                        newownerContact = ownerContacts.FirstOrDefault(b => b.ContactID == ownerContact.ContactID);
+                        newownerContact = ownerContacts.FirstOrDefault(b => b.ContactID == ownerContact.ContactID) ?? ownerContact;
                     }
 
                     // Previous and new values are compared field by field in CreateOwnerNote to
@@ -294,10 +294,9 @@ public class eStatementsViewModel : BaseViewModel
                     updatedPreferences.Previous=new ResidentPreferences();
                     updatedPreferences.New = new ResidentPreferences();
 
-                    // ReferenceID comes from ResidentKey, so Int32.Parse expects a numeric key. A
-                    // null oldownerContact or newownerContact throws here.
-                    updatedPreferences.Previous.ResidentKey = Int32.Parse(oldownerContact.ReferenceID);
-                    updatedPreferences.New.ResidentKey = Int32.Parse(newownerContact.ReferenceID);
+                    // ReferenceID comes from ResidentKey, so Int64.Parse expects a numeric key.
+                    updatedPreferences.Previous.ResidentKey = Int64.Parse(oldownerContact.ReferenceID);
+                    updatedPreferences.New.ResidentKey = Int64.Parse(newownerContact.ReferenceID);
 
                     updatedPreferences.New.EmailAddress = newownerContact.Email;
                     updatedPreferences.Previous.EmailAddress = oldownerContact.Email;
@@ -340,7 +339,6 @@ public class eStatementsViewModel : BaseViewModel
         // The timestamp is the current Mountain time minus one hour. The lookup uses the
         // "US/Mountain" id, which must exist on the device or it throws.
         var mountainTime = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById("US/Mountain")).AddHours(-1);
-        var Mountain_TimeZone = TimeZoneInfo.GetSystemTimeZones().Where(x=>x.Id.Contains("Mountain")).ToList();
         note.OwnerNoteID = "0";
         note.ReferenceID = updatedPreferences.Previous.ResidentKey.ToString();
         note.Category1 = "All Access";

@@ -56,4 +56,55 @@ public class AccountTilesTests
         Assert.Contains(phone.Opened, opened => opened.StartsWith("mail to support@membership.example: Account #500100102"));
         Assert.StartsWith("== LandingPage ==", _app.Screen);
     }
+
+    [Fact]
+    public void eStatements_SavingEmailDelivery_UpdatesTheContact_WritesTheNote_AndNotifies()
+    {
+        var contact = _app.Data.OwnerContacts.First(c => c.ContactID == "88101");
+        var notes = _app.Data.ResidentNotes.Count;
+        var notifications = _app.Data.EstatementsNotifications.Count;
+        try
+        {
+            var phone = _app.SignIn(Homeowner, HomeownerPassword);
+            phone.Tap("eStatements");
+            Assert.StartsWith("== eStatementsPage ==", _app.Screen);
+            Assert.Contains("pick Statement delivery = Paper statement", _app.Screen);
+            Assert.Contains("[Email Address] homeowner@example.com", _app.Screen);
+
+            phone.Pick("Statement delivery", "Electronic statement");
+            phone.Fill("Email Address", "jane.carter@example.com");
+            phone.Tap("Save");
+
+            Assert.Contains("Your statements will be sent by e-mail.", _app.Screen);
+            phone.Tap("OK");
+            Assert.StartsWith("== LandingPage ==", _app.Screen);
+            Assert.Equal(("jane.carter@example.com", "Yes"), (contact.Email, contact.SendMail));
+            var note = _app.Data.ResidentNotes[notes];
+            Assert.Equal("Property: Email, Email Only", note["Type"]);
+            Assert.Equal("Estatement: Jane Carter changed 'Email' from 'homeowner@example.com' to 'jane.carter@example.com' and 'Email Only' from 'No' to 'Yes' via GALVARA All Access/Estatements.", note["Memo"]);
+            var sent = _app.Data.EstatementsNotifications[notifications];
+            Assert.Equal((500100101L, "No", "Yes"), (sent.New.ResidentKey, sent.Previous.StatementViaEmail, sent.New.StatementViaEmail));
+        }
+        finally
+        {
+            contact.Email = Homeowner;
+            contact.SendMail = "No";
+        }
+    }
+
+    [Fact]
+    public void eStatements_WithoutAnEmail_IsRefused()
+    {
+        var phone = _app.SignIn(Homeowner, HomeownerPassword);
+        phone.Tap("eStatements");
+
+        phone.Pick("Statement delivery", "Electronic statement");
+        phone.Fill("Email Address", "");
+        phone.Tap("Save");
+
+        Assert.Contains("Please fill in the required fields.", _app.Screen);
+        phone.Tap("OK");
+        Assert.StartsWith("== eStatementsPage ==", _app.Screen);
+        Assert.Equal("No", _app.Data.OwnerContacts.First(c => c.ContactID == "88101").SendMail);
+    }
 }

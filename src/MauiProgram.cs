@@ -6,6 +6,8 @@ public static class MauiProgram
     {
         var builder = MauiApp.CreateBuilder();
         builder.UseMauiApp<App>();
+        builder.Services.AddTransient<Views.PayPage>();
+        builder.Services.AddTransient<ViewModels.PayPageViewModel>();
         return builder.Build();
     }
 }

@@ -91,4 +91,34 @@ public class RestManager
     {
         return _client.SendAsync(Request(HttpMethod.Post, "estatements/notification", updatedPreferences));
     }
+
+    public Task<HttpResponseMessage> GetBalanceAccounts(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "balance/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> GetFeesAndCharges(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "charges/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> GetOpenCompliance(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "compliance/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> GetArchitecturalRequests(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "architecturalrequests/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> ArchitecturalSubmission(ArchitecturalSubmission submission)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "architecturalrequests", submission));
+    }
+
+    public Task<HttpResponseMessage> GetInvoices(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "invoices/" + residentKey));
+    }
 }

@@ -55,6 +55,9 @@ public class MenuViewModel : BaseViewModel
             case "eStatements":
                 NavigationManager.NavigateTo(new NavigationPage(new eStatementsPage()));
                 break;
+            case "PayAndViewBalance":
+                NavigationManager.NavigateTo(new NavigationPage(IPlatformApplication.Current.Services.GetRequiredService<PayPage>()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

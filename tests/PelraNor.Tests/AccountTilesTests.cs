@@ -107,4 +107,27 @@ public class AccountTilesTests
         Assert.StartsWith("== eStatementsPage ==", _app.Screen);
         Assert.Equal("No", _app.Data.OwnerContacts.First(c => c.ContactID == "88101").SendMail);
     }
+
+    [Fact]
+    public void AmountDue_ShowsEachAccountsBalanceAndCharges_AndPayOpensThePortal()
+    {
+        var phone = _app.SignIn(Homeowner, HomeownerPassword);
+
+        Assert.True(phone.Tap("Amount Due"));
+
+        var screen = _app.Screen;
+        Assert.StartsWith("== PayPage ==", screen);
+        Assert.Contains("pick Account = Assessments  (Assessments | Violations)", screen);
+        Assert.Contains("Balance\n$245.50", screen);
+        Assert.Contains("- Quarterly assessment | $225.50", screen);
+        Assert.Contains("- Late fee | $20.00", screen);
+
+        phone.Pick("Account", "Violations");
+        Assert.Contains("Balance\n$75.00", _app.Screen);
+        Assert.Contains("- Fine: trash cans in view | $75.00", _app.Screen);
+        Assert.DoesNotContain("Late fee", _app.Screen);
+
+        phone.Tap("Pay");
+        Assert.Equal("https://payments.example/willow-creek", phone.Opened.Last());
+    }
 }

@@ -58,6 +58,9 @@ public class MenuViewModel : BaseViewModel
             case "PayAndViewBalance":
                 NavigationManager.NavigateTo(new NavigationPage(IPlatformApplication.Current.Services.GetRequiredService<PayPage>()));
                 break;
+            case "Violations":
+                NavigationManager.NavigateTo(new NavigationPage(new ViolationsPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

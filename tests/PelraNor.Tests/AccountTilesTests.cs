@@ -130,4 +130,24 @@ public class AccountTilesTests
         phone.Tap("Pay");
         Assert.Equal("https://payments.example/willow-creek", phone.Opened.Last());
     }
+
+    [Fact]
+    public void OpenCompliance_ListsTheStepsOfOpenItems_AndOpensTheAttachedImage()
+    {
+        var phone = _app.SignIn(Homeowner, HomeownerPassword);
+
+        Assert.True(phone.Tap("Open Compliance"));
+
+        var screen = _app.Screen;
+        Assert.StartsWith("== ViolationsPage ==", screen);
+        Assert.Contains("- Courtesy letter | 10/02/2026 | $0.00 | 112 Willow Creek Dr, Unit 4 | Trash cans visible from the street", screen);
+        Assert.Contains("- Fine notice | 11/05/2026 | $75.00", screen);
+        // The closed item is not listed.
+        Assert.DoesNotContain("Lawn not mowed", screen);
+
+        phone.Tap("Courtesy letter");
+        Assert.EndsWith("trashcans.png", phone.Opened.Last());
+        var image = _app.Data.Compliance.First(c => c.ComplianceKey == 301).Steps[0].ImageBase64;
+        Assert.Equal(Convert.FromBase64String(image), File.ReadAllBytes(phone.Opened.Last()["file ".Length..]));
+    }
 }

@@ -61,6 +61,9 @@ public class MenuViewModel : BaseViewModel
             case "Violations":
                 NavigationManager.NavigateTo(new NavigationPage(new ViolationsPage()));
                 break;
+            case "Invoices":
+                NavigationManager.NavigateTo(new NavigationPage(new InvoicesPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

@@ -150,4 +150,27 @@ public class AccountTilesTests
         var image = _app.Data.Compliance.First(c => c.ComplianceKey == 301).Steps[0].ImageBase64;
         Assert.Equal(Convert.FromBase64String(image), File.ReadAllBytes(phone.Opened.Last()["file ".Length..]));
     }
+
+    [Fact]
+    public void Invoices_AreGroupedByStatus_AndAGroupExpandsOnTap()
+    {
+        var phone = _app.SignIn(Homeowner, HomeownerPassword);
+
+        Assert.True(phone.Tap("Invoices"));
+
+        var screen = _app.Screen;
+        Assert.StartsWith("== InvoicesPage ==", screen);
+        Assert.Contains("- Open\n", screen);
+        Assert.Contains("- Paid", screen);
+        Assert.DoesNotContain("INV-2041", screen);
+        // Another community's invoice is not the resident's here.
+        Assert.DoesNotContain("CR-0311", screen);
+
+        phone.Tap("Open");
+        Assert.Contains("INV-2041 | 10/01/2026 | Q4 assessment | $225.50", _app.Screen);
+        Assert.DoesNotContain("INV-1987", _app.Screen);
+
+        phone.Tap("Open");
+        Assert.DoesNotContain("INV-2041", _app.Screen);
+    }
 }

@@ -32,6 +32,7 @@ public class BaseViewModel : BindabbleBase
     public ImageSource ImagePlus => ImagesCache.GetImageFromResource("imageplus.png");
     public ImageSource ImagePicture => ImagesCache.GetImageFromResource("imagepicture.png");
     public ImageSource ImageCamera => ImagesCache.GetImageFromResource("imagecamera.png");
+    public ImageSource ImageClose => ImagesCache.GetImageFromResource("close.png");
     public ImageSource WalletImage => ImagesCache.GetImageFromResource("wallet.png");
 
     public string EmailPlaceholderColor => "Gray";

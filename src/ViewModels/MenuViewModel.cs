@@ -64,6 +64,9 @@ public class MenuViewModel : BaseViewModel
             case "Invoices":
                 NavigationManager.NavigateTo(new NavigationPage(new InvoicesPage()));
                 break;
+            case "ArchitecturalRequests":
+                NavigationManager.NavigateTo(new NavigationPage(new ArchitecturalRequestsPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

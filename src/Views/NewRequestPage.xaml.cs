@@ -1,16 +1,11 @@
 using PelraNor.Controls;
 using PelraNor.Helpers;
-using PelraNor.Helpers.Translation;
 using PelraNor.Models;
-using PelraNor.Service;
-using PelraNor.Service.JSON;
 using PelraNor.ViewModels;
-using PelraNor.Views.Base;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Platform;
 using Mopups.Pages;
 using System;
-using static Android.Graphics.ColorSpace;
 
 namespace PelraNor.Views;
 

@@ -173,4 +173,61 @@ public class AccountTilesTests
         phone.Tap("Open");
         Assert.DoesNotContain("INV-2041", _app.Screen);
     }
+
+    [Fact]
+    public void ArchitecturalRequests_ListTheResidentsRequests_ThatExpandToTheirDetailsAndNotes()
+    {
+        var phone = _app.SignIn(Homeowner, HomeownerPassword);
+
+        Assert.True(phone.Tap("Architectural Requests"));
+
+        var screen = _app.Screen;
+        Assert.StartsWith("== ArchitecturalRequestsPage ==", screen);
+        Assert.Contains("<New Request>", screen);
+        Assert.Contains("1041 | 08/14/2026 | Approved", screen);
+        Assert.DoesNotContain("Requested by", screen);
+
+        phone.Tap("1041");
+        Assert.Contains("Replace back fence | Requested by: Jane Carter | Location: 112 Willow Creek Dr, Unit 4 | Approved: 09/01/2026 | Conditions: Stain must match the neighbours' fence | 08/20/2026 | Committee asked for the stain colour", _app.Screen);
+
+        // Without CreateArchitecturalRequestFeature there is no new request.
+        phone.Pick("", "Cedar Ridge");
+        Assert.DoesNotContain("<New Request>", _app.Screen);
+        Assert.DoesNotContain("1041", _app.Screen);
+    }
+
+    [Fact]
+    public void NewArchitecturalRequest_NeedsTheConfirmation_IsSent_AndListedAfterwards()
+    {
+        var count = _app.Data.ArchitecturalRequests.Count;
+        try
+        {
+            var phone = _app.SignIn(Homeowner, HomeownerPassword);
+            phone.Tap("Architectural Requests");
+            phone.Tap("New Request");
+            Assert.StartsWith("== NewRequestPage ==", _app.Screen);
+            Assert.Contains("[Daytime Phone] 512-555-0141", _app.Screen);
+
+            phone.Fill("Request Type", "New patio");
+            phone.Fill("Materials", "Pavers");
+            phone.Tap("Submit");
+            Assert.Contains("Please fill in all required fields.", _app.Screen);
+            phone.Tap("OK");
+            Assert.Equal(count, _app.Data.ArchitecturalRequests.Count);
+
+            phone.Toggle(3);
+            phone.Tap("Submit");
+            Assert.Contains("Your architectural request has been submitted.", _app.Screen);
+            phone.Tap("OK");
+
+            var sent = _app.Data.ArchitecturalRequests.Last();
+            Assert.Equal(("New patio; Pavers", "Submitted"), (sent.Description, sent.Status));
+            Assert.StartsWith("== ArchitecturalRequestsPage ==", _app.Screen);
+            Assert.Contains($"{sent.RequestNo} | {DateTime.Today:MM/dd/yyyy} | Submitted", _app.Screen);
+        }
+        finally
+        {
+            _app.Data.ArchitecturalRequests.RemoveRange(count, _app.Data.ArchitecturalRequests.Count - count);
+        }
+    }
 }

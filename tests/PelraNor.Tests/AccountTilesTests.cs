@@ -129,6 +129,10 @@ public class AccountTilesTests
 
         phone.Tap("Pay");
         Assert.Equal("https://payments.example/willow-creek", phone.Opened.Last());
+
+        // Cedar Ridge has no Amount Due: choosing it goes back to the landing page.
+        phone.Pick("", "Cedar Ridge");
+        Assert.StartsWith("== LandingPage ==", _app.Screen);
     }
 
     [Fact]
@@ -152,10 +156,11 @@ public class AccountTilesTests
     }
 
     [Fact]
-    public void Invoices_AreGroupedByStatus_AndAGroupExpandsOnTap()
+    public void Invoices_FromTheMenu_AreGroupedByStatus_AndAGroupExpandsOnTap()
     {
         var phone = _app.SignIn(Homeowner, HomeownerPassword);
 
+        phone.Menu();
         Assert.True(phone.Tap("Invoices"));
 
         var screen = _app.Screen;

@@ -6,7 +6,7 @@ public partial class PayPage : ContentPage
     /// The view model comes in through the constructor, so the page has to be created by the
     /// service container, not with new.
     /// </summary>
-    public PayPage(PayPageViewModel vm)
+    public PayPage(ViewModels.PayPageViewModel vm)
     {
         InitializeComponent();
         this.BindingContext = vm;

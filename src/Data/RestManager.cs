@@ -257,4 +257,74 @@ public class RestManager
     {
         return _client.SendAsync(Request(HttpMethod.Post, "board/" + community.Id + "/documents", new { Folder = folder, file.Name, file.Data }));
     }
+
+    public Task<HttpResponseMessage> GetMembershipCardName(string email, long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "membershipcard/" + residentKey + "?email=" + Uri.EscapeDataString(email)));
+    }
+
+    public Task<HttpResponseMessage> GetAppleWalletPass(Tuple<Community, string> communityAndCode)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "membershipcard/applewallet", communityAndCode));
+    }
+
+    public Task<HttpResponseMessage> GetGPayWalletPass(Tuple<Community, string> communityAndCode)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "membershipcard/gpay", communityAndCode));
+    }
+
+    public Task<HttpResponseMessage> GetIdForeStatements(string residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "estatements/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> GetOwnerContacts(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "ownercontacts/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> UpdateOwnerContact(string ownerContactXml)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "ownercontact", ownerContactXml));
+    }
+
+    public Task<HttpResponseMessage> CreateResidentNote(string ownerNoteXml)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "residentnote", ownerNoteXml));
+    }
+
+    public Task<HttpResponseMessage> SendEstatementsNotification(Services.UpdatedPreferences updatedPreferences)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "estatements/notification", updatedPreferences));
+    }
+
+    public Task<HttpResponseMessage> GetBalanceAccounts(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "balance/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> GetFeesAndCharges(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "charges/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> GetOpenCompliance(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "compliance/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> GetArchitecturalRequests(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "architecturalrequests/" + residentKey));
+    }
+
+    public Task<HttpResponseMessage> ArchitecturalSubmission(ArchitecturalSubmission submission)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "architecturalrequests", submission));
+    }
+
+    public Task<HttpResponseMessage> GetInvoices(long residentKey)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "invoices/" + residentKey));
+    }
 }

@@ -100,6 +100,24 @@ public class MenuViewModel : BaseViewModel
             case "BoardDocuments":
                 NavigationManager.NavigateTo(new NavigationPage(new Views.BoardDocumentsPage()));
                 break;
+            case "MembershipCard":
+                NavigationManager.NavigateTo(new NavigationPage(new MembershipCardPage()));
+                break;
+            case "eStatements":
+                NavigationManager.NavigateTo(new NavigationPage(new eStatementsPage()));
+                break;
+            case "PayAndViewBalance":
+                NavigationManager.NavigateTo(new NavigationPage(IPlatformApplication.Current.Services.GetRequiredService<PayPage>()));
+                break;
+            case "Violations":
+                NavigationManager.NavigateTo(new NavigationPage(new ViolationsPage()));
+                break;
+            case "Invoices":
+                NavigationManager.NavigateTo(new NavigationPage(new InvoicesPage()));
+                break;
+            case "ArchitecturalRequests":
+                NavigationManager.NavigateTo(new NavigationPage(new ArchitecturalRequestsPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

@@ -25,4 +25,12 @@ public static class Constants
 
     static string Setting(string variable, string path) =>
         Environment.GetEnvironmentVariable(variable) ?? "http://localhost:5080/" + path;
+
+    public const long CommunityFAQMenuFeature = 2;
+    public const long ContactsAndLinksMenuFeature = 15;
+    public const long PropertyDocumentsMenuFeature = 17;
+    public const long ElectionMenuFeature = 26;
+
+    /// <summary>The key of the eTrack 3.0 pre-auth code; the pre-auth page holds the same.</summary>
+    public const string AesKey = "PelraNorEtrackPreAuthKey-2026-01";
 }

@@ -46,4 +46,34 @@ public class RestManager
             request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         return request;
     }
+
+    public Task<HttpResponseMessage> GetResidentContactKey(long residentKey, string email)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "resident/" + residentKey + "/contactkey?email=" + Uri.EscapeDataString(email ?? "")));
+    }
+
+    public Task<HttpResponseMessage> GetCommunityContacts(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "community/" + community.Id + "/contacts"));
+    }
+
+    public Task<HttpResponseMessage> SendEmailToManager(Community community, Models.Email email)
+    {
+        return _client.SendAsync(Request(HttpMethod.Post, "community/" + community.Id + "/manageremail", email));
+    }
+
+    public Task<HttpResponseMessage> GetCommunityFaq(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "community/" + community.Id + "/faq"));
+    }
+
+    public Task<HttpResponseMessage> GetPropertyDocuments(Community community)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "community/" + community.Id + "/propertydocuments"));
+    }
+
+    public Task<HttpResponseMessage> DownloadPropertyDocument(Community community, string fullPath)
+    {
+        return _client.SendAsync(Request(HttpMethod.Get, "community/" + community.Id + "/propertydocuments/file?path=" + Uri.EscapeDataString(fullPath)));
+    }
 }

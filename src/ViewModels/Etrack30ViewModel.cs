@@ -144,12 +144,12 @@ public class Etrack30ViewModel : BaseViewModel
 			"We are sorry, your recreation and tickets account has not been set up. If you are a current resident of the community, please contact customer service for assistance.",
 			Localization.Resource.Contact,
 			Localization.Resource.Cancel,
-			action: () =>
+			actionAccept: () =>
 			{
 				hasResult = true;
 				OpenMailAssistance();
 			},
-			cancelAction: () =>
+			actionCancel: () =>
 			{
 				hasResult = true;
 			});
@@ -169,9 +169,9 @@ public class Etrack30ViewModel : BaseViewModel
 		{
 			if (masterPage.Detail is NavigationPage navDetail)
 			{
-				// Goes back only when the tickets page is still on top, so it never pops a page
+				// Goes back only when the eTrack page is still on top, so it never pops a page
 				// the user has already left.
-				if (navDetail.CurrentPage.GetType() == typeof(TicketsAndFitnessPage))
+				if (navDetail.CurrentPage.GetType() == typeof(Etrack30Page))
 				{
 					try
 					{
@@ -199,7 +199,7 @@ public class Etrack30ViewModel : BaseViewModel
                     To = emails2
                 };
 
-                await Email.Default.ComposeAsync(message);
+                await Microsoft.Maui.ApplicationModel.Communication.Email.Default.ComposeAsync(message);
             }
 			catch (Exception ex)
 			{

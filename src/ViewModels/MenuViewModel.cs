@@ -48,6 +48,28 @@ public class MenuViewModel : BaseViewModel
     {
         switch (item.Tag)
         {
+            case "Election":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.ElectionsPage()));
+                break;
+            case "ContactsAndLinks":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.AssociationInfoPage()));
+                break;
+            case "TicketsAndFitness":
+                // eTrack 3.0, where the community has it, takes the place of the tickets portal.
+                if (CommunityFeaturesHelper.FeaturesData.GetFeatureById(Constants.Etrack_3_0MenuFeature)?.IsActive == true)
+                    NavigationManager.NavigateTo(new NavigationPage(new Views.Etrack30Page()));
+                else
+                    NavigationManager.NavigateTo(new NavigationPage(new Views.TicketsAndFitnessPage()));
+                break;
+            case "RoomSchedule":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.RoomSchedulePage()));
+                break;
+            case "PropertyDocuments":
+                //NavigationManager.NavigateTo(new NavigationPage(new Views.DisclosureDocumentsPage()));
+                break;
+            case "FAQ":
+                NavigationManager.NavigateTo(new NavigationPage(new Views.CommunityFaqPage()));
+                break;
             case "SignOut":
                 UserViewModel.SignOut();
                 break;

@@ -32,6 +32,7 @@ namespace PelraNor.ViewModels
 
         public RoomScheduleViewModel()
         {
+            BackCommand = new Command(Back, () => _canExecuteCommands);
             // Commands stay disabled until the first feature check started by setting
             // SelectedCommunity finishes.
             CanExecuteCommands(false);

@@ -225,7 +225,7 @@ namespace PelraNor.ViewModels
 
             try
             {
-                await Email.Default.ComposeAsync(message);
+                await Microsoft.Maui.ApplicationModel.Communication.Email.Default.ComposeAsync(message);
 
                 await Task.Delay(1000);
             }

@@ -55,8 +55,33 @@ namespace CommunityToolkit.Maui.Behaviors
 
 namespace CommunityToolkit.Maui.Views
 {
-    /// <summary>A header that shows or hides its content; the pages that use it bring its members.</summary>
+    /// <summary>A header that shows or hides its content: a tap on the header flips IsExpanded.</summary>
     public class Expander : ContentView
     {
+        public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(View), typeof(Expander),
+            propertyChanged: (b, o, n) => ((Expander)b)._header.Content = (View)n);
+
+        public static new readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(Expander),
+            propertyChanged: (b, o, n) => ((Expander)b)._body.Content = (View)n);
+
+        public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false, BindingMode.TwoWay,
+            propertyChanged: (b, o, n) => ((Expander)b)._body.IsVisible = (bool)n);
+
+        readonly ContentView _header = new ContentView();
+        readonly ContentView _body = new ContentView { IsVisible = false };
+
+        public Expander()
+        {
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += (s, e) => IsExpanded = !IsExpanded;
+            _header.GestureRecognizers.Add(tap);
+            base.Content = new VerticalStackLayout { Children = { _header, _body } };
+        }
+
+        public View Header { get => (View)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+
+        public new View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
+
+        public bool IsExpanded { get => (bool)GetValue(IsExpandedProperty); set => SetValue(IsExpandedProperty, value); }
     }
 }

@@ -88,7 +88,8 @@ namespace PelraNor.Server
                             f.IsActive,
                             f.ExceptionText,
                             f.FeatureId,
-                            f.Endpoint,
+                            // A page of this server ("/web/...") is given with its full address.
+                            Endpoint = f.Endpoint.StartsWith('/') ? $"{request.Scheme}://{request.Host}{f.Endpoint}" : f.Endpoint,
                             f.SharedSecret
                         })
                         .ToList();

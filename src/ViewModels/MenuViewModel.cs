@@ -65,7 +65,7 @@ public class MenuViewModel : BaseViewModel
                 NavigationManager.NavigateTo(new NavigationPage(new Views.RoomSchedulePage()));
                 break;
             case "PropertyDocuments":
-                //NavigationManager.NavigateTo(new NavigationPage(new Views.DisclosureDocumentsPage()));
+                NavigationManager.NavigateTo(new NavigationPage(new Views.DisclosureDocumentsPage()));
                 break;
             case "FAQ":
                 NavigationManager.NavigateTo(new NavigationPage(new Views.CommunityFaqPage()));

@@ -115,7 +115,6 @@ namespace PelraNor.Server
             public long ResidentKey { get; set; }
             public int ResidentContactKey { get; set; }
             public string CommunityId { get; set; }
-            public string Endpoint { get; set; }
         }
     }
 }

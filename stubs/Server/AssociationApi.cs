@@ -88,8 +88,8 @@ namespace PelraNor.Server
                             f.IsActive,
                             f.ExceptionText,
                             f.FeatureId,
-                            // A page of this server ("/web/...") is given with its full address.
-                            Endpoint = f.Endpoint.StartsWith('/') ? $"{request.Scheme}://{request.Host}{f.Endpoint}" : f.Endpoint,
+                            // "~/" stands for this server: the outside pages it stands in for.
+                            Endpoint = f.Endpoint.Replace("~/", $"{request.Scheme}://{request.Host}/"),
                             f.SharedSecret
                         })
                         .ToList();

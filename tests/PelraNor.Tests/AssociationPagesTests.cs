@@ -86,7 +86,7 @@ public class AssociationPagesTests
         var sent = _app.Data.ManagerMails.Count;
 
         Assert.True(phone.Tap("manager@willowcreek.example"), _app.Screen);
-        Assert.True("== AssociationInfoSendEmailPage ==" == _app.PageTitle, _app.Screen);
+        Assert.Equal("== AssociationInfoSendEmailPage ==", _app.PageTitle);
         phone.Tap("Send");
         Assert.Contains("Please fill in all fields.", _app.Screen);
         phone.Tap("OK");

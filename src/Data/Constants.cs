@@ -28,6 +28,14 @@ public static class Constants
     /// The records service (SOAP), on the REST server's host unless its variable says otherwise.
     /// </summary>
 
+    public const long CommunityFAQMenuFeature = 2;
+    public const long ContactsAndLinksMenuFeature = 15;
+    public const long PropertyDocumentsMenuFeature = 17;
+    public const long ElectionMenuFeature = 26;
+
+    /// <summary>The key of the eTrack 3.0 pre-auth code; the pre-auth page holds the same.</summary>
+    public const string AesKey = "PelraNorEtrackPreAuthKey-2026-01";
+
     public const long CreateArchitecturalRequestFeature = 1;
     public const long InvoiceMenuFeature = 3;
     public const long PayAndViewBalanceMenuFeature = 12;

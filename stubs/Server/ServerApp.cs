@@ -37,6 +37,8 @@ namespace PelraNor.Server
 
             var app = builder.Build();
             app.MapAssociationApi();
+            app.MapAssociationInfoApi();
+            app.MapWebPages();
             app.MapAccountTilesApi();
             app.MapBoardApi();
             app.MapCloudStorageApi();

@@ -55,6 +55,15 @@ public static class NavigationManager
         return Task.CompletedTask;
     }
 
+    /// <summary>The back key once the screen has nothing left to close: the previous screen, if any.</summary>
+    public static bool NavigateBackInHistory()
+    {
+        if (_history.Count == 0)
+            return false;
+        NavigateBack();
+        return true;
+    }
+
     public static void ClearNavigationStack()
     {
         _history.Clear();

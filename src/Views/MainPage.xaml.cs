@@ -13,7 +13,7 @@ public partial class MainPage : FlyoutPage
 
     protected override bool OnBackButtonPressed()
     {
-        return NavigationManager.OnBackKeyPressed() || base.OnBackButtonPressed();
+        return NavigationManager.OnBackKeyPressed() || base.OnBackButtonPressed() || NavigationManager.NavigateBackInHistory();
     }
 
     private async void CheckActualAppVersion()

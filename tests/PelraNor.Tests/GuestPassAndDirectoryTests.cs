@@ -195,6 +195,9 @@ public class GuestPassAndDirectoryTests
             Assert.StartsWith("== ABDiPassesPage ==", _app.Screen);
             Assert.DoesNotContain("close_white.png", _app.Screen);
             Assert.False(NavigationManager.HasCustomBackLogic);
+
+            phone.Back();
+            Assert.StartsWith("== LandingPage ==", _app.Screen);
         }
         finally
         {

@@ -24,10 +24,6 @@ public static class Constants
     public const long Etrack_3_0MenuFeature = 30;
     public const long CommunityGuestPassesABDiMenuFeature = 27;
 
-    /// <summary>
-    /// The records service (SOAP), on the REST server's host unless its variable says otherwise.
-    /// </summary>
-
     public const long CommunityFAQMenuFeature = 2;
     public const long ContactsAndLinksMenuFeature = 15;
     public const long PropertyDocumentsMenuFeature = 17;
@@ -47,6 +43,9 @@ public static class Constants
     public static string productionPassword => Environment.GetEnvironmentVariable("PELRANOR_VENDOR_PASSWORD") ?? "pelranor";
     public static string testVendor => Environment.GetEnvironmentVariable("PELRANOR_TEST_VENDOR") ?? "pelranor-test";
     public static string testPassword => Environment.GetEnvironmentVariable("PELRANOR_TEST_VENDOR_PASSWORD") ?? "pelranor-test";
+    /// <summary>
+    /// The records service (SOAP), on the REST server's host unless its variable says otherwise.
+    /// </summary>
     public static string RecordsServiceUrl => Environment.GetEnvironmentVariable("PELRANOR_RECORDS_URL")
         ?? new Uri(new Uri(RestUrl), "/APIService/ExpressoAPIService.asmx").ToString();
     public static string ApiUserName => "pelranor-app";
@@ -68,6 +67,9 @@ public static class Constants
     /// </summary>
     public static string DropboxUrl => Beside("PELRANOR_DROPBOX_URL", "dropbox/");
     public static string GoogleDriveUrl => Beside("PELRANOR_GOOGLE_DRIVE_URL", "googleapis/");
+    /// <summary>The registration page's Terms of Service and Privacy Policy.</summary>
+    public static string TermsOfServiceUrl => Beside("PELRANOR_TERMS_URL", "web/terms");
+    public static string PrivacyPolicyUrl => Beside("PELRANOR_PRIVACY_URL", "web/privacy");
     /// <summary>Where the drives' sign-in returns to the app.</summary>
     public const string CloudCallbackUrl = "pelranor://oauth";
 

@@ -36,6 +36,8 @@ public class RegisterViewModel : BaseViewModel
     public ICommand SetNewEmailCommand { get; protected set; }
     public ICommand CustomerServiceCommand { get; protected set; }
     public ICommand LoginPageCommand { get; protected set; }
+    public ICommand TermsOfServiceCommand { get; protected set; }
+    public ICommand PrivacyPolicyCommand { get; protected set; }
 
     public RegisterViewModel()
     {
@@ -46,6 +48,8 @@ public class RegisterViewModel : BaseViewModel
         SetNewEmailCommand = new Command(SetNewEmail, () => _canExecuteCommands);
         CustomerServiceCommand = new Command(CustomerService, () => _canExecuteCommands);
         LoginPageCommand = new Command(OpenLoginPage, () => _canExecuteCommands);
+        TermsOfServiceCommand = new Command(() => OpenBrowser(Constants.TermsOfServiceUrl));
+        PrivacyPolicyCommand = new Command(() => OpenBrowser(Constants.PrivacyPolicyUrl));
     }
 
     public bool MailFlowVisible => _step == nameof(MailFlowVisible);
@@ -258,6 +262,11 @@ public class RegisterViewModel : BaseViewModel
     private async void OpenLoginPage()
     {
         await Application.Current.MainPage.Navigation.PushAsync(new LoginPage(new UserViewModel()));
+    }
+
+    private async void OpenBrowser(string url)
+    {
+        await Application.Current.MainPage.Navigation.PushAsync(new BrowserPage(new BrowserViewModel(url)));
     }
 
     private void CanExecuteCommands(bool value)

@@ -1,5 +1,5 @@
-// Stand-in for the outside web pages the app opens in a web view (elections, tickets and fitness,
-// room schedule, the eTrack 3.0 pre-auth redirect): small pages that check what the app signs or
+// Stand-in for the outside web pages the app opens in a web view (terms and privacy, elections,
+// tickets and fitness, room schedule, the eTrack 3.0 pre-auth redirect): small pages that check what the app signs or
 // encrypts.
 using System.Globalization;
 using System.Net;
@@ -33,6 +33,9 @@ namespace PelraNor.Server
             IResult Page(string title, string body) => Results.Content(
                 $"<html><head><title>{WebUtility.HtmlEncode(title)}</title></head><body><h1>{WebUtility.HtmlEncode(title)}</h1>{body}</body></html>",
                 "text/html");
+
+            app.MapGet("/web/terms", () => Page("Terms of Service", "<p>The terms of the association app.</p>"));
+            app.MapGet("/web/privacy", () => Page("Privacy Policy", "<p>How the association app keeps your data.</p>"));
 
             app.MapGet("/web/elections/{site}", (string site) =>
             {

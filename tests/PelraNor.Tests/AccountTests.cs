@@ -92,6 +92,21 @@ public class AccountTests
     }
 
     [Fact]
+    public void Register_TermsAndPrivacy_OpenInTheAppsBrowser()
+    {
+        var phone = OpenRegistration();
+        string Address() => phone.Invoke(() => ((ViewModels.BrowserViewModel)phone.CurrentPage.BindingContext).Uri);
+
+        phone.Tap("Terms of Service");
+        Assert.Equal("== BrowserPage ==", _app.PageTitle);
+        Assert.Equal(Constants.TermsOfServiceUrl, Address());
+        phone.Back();
+
+        phone.Tap("Privacy Policy");
+        Assert.Equal(Constants.PrivacyPolicyUrl, Address());
+    }
+
+    [Fact]
     public void Register_UnknownEmail_AccountNumberTextedCodeAndNewEmail_MailTheLinkToTheNewEmail()
     {
         var phone = OpenRegistration();

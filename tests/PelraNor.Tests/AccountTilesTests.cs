@@ -221,12 +221,16 @@ public class AccountTilesTests
             Assert.Equal(count, _app.Data.ArchitecturalRequests.Count);
 
             phone.Toggle(3);
+            phone.PickedFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "patio.pdf");
+            File.WriteAllText(phone.PickedFile, "%PDF-1.4 patio plan");
+            phone.Tap("imageplus.png #3");
             phone.Tap("Submit");
             Assert.Contains("Your architectural request has been submitted.", _app.Screen);
             phone.Tap("OK");
 
             var sent = _app.Data.ArchitecturalRequests.Last();
             Assert.Equal(("New patio; Pavers", "Submitted"), (sent.Description, sent.Status));
+            Assert.Equal(new[] { "patio.pdf" }, sent.Files);
             Assert.StartsWith("== ArchitecturalRequestsPage ==", _app.Screen);
             Assert.Contains($"{sent.RequestNo} | {DateTime.Today:MM/dd/yyyy} | Submitted", _app.Screen);
         }

@@ -135,11 +135,16 @@ public class BoardTasksAndArchiveTests
             Assert.Contains("<Tom Fischer>", _app.Screen);
             PickItem("Repair");
             PickItem("High");
+            phone.PickedFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "gate.txt");
+            File.WriteAllText(phone.PickedFile, "North gate quote");
+            phone.Tap("imageplus.png");
+            Assert.Contains("gate.txt", _app.Screen);
             phone.Tap("Save");
 
             Assert.Equal("== TasksPage ==", _app.PageTitle);
             Assert.Contains("<Fix the north gate>", _app.Screen);
             var saved = SavedTask("Fix the north gate");
+            Assert.Equal("gate.txt", Assert.Single(saved.Attachments).Name);
             Assert.Equal(new[] { 303 }, saved.AssignedTo);
             Assert.Equal(2, saved.CommunityBoardTaskType);
             Assert.Equal("High", saved.Priority);

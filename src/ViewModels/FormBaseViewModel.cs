@@ -60,8 +60,10 @@ namespace PelraNor.ViewModels
                 return;
             }
             var file = await pick();
-            if (file?.Data != null && file.Data.Length != 0)
-                Files.Add(file);
+            if (file?.Data == null || file.Data.Length == 0)
+                return;
+            file.ImageInternal ??= ImagesCache.FileImage;
+            Files.Add(file);
         }
 
         /// <summary>Images open in the preview, whose rotation comes back through UpdateLocalFile; other files open outside the app.</summary>

@@ -2,6 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Newtonsoft.Json;
+using PelraNor.Behaviours;
 using PelraNor.Data;
 using PelraNor.Helpers;
 using PelraNor.Models;
@@ -16,8 +17,6 @@ namespace PelraNor.ViewModels;
 /// </summary>
 public class RegisterViewModel : BaseViewModel
 {
-    private const string EmailPattern = @"^[^@\s]+@[^@\s]+\.[^@\s]+$";
-
     private string _step = nameof(MailFlowVisible);
     private string _email;
     private string _emailPlaceholderColor = "Gray";
@@ -117,7 +116,7 @@ public class RegisterViewModel : BaseViewModel
 
     private async void RegisterSubmit()
     {
-        if (string.IsNullOrWhiteSpace(Email) || !Regex.IsMatch(Email.Trim(), EmailPattern))
+        if (!EmailValidation.IsValid(Email))
         {
             EmailPlaceholderColor = "Red";
             await AlertMessageHelper.ShowAlert("", "Please enter a valid email address.", Localization.Resource.OK);
@@ -190,7 +189,7 @@ public class RegisterViewModel : BaseViewModel
 
     private async void SetNewEmail()
     {
-        if (string.IsNullOrWhiteSpace(EnteredNewEmail) || !Regex.IsMatch(EnteredNewEmail.Trim(), EmailPattern))
+        if (!EmailValidation.IsValid(EnteredNewEmail))
         {
             await AlertMessageHelper.ShowAlert("", "Please enter a valid email address.", Localization.Resource.OK);
             return;

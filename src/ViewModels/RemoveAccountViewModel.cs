@@ -31,26 +31,7 @@ public class RemoveAccountViewModel : BaseViewModel
         var acntData = await new RestManager().RemoveUserAccount(Convert.ToInt64(PropertiesManager.GetValue<long>("UserId")));
         if (acntData.IsSuccessStatusCode)
         {
-            NavigationManager.ClearNavigationStack();
-            PropertiesManager.SetValue("UserId", -1);
-            PropertiesManager.SetValue("LastName", (string)null);
-            PropertiesManager.SetValue("FirstName", (string)null);
-            PropertiesManager.SetValue("Email", (string)null);
-            PropertiesManager.SetValue("Password", (string)null);
-            PropertiesManager.SetValue("Token", (string)null);
-            PropertiesManager.SetValue("StreetAndUnitNumber", (string)null);
-            PropertiesManager.SetValue("City", (string)null);
-            PropertiesManager.SetValue("State", (string)null);
-            Settings.LastPassword = null;
-            CommunityFeaturesHelper.FeaturesData.CurrentCommunity = null;
-
-            Application.Current.MainPage = new NavigationPage(new LoginPage(new UserViewModel()))
-            {
-                BarTextColor = Colors.White,
-            };
-            PropertiesManager.SetValue("CurrentCommunityForPropertyDocumentsState", (string)null);
-            Settings.PropertyDocumentsDates = null;
-            CommunityListHelpers.ResetCommunityList();
+            UserViewModel.SignOut();
         }
         else
         {

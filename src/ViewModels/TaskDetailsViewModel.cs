@@ -43,9 +43,6 @@ namespace PelraNor.ViewModels
             UsersSelectCommand = new Command(UsersSelect, () => _canExecuteCommands);
             CancelCommand = new Command(Back, () => _canExecuteCommands);
             SaveCommand = new Command(Save, () => _canExecuteCommands);
-            FileAddCommand = new Command(FileAdd, () => _canExecuteCommands);
-            PickPhotoCommand = new Command(async () => AddFile(await AttachmentsHelper.PickPhotoForAttachment()), () => _canExecuteCommands);
-            TakePhotoCommand = new Command(async () => AddFile(await AttachmentsHelper.TakePhotoForAttachment()), () => _canExecuteCommands);
             FileRemoveCommand = new Command<LocalFile>(FileRemove, (x) => _canExecuteCommands);
             OpenAttachmentCommand = new Command<LocalFile>(OpenAttachment, (x) => _canExecuteCommands);
 
@@ -139,27 +136,6 @@ namespace PelraNor.ViewModels
         {
             Task.AssignedTo = users.Select(x => x.Id).ToList();
             SelectedUsers = string.Join(", ", users.Select(x => x.Title));
-        }
-
-        private async void FileAdd()
-        {
-            AddFile(await AttachmentsHelper.GetFileForAttachment());
-        }
-
-        /// <summary>
-        /// A cancelled or refused pick comes as null and adds nothing.
-        /// </summary>
-        private async void AddFile(LocalFile file)
-        {
-            if (file?.Data == null || file.Data.Length == 0)
-                return;
-            if (Files.Count >= Constants.MaxAttachedFilesCount)
-            {
-                await AlertMessageHelper.ShowAlert(string.Empty, Resource.AttachFileError, Resource.OK);
-                return;
-            }
-            file.ImageInternal ??= ImagesCache.FileImage;
-            Files.Add(file);
         }
 
         private async void FileRemove(LocalFile file)

@@ -222,14 +222,7 @@ public class ChangeofAddressViewModel : BaseViewModel
         await CommunityFeaturesHelper.FeaturesData.UpdateFeaturesForCommunity(_community, false);
         IsBusy = false;
         CanExecuteCommands(true);
-        if (CommunityFeaturesHelper.FeaturesData.CheckIsCommunityFeatureActive(Constants.ContactInfoChangeMenuFeature))
-        {
-            if (Conn) LoadContactInfo();
-        }
-        else
-        {
-            NavigationManager.ClearNavigationStack();
-            NavigationManager.NavigateTo(new NavigationPage(new LandingPage()));
-        }
+        if (CommunityFeaturesHelper.FeaturesData.CheckIsCommunityFeatureActive(Constants.ContactInfoChangeMenuFeature) && Conn)
+            LoadContactInfo();
     }
 }

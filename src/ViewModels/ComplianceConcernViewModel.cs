@@ -222,15 +222,9 @@ public class ComplianceConcernViewModel : FormBaseViewModel
         IsBusy = false;
         CanExecuteCommands(true);
         var features = CommunityFeaturesHelper.FeaturesData;
-        ComplianceFull = IsHistoryCommandVisible = features.CheckIsCommunityFeatureActive(Constants.ComplianceConcern_SPMenuFeature);
+        ComplianceFull = IsHistoryCommandVisible = features.GetFeatureById(Constants.ComplianceConcern_SPMenuFeature)?.IsActive == true;
+        // Neither variant on: the check itself goes back to the landing page.
         if (ComplianceFull || features.CheckIsCommunityFeatureActive(Constants.ComplianceConcern_EmailMenuFeature))
-        {
             FillContacts(_community);
-        }
-        else
-        {
-            NavigationManager.ClearNavigationStack();
-            NavigationManager.NavigateTo(new NavigationPage(new LandingPage()));
-        }
     }
 }

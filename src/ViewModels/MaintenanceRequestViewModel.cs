@@ -199,15 +199,9 @@ public class MaintenanceRequestViewModel : FormBaseViewModel
         IsBusy = false;
         CanExecuteCommands(true);
         var features = CommunityFeaturesHelper.FeaturesData;
-        IsHistoryCommandVisible = features.CheckIsCommunityFeatureActive(Constants.MaintenanceRequest_SPMenuFeature);
+        IsHistoryCommandVisible = features.GetFeatureById(Constants.MaintenanceRequest_SPMenuFeature)?.IsActive == true;
+        // Neither variant on: the check itself goes back to the landing page.
         if (IsHistoryCommandVisible || features.CheckIsCommunityFeatureActive(Constants.MaintenanceRequest_EmailMenuFeature))
-        {
             FillContacts(_community);
-        }
-        else
-        {
-            NavigationManager.ClearNavigationStack();
-            NavigationManager.NavigateTo(new NavigationPage(new LandingPage()));
-        }
     }
 }

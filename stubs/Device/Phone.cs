@@ -199,8 +199,8 @@ public sealed class Phone
     public bool Pick(string title, string item) => Do(() =>
     {
         var pickers = Spots().Where(s => s.Kind == SpotKind.Picker).ToList();
-        // No picker with that title: the first that holds the item.
-        var spot = Find(pickers, title, s => s.Text)
+        // No title, or no picker with it: the first that holds the item.
+        var spot = (title.Length > 0 ? Find(pickers, title, s => s.Text) : null)
             ?? pickers.FirstOrDefault(s => ((Microsoft.Maui.Controls.Picker)s.Element).Items.Any(i => i?.Contains(item, StringComparison.OrdinalIgnoreCase) == true))
             ?? pickers.FirstOrDefault();
         if (spot == null)

@@ -6,13 +6,6 @@ namespace PelraNor.Server
 {
     public partial class ServerData
     {
-        /// <summary>Features of the association pages; seed.json lists them apart, and they join Features.</summary>
-        public List<FeatureRecord> AssociationFeatures
-        {
-            get => new List<FeatureRecord>();
-            set => Features.AddRange(value);
-        }
-
         /// <summary>A community's contacts and links; Type is Text, Phone, ManagerMail, Email or Link.</summary>
         public List<ContactRecord> CommunityContacts { get; set; } = new List<ContactRecord>();
         public List<FaqRecord> CommunityFaq { get; set; } = new List<FaqRecord>();

@@ -139,13 +139,6 @@ namespace PelraNor.Server
         /// <summary>E-passes mailed to guests, newest last.</summary>
         public List<SentEpassRecord> SentEpasses { get; } = new List<SentEpassRecord>();
 
-        /// <summary>Features of the services in this file; seed.json lists them apart, and they join Features.</summary>
-        public List<FeatureRecord> GuestPassFeatures
-        {
-            get => new List<FeatureRecord>();
-            set => Features.AddRange(value);
-        }
-
         /// <summary>Auth strings handed out by the dwelling system: auth -> dwelling.</summary>
         public Dictionary<string, DwellingRecord> DwellingAuth { get; } = new Dictionary<string, DwellingRecord>();
 

@@ -45,12 +45,6 @@ public class AccountTests
         return phone;
     }
 
-    Phone OpenTile(string email, string password, string tile)
-    {
-        var phone = _app.SignIn(email, password);
-        Assert.True(phone.Tap(tile));
-        return phone;
-    }
 
     [Fact]
     public void Register_KnownEmail_MailsACompletionLink()
@@ -269,7 +263,7 @@ public class AccountTests
     [Fact]
     public void ChangePassword_RefusesAWrongCurrentPasswordAndAMismatch_AndAGoodChangeWorksAtTheNextSignIn()
     {
-        var phone = OpenTile(BoardMember, BoardMemberPassword, "Security");
+        var phone = _app.Open("Security", null, BoardMember, BoardMemberPassword);
         try
         {
             Assert.StartsWith("== ChangePasswordPage ==", _app.Screen);
@@ -308,7 +302,7 @@ public class AccountTests
         phone.Tap("fingerprint");
         Assert.Contains("Turn on fingerprint sign-in", _app.Screen);
 
-        OpenTile(Homeowner, HomeownerPassword, "Security");
+        _app.Open("Security", null, Homeowner, HomeownerPassword);
         phone.Toggle(1);
         phone.Menu();
         phone.Tap("Sign Out");
@@ -349,7 +343,7 @@ public class AccountTests
     [Fact]
     public void Notifications_ListedNewestFirst_RemoveDeletesOnTheServer_ManageOpensTheSettings()
     {
-        var phone = OpenTile(Homeowner, HomeownerPassword, "Notifications");
+        var phone = _app.Open("Notifications", null, Homeowner, HomeownerPassword);
         NotificationRecord removed = null;
         try
         {
@@ -379,7 +373,7 @@ public class AccountTests
     [Fact]
     public void Feedback_EmptyIsRefused_AMessageReachesTheServerWithTheAccountData()
     {
-        var phone = OpenTile(Homeowner, HomeownerPassword, "Feedback");
+        var phone = _app.Open("Feedback", null, Homeowner, HomeownerPassword);
         var count = _app.Data.Feedback.Count;
 
         phone.Tap("Send");

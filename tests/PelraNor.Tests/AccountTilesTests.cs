@@ -221,8 +221,7 @@ public class AccountTilesTests
             Assert.Equal(count, _app.Data.ArchitecturalRequests.Count);
 
             phone.Toggle(3);
-            phone.PickedFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "patio.pdf");
-            File.WriteAllText(phone.PickedFile, "%PDF-1.4 patio plan");
+            _app.PickFile("patio.pdf", "%PDF-1.4 patio plan"u8.ToArray());
             phone.Tap("imageplus.png #3");
             phone.Tap("Submit");
             Assert.Contains("Your architectural request has been submitted.", _app.Screen);

@@ -45,6 +45,7 @@ public sealed class AppFixture : IAsyncLifetime
     public Phone FreshStart()
     {
         Phone.Invoke(() => Preferences.Default.Clear());
+        Phone.PickedFile = null;
         Phone.Restart();
         return Phone;
     }
@@ -58,6 +59,24 @@ public sealed class AppFixture : IAsyncLifetime
         Phone.Fill("Password", password);
         Phone.Tap("SIGN IN");
         return Phone;
+    }
+
+    /// <summary>Signs in, picks the community if given, and taps the tile.</summary>
+    public Phone Open(string tile, string community = null, string email = Homeowner, string password = HomeownerPassword)
+    {
+        SignIn(email, password);
+        if (community != null)
+            Assert.True(Phone.Pick("", community));
+        Assert.True(Phone.Tap(tile));
+        return Phone;
+    }
+
+    /// <summary>Writes a file in the phone's data folder; the next file or photo pick returns it.</summary>
+    public string PickFile(string name, byte[] data)
+    {
+        Phone.PickedFile = Path.Combine(Directory.CreateDirectory(Path.Combine(Phone.DataDir, "picks")).FullName, name);
+        File.WriteAllBytes(Phone.PickedFile, data);
+        return Phone.PickedFile;
     }
 
     public string Screen => Phone.Render();

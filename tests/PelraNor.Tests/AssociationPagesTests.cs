@@ -21,15 +21,6 @@ public class AssociationPagesTests
         _app = app;
     }
 
-    /// <summary>Signs in, picks the community if given, and taps the tile.</summary>
-    Phone Open(string tile, string community = null, string email = Homeowner, string password = HomeownerPassword)
-    {
-        var phone = _app.SignIn(email, password);
-        if (community != null)
-            Assert.True(phone.Pick("", community));
-        Assert.True(phone.Tap(tile));
-        return phone;
-    }
 
     string WebAddress => _app.Screen.Split('\n').Select(line => line.Trim()).Single(line => line.StartsWith("web: "))["web: ".Length..];
 
@@ -42,7 +33,7 @@ public class AssociationPagesTests
     [Fact]
     public void Elections_LoadsTheCommunitysElectionsPage()
     {
-        Open("Elections");
+        _app.Open("Elections");
 
         Assert.Equal("== ElectionsPage ==", _app.PageTitle);
         var (status, page) = Get(WebAddress);
@@ -54,7 +45,7 @@ public class AssociationPagesTests
     [Fact]
     public void ContactsAndLinks_Grouped_PhoneDials_EmailMails_LinkOpensInTheBrowser()
     {
-        var phone = Open("Contacts & Links");
+        var phone = _app.Open("Contacts & Links");
 
         var screen = _app.Screen;
         Assert.Equal("== AssociationInfoPage ==", _app.PageTitle);
@@ -82,7 +73,7 @@ public class AssociationPagesTests
     [Fact]
     public void ManagerMail_EmptyIsRefused_AMessageReachesTheServer_AndThePageGoesBack()
     {
-        var phone = Open("Contacts & Links");
+        var phone = _app.Open("Contacts & Links");
         var sent = _app.Data.ManagerMails.Count;
 
         Assert.True(phone.Tap("manager@willowcreek.example"), _app.Screen);
@@ -108,7 +99,7 @@ public class AssociationPagesTests
     [Fact]
     public void Tickets_SignedLink_IsAcceptedByThePortal_AndAChangedOneIsRefused()
     {
-        Open("Tickets & Fitness", "Cedar Ridge");
+        _app.Open("Tickets & Fitness", "Cedar Ridge");
 
         Assert.Equal("== TicketsAndFitnessPage ==", _app.PageTitle);
         var url = WebAddress;
@@ -126,7 +117,7 @@ public class AssociationPagesTests
     public void Tickets_NoContactKey_ShowsAccountNotSetUp_WithTheSupportMail()
     {
         // The board member has no contact key in Cedar Ridge, and the server finds none either.
-        var phone = Open("Tickets & Fitness", "Cedar Ridge", BoardMember, BoardMemberPassword);
+        var phone = _app.Open("Tickets & Fitness", "Cedar Ridge", BoardMember, BoardMemberPassword);
 
         Assert.Contains("account has not been set up", _app.Screen);
         phone.Tap("Contact");
@@ -138,7 +129,7 @@ public class AssociationPagesTests
     [Fact]
     public void Etrack_TheTicketsTileOpensTheEncryptedPreAuthLink_ThatDecryptsToTheUser()
     {
-        Open("Tickets & Fitness");
+        _app.Open("Tickets & Fitness");
 
         Assert.Equal("== Etrack30Page ==", _app.PageTitle);
         var url = WebAddress;
@@ -160,7 +151,7 @@ public class AssociationPagesTests
             membership.ResidentContactKey = null;
         try
         {
-            var phone = Open("Tickets & Fitness");
+            var phone = _app.Open("Tickets & Fitness");
 
             Assert.Contains("account has not been set up", _app.Screen);
             phone.Tap("Cancel");
@@ -176,7 +167,7 @@ public class AssociationPagesTests
     [Fact]
     public void RoomSchedule_APickedDate_GivesTheSchedulePageForThatDate()
     {
-        var phone = Open("Room Schedule", "Cedar Ridge");
+        var phone = _app.Open("Room Schedule", "Cedar Ridge");
         var day = DateTime.Today.AddDays(10);
 
         Assert.EndsWith("/web/roomschedule/CR002/" + DateTime.Today.ToString("MMddyyyy"), WebAddress);
@@ -194,7 +185,7 @@ public class AssociationPagesTests
     [Fact]
     public void PropertyDocuments_GroupedByType_OpeningOneSavesAndOpensIt()
     {
-        var phone = Open("Property Documents", "Cedar Ridge");
+        var phone = _app.Open("Property Documents", "Cedar Ridge");
 
         var screen = _app.Screen;
         Assert.Contains("<Rules and Regulations>", screen);
@@ -214,7 +205,7 @@ public class AssociationPagesTests
     [Fact]
     public void PropertyDocuments_ANewerDocumentIsMarkedChanged_UntilItIsOpened()
     {
-        var phone = Open("Property Documents", "Cedar Ridge");
+        var phone = _app.Open("Property Documents", "Cedar Ridge");
         var document = _app.Data.PropertyDocuments.Single(d => d.FullPath == "docs/Bylaws.pdf");
         var modified = document.Modified;
         lock (_app.Data.Lock)
@@ -244,7 +235,7 @@ public class AssociationPagesTests
     [Fact]
     public void Faq_GroupedByCategory_Expands_SearchFilters_AndNoMatchShowsTheNoItemsText()
     {
-        var phone = Open("FAQ", "Cedar Ridge");
+        var phone = _app.Open("FAQ", "Cedar Ridge");
 
         Assert.Contains("<Assessments>", _app.Screen);
         Assert.Contains("<Amenities>", _app.Screen);

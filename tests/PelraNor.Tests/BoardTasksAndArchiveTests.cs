@@ -21,30 +21,18 @@ public class BoardTasksAndArchiveTests
 
     Phone OpenBoardTasks()
     {
-        var phone = _app.SignIn(BoardMember, BoardMemberPassword);
-        Assert.True(phone.Tap("Board Tasks"));
+        var phone = _app.Open("Board Tasks", null, BoardMember, BoardMemberPassword);
         Assert.Equal("== TasksPage ==", _app.PageTitle);
         return phone;
     }
 
     Phone OpenRecordArchive()
     {
-        var phone = _app.SignIn(BoardMember, BoardMemberPassword);
-        Assert.True(phone.Tap("Record Archive"));
+        var phone = _app.Open("Record Archive", null, BoardMember, BoardMemberPassword);
         Assert.Equal("== RecordArchivePage ==", _app.PageTitle);
         return phone;
     }
 
-    /// <summary>The task details' pickers have no titles: picks the one that offers the item.</summary>
-    void PickItem(string item)
-    {
-        _app.Phone.Invoke(() =>
-        {
-            var picker = _app.Phone.CurrentPage.GetVisualTreeDescendants().OfType<Picker>().First(p => p.Items.Contains(item));
-            picker.SelectedIndex = picker.Items.IndexOf(item);
-        });
-        _app.Phone.WaitIdle();
-    }
 
     BoardTaskRecord SavedTask(string title)
     {
@@ -133,10 +121,9 @@ public class BoardTasksAndArchiveTests
             phone.Tap("OK");
 
             Assert.Contains("<Tom Fischer>", _app.Screen);
-            PickItem("Repair");
-            PickItem("High");
-            phone.PickedFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "gate.txt");
-            File.WriteAllText(phone.PickedFile, "North gate quote");
+            _app.Phone.Pick("", "Repair");
+            _app.Phone.Pick("", "High");
+            _app.PickFile("gate.txt", "North gate quote"u8.ToArray());
             phone.Tap("imageplus.png");
             Assert.Contains("gate.txt", _app.Screen);
             phone.Tap("Save");
@@ -192,7 +179,7 @@ public class BoardTasksAndArchiveTests
 
             phone.Tap("Review landscaping bids");
             phone.Fill("", "Review the landscaping bids");
-            PickItem("Low");
+            _app.Phone.Pick("", "Low");
             phone.Tap("Save");
 
             Assert.Equal("== TasksPage ==", _app.PageTitle);
@@ -226,7 +213,7 @@ public class BoardTasksAndArchiveTests
 
             phone.Pick("Task Status", "All");
             phone.Tap("Repaint the pool fence");
-            PickItem("Completed");
+            _app.Phone.Pick("", "Completed");
             phone.SetDate(3, new DateTime(2026, 12, 1));
             phone.Tap("Save");
             var saved = SavedTask("Repaint the pool fence");

@@ -23,17 +23,14 @@ public class BoardVueTests
         _app = app;
     }
 
-    /// <summary>Signs the board member in on Willow Creek (where the user is on the board) and taps a BoardVue tile.</summary>
-    Phone Open(string tile)
-    {
-        var phone = _app.SignIn(BoardMember, BoardMemberPassword);
-        phone.Pick("", "Willow Creek");
-        Assert.True(phone.Tap(tile));
-        return phone;
-    }
 
     /// <summary>The board member's place in Cedar Ridge, where the seed makes the user a homeowner.</summary>
-    MembershipRecord CedarRidgeMembership() => _app.Data.Memberships.Single(m => m.UserId == 1002 && m.CommunityId == 2);
+    MembershipRecord CedarRidgeMembership()
+    {
+        var userId = _app.Data.FindUserByEmail(BoardMember).Id;
+        lock (_app.Data.Lock)
+            return _app.Data.Memberships.Single(m => m.UserId == userId && m.CommunityId == 2);
+    }
 
     static decimal Amount(string text) => decimal.Parse(text, NumberStyles.Currency, new CultureInfo("en-US"));
 
@@ -44,7 +41,7 @@ public class BoardVueTests
     [Fact]
     public void Dashboard_ShowsTheFourFigures_AndEachTileListsRowsThatAddUpToIt()
     {
-        var phone = Open("Board Dashboard");
+        var phone = _app.Open("Board Dashboard", "Willow Creek", BoardMember, BoardMemberPassword);
 
         var screen = _app.Screen;
         Assert.StartsWith("== BoardVuePage ==", screen);
@@ -75,14 +72,14 @@ public class BoardVueTests
     [Fact]
     public void Dashboard_ChangingCommunity_ShowsThatCommunitysFigures_OrTheLandingPageToAHomeowner()
     {
-        var phone = Open("Board Dashboard");
+        var phone = _app.Open("Board Dashboard", "Willow Creek", BoardMember, BoardMemberPassword);
         phone.Pick("", "Cedar Ridge");
         Assert.Equal("== LandingPage ==", _app.PageTitle);
 
         CedarRidgeMembership().Role = 1;
         try
         {
-            phone = Open("Board Dashboard");
+            phone = _app.Open("Board Dashboard", "Willow Creek", BoardMember, BoardMemberPassword);
             phone.Pick("", "Cedar Ridge");
 
             var screen = _app.Screen;
@@ -109,7 +106,7 @@ public class BoardVueTests
         CedarRidgeMembership().Role = 1;
         try
         {
-            var phone = Open("Board Dashboard");
+            var phone = _app.Open("Board Dashboard", "Willow Creek", BoardMember, BoardMemberPassword);
             Assert.Contains("<Operating>", _app.Screen);
 
             phone.Pick("", "Cedar Ridge");
@@ -130,7 +127,7 @@ public class BoardVueTests
     [Fact]
     public void AssociationDocuments_GroupedByTypeThenYear_ATappedDocumentIsDownloadedAndOpened()
     {
-        var phone = Open("Association Documents");
+        var phone = _app.Open("Association Documents", "Willow Creek", BoardMember, BoardMemberPassword);
         Assert.Equal("== AssociationDocumentsPage ==", _app.PageTitle);
 
         phone.Tap("Balance Sheet");
@@ -154,7 +151,7 @@ public class BoardVueTests
         CedarRidgeMembership().Role = 1;
         try
         {
-            var phone = Open("Association Documents");
+            var phone = _app.Open("Association Documents", "Willow Creek", BoardMember, BoardMemberPassword);
             phone.Pick("", "Cedar Ridge");
             Assert.DoesNotContain("<Balance Sheet>", _app.Screen);
             phone.Pick("", "Willow Creek");
@@ -172,7 +169,7 @@ public class BoardVueTests
     [Fact]
     public void BoardDocuments_OpensFolders_GoesBackUpByArrowAndBackKey_AndOpensAFile()
     {
-        var phone = Open("Board Documents");
+        var phone = _app.Open("Board Documents", "Willow Creek", BoardMember, BoardMemberPassword);
         var screen = _app.Screen;
         Assert.Equal("== BoardDocumentsPage ==", _app.PageTitle);
         // Folders first, then files, each by name.
@@ -208,7 +205,7 @@ public class BoardVueTests
         }
         try
         {
-            var phone = Open("Board Documents");
+            var phone = _app.Open("Board Documents", "Willow Creek", BoardMember, BoardMemberPassword);
             phone.Tap("Invoices");
             Assert.Contains("1 - 100", _app.Screen);
             Assert.Contains("<Invoice 100.pdf>", _app.Screen);
@@ -246,7 +243,7 @@ public class BoardVueTests
         var name = Path.GetFileName(path);
         try
         {
-            var phone = Open("Board Documents");
+            var phone = _app.Open("Board Documents", "Willow Creek", BoardMember, BoardMemberPassword);
             phone.Tap("Minutes");
             File.WriteAllText(path, "first agenda");
             phone.PickedFile = path;
@@ -265,7 +262,6 @@ public class BoardVueTests
         }
         finally
         {
-            _app.Phone.PickedFile = null;
             File.Delete(path);
             lock (_app.Data.Lock)
                 _app.Data.BoardDocuments.RemoveAll(d => d.Path == "/Minutes/" + name);
@@ -277,7 +273,7 @@ public class BoardVueTests
     {
         try
         {
-            var phone = Open("Board Documents");
+            var phone = _app.Open("Board Documents", "Willow Creek", BoardMember, BoardMemberPassword);
             phone.Tap("Contracts");
 
             phone.Tap("dropbox.png");
@@ -306,7 +302,7 @@ public class BoardVueTests
     [Fact]
     public void BoardDocuments_DropboxFileThatCannotBeRead_GivesAnAlertAndUploadsNothing()
     {
-        var phone = Open("Board Documents");
+        var phone = _app.Open("Board Documents", "Willow Creek", BoardMember, BoardMemberPassword);
         phone.Tap("dropbox.png");
         DropboxEntryRecord notes;
         lock (_app.Data.Lock)

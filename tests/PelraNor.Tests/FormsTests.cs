@@ -19,12 +19,6 @@ public class FormsTests
         _app = app;
     }
 
-    static string TempFile(string name, byte[] data)
-    {
-        var path = Path.Combine(Directory.CreateTempSubdirectory("pelranor-forms-").FullName, name);
-        File.WriteAllBytes(path, data);
-        return path;
-    }
 
     static byte[] Png(int width, int height)
     {
@@ -50,19 +44,11 @@ public class FormsTests
         }
     }
 
-    Device.Phone OpenForm(string tile, string community = null)
-    {
-        var phone = _app.SignIn(Homeowner, HomeownerPassword);
-        if (community != null)
-            phone.Pick("", community);
-        Assert.True(phone.Tap(tile));
-        return phone;
-    }
 
     [Fact]
     public void ComplianceConcern_SubmitWithFileAndCameraPhoto_IsStored_ThenRatePromptAndLanding() => KeepForms(sent =>
     {
-        var phone = OpenForm("Compliance Concern");
+        var phone = _app.Open("Compliance Concern");
         Assert.Equal("== ComplianceConcernPage ==", _app.PageTitle);
         // Prefilled from the resident directory profile.
         Assert.Contains("[Daytime Phone] 512-555-0141", _app.Screen);
@@ -71,9 +57,9 @@ public class FormsTests
         phone.Fill("Non-Compliance Address", "118 Willow Creek Dr");
         phone.Fill("Non-Compliance City", "Austin");
         phone.Fill("Nature of Compliance Concern", "Trash cans left at the curb");
-        phone.PickedFile = TempFile("notice.pdf", "%PDF-1.4 notice"u8.ToArray());
+        _app.PickFile("notice.pdf", "%PDF-1.4 notice"u8.ToArray());
         phone.Tap("imageplus.png");
-        phone.PickedFile = TempFile("camera.jpg", Png(40, 20));
+        _app.PickFile("camera.jpg", Png(40, 20));
         phone.Tap("imagecamera.png");
         Assert.Contains("notice.pdf", _app.Screen);
         Assert.Contains("camera.jpg", _app.Screen);
@@ -97,7 +83,7 @@ public class FormsTests
     [Fact]
     public void ComplianceConcern_BadPhoneBadEmailOrMissingField_IsRefusedWithItsAlert() => KeepForms(sent =>
     {
-        var phone = OpenForm("Compliance Concern");
+        var phone = _app.Open("Compliance Concern");
         phone.Fill("Non-Compliance Address", "118 Willow Creek Dr");
         phone.Fill("Nature of Compliance Concern", "Overgrown lawn");
 
@@ -125,8 +111,16 @@ public class FormsTests
     [Fact]
     public void ComplianceConcern_SharePointVariant_NeedsTheAgreement_AndHistoryListsTheConcerns() => KeepForms(sent =>
     {
-        var phone = OpenForm("Compliance Concern", "Cedar Ridge");
+        var phone = _app.Open("Compliance Concern");
+        // The e-mail variant of the form stays; the SharePoint one adds the intro and History.
+        Assert.Equal("== ComplianceConcernPage ==", _app.PageTitle);
+        Assert.DoesNotContain("Report a property in the community", _app.Screen);
+        phone.Pick("", "Cedar Ridge");
         Assert.Contains("Report a property in the community", _app.Screen);
+        phone.Pick("", "Willow Creek");
+        Assert.Equal("== ComplianceConcernPage ==", _app.PageTitle);
+        Assert.DoesNotContain("Report a property in the community", _app.Screen);
+        phone.Pick("", "Cedar Ridge");
         phone.Fill("Non-Compliance Address", "22 Cedar Ridge Ln");
         phone.Fill("Nature of Compliance Concern", "Roof tarp for months");
 
@@ -151,7 +145,7 @@ public class FormsTests
     [Fact]
     public void MaintenanceRequest_Submit_IsListedInHistory_AndThePhoneNumberDials() => KeepForms(sent =>
     {
-        var phone = OpenForm("Maintenance Request", "Cedar Ridge");
+        var phone = _app.Open("Maintenance Request", "Cedar Ridge");
         Assert.Equal("== MaintenanceRequestPage ==", _app.PageTitle);
 
         phone.Tap("800-555-0199");
@@ -178,7 +172,7 @@ public class FormsTests
     {
         try
         {
-            var phone = OpenForm("Contact Info Change");
+            var phone = _app.Open("Contact Info Change");
             Assert.Contains("[Email Address] homeowner@example.com", _app.Screen);
             Assert.Contains("[Address] 112 Willow Creek Dr, Unit 4", _app.Screen);
 
@@ -206,7 +200,7 @@ public class FormsTests
     [Fact]
     public void FeeWaiver_Submit_IsStored_ThenRatePromptAndLanding() => KeepForms(sent =>
     {
-        var phone = OpenForm("Fee Waiver");
+        var phone = _app.Open("Fee Waiver");
         phone.Pick("Fee Type", "Late Fee");
         phone.Fill("Amount", "25.00");
         phone.Fill("Reason for Request", "Paid on time, the bank was late");
@@ -236,7 +230,7 @@ public class FormsTests
     [Fact]
     public void FeeWaiver_MissingFieldOrBadEmail_IsRefusedWithItsAlert() => KeepForms(sent =>
     {
-        var phone = OpenForm("Fee Waiver");
+        var phone = _app.Open("Fee Waiver");
         phone.Pick("Fee Type", "Demand Fee");
         phone.Fill("Amount", "12.345");
         Assert.Contains("[Amount]", _app.Screen);
@@ -258,7 +252,7 @@ public class FormsTests
     [Fact]
     public void EntryAccessRequest_Submit_IsStoredWithTodayAndTheEndOfTomorrow() => KeepForms(sent =>
     {
-        var phone = OpenForm("Entry Access Request", "Cedar Ridge");
+        var phone = _app.Open("Entry Access Request", "Cedar Ridge");
         Assert.Equal("== EntryAccessRequestPage ==", _app.PageTitle);
         Assert.Contains("[Daytime Phone] 512-555-0241", _app.Screen);
         phone.Pick("Entry Access Item Requested", "Gate Remote");
@@ -285,12 +279,12 @@ public class FormsTests
     [Fact]
     public void Attachments_OpenPdf_PreviewRotateKeepsTheRotation_FullScreen_Remove() => KeepForms(sent =>
     {
-        var phone = OpenForm("Compliance Concern");
+        var phone = _app.Open("Compliance Concern");
         phone.Fill("Non-Compliance Address", "118 Willow Creek Dr");
         phone.Fill("Nature of Compliance Concern", "Fence painted purple");
-        phone.PickedFile = TempFile("letter.pdf", "%PDF-1.4 letter"u8.ToArray());
+        _app.PickFile("letter.pdf", "%PDF-1.4 letter"u8.ToArray());
         phone.Tap("imageplus.png");
-        phone.PickedFile = TempFile("fence.png", Png(40, 20));
+        _app.PickFile("fence.png", Png(40, 20));
         phone.Tap("imageplus.png");
 
         phone.Tap("letter.pdf");
@@ -321,13 +315,13 @@ public class FormsTests
     [Fact]
     public void Attachments_CancelWrongTypeTooLargeAndTooMany_AddNothing() => KeepForms(sent =>
     {
-        var phone = OpenForm("Compliance Concern");
-        phone.PickedFile = TempFile("minutes.docx", new byte[] { 1, 2, 3 });
+        var phone = _app.Open("Compliance Concern");
+        _app.PickFile("minutes.docx", new byte[] { 1, 2, 3 });
         phone.Tap("imageplus.png");
         Assert.Contains("Only txt, jpg, jpeg, png and pdf files can be attached.", _app.Screen);
         phone.Tap("OK");
 
-        phone.PickedFile = TempFile("scan.pdf", new byte[8_000_001]);
+        _app.PickFile("scan.pdf", new byte[8_000_001]);
         phone.Tap("imageplus.png");
         Assert.Contains("The file is larger than 8 MB", _app.Screen);
         phone.Tap("OK");
@@ -340,7 +334,7 @@ public class FormsTests
 
         for (int i = 0; i < 10; i++)
         {
-            phone.PickedFile = TempFile("note" + i + ".txt", new byte[] { 65 });
+            _app.PickFile("note" + i + ".txt", new byte[] { 65 });
             phone.Tap("imageplus.png");
         }
         phone.Tap("imageplus.png");

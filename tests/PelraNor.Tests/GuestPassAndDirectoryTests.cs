@@ -21,12 +21,6 @@ public class GuestPassAndDirectoryTests
         _app = app;
     }
 
-    Phone Open(string tile)
-    {
-        var phone = _app.SignIn(Homeowner, HomeownerPassword);
-        Assert.True(phone.Tap(tile));
-        return phone;
-    }
 
     /// <summary>Narrows the list to the guests whose name holds name, so the first row is theirs.</summary>
     void SearchGuest(Phone phone, string name)
@@ -54,7 +48,7 @@ public class GuestPassAndDirectoryTests
     [Fact]
     public void GuestPasses_ListTheHouseholdsGuests_ExpiredLast_TenAPage_AndSearchNarrows()
     {
-        var phone = Open("Guest Passes");
+        var phone = _app.Open("Guest Passes");
 
         var screen = _app.Screen;
         Assert.StartsWith("== GuestPassesPage ==", screen);
@@ -81,7 +75,7 @@ public class GuestPassAndDirectoryTests
         var before = Guests();
         try
         {
-            var phone = Open("Guest Passes");
+            var phone = _app.Open("Guest Passes");
             phone.Tap("Add Guest");
             Assert.StartsWith("== AddNewGuestPage ==", _app.Screen);
             Assert.Contains("pick = Day Pass", _app.Screen);
@@ -120,7 +114,7 @@ public class GuestPassAndDirectoryTests
         var before = Guests();
         try
         {
-            var phone = Open("Guest Passes");
+            var phone = _app.Open("Guest Passes");
             SearchGuest(phone, "Diaz");
             phone.Tap("edit.png");
             Assert.Contains("Edit Guest", _app.Screen);
@@ -153,7 +147,7 @@ public class GuestPassAndDirectoryTests
     [Fact]
     public void SendEpass_ToAGuestWithEmail_IsSentOnlyOnYes()
     {
-        var phone = Open("Guest Passes");
+        var phone = _app.Open("Guest Passes");
         var sent = _app.Data.SentEpasses.Count;
 
         SearchGuest(phone, "Brooks");
@@ -208,7 +202,7 @@ public class GuestPassAndDirectoryTests
     [Fact]
     public void ResidentDirectory_ListsThePublicFields_SearchNarrows_TapsOpenMailDialerAndMaps()
     {
-        var phone = Open("Resident Directory");
+        var phone = _app.Open("Resident Directory");
 
         var screen = _app.Screen;
         Assert.StartsWith("== ResidentDirectoryPage ==", screen);
@@ -240,7 +234,7 @@ public class GuestPassAndDirectoryTests
                 _app.Data.Residents.Add(new ResidentRecord { CommunityId = 1, FirstName = $"Test{i:000}", LastName = "Zeta", Address = $"{i} Test Ln", IsListing = true });
         try
         {
-            var phone = Open("Resident Directory");
+            var phone = _app.Open("Resident Directory");
             Assert.Contains("1 - 100", _app.Screen);
             phone.Tap("arrowright.png");
             Assert.Contains("101 - 153", _app.Screen);
@@ -307,7 +301,7 @@ public class GuestPassAndDirectoryTests
         var before = Jane();
         try
         {
-            var phone = Open("Resident Directory");
+            var phone = _app.Open("Resident Directory");
             phone.Tap("My Profile");
             var screen = _app.Screen;
             Assert.StartsWith("== ResidentDirectoryProfilePage ==", screen);
@@ -356,7 +350,7 @@ public class GuestPassAndDirectoryTests
         var before = Jane();
         try
         {
-            var phone = Open("Resident Directory");
+            var phone = _app.Open("Resident Directory");
             phone.Tap("My Profile");
             phone.Tap("edit.png #2");
             phone.Fill("", "jane.example.com");

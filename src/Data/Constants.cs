@@ -39,15 +39,14 @@ public static class Constants
     public const long ArchitecturalRequestsMenuFeature = 14;
 
     // The owner-contact service's vendor accounts (eStatements picks one by RestUrl).
-    public static string productionVendor => Environment.GetEnvironmentVariable("PELRANOR_VENDOR") ?? "pelranor";
-    public static string productionPassword => Environment.GetEnvironmentVariable("PELRANOR_VENDOR_PASSWORD") ?? "pelranor";
-    public static string testVendor => Environment.GetEnvironmentVariable("PELRANOR_TEST_VENDOR") ?? "pelranor-test";
-    public static string testPassword => Environment.GetEnvironmentVariable("PELRANOR_TEST_VENDOR_PASSWORD") ?? "pelranor-test";
+    public static string productionVendor => "pelranor";
+    public static string productionPassword => "pelranor";
+    public static string testVendor => "pelranor-test";
+    public static string testPassword => "pelranor-test";
     /// <summary>
     /// The records service (SOAP), on the REST server's host unless its variable says otherwise.
     /// </summary>
-    public static string RecordsServiceUrl => Environment.GetEnvironmentVariable("PELRANOR_RECORDS_URL")
-        ?? new Uri(new Uri(RestUrl), "/APIService/ExpressoAPIService.asmx").ToString();
+    public static string RecordsServiceUrl => Beside("PELRANOR_RECORDS_URL", "APIService/ExpressoAPIService.asmx");
     public static string ApiUserName => "pelranor-app";
     public static string ApiAccessCode => "records-access-2024";
     public static int ClientId => 42;

@@ -74,8 +74,7 @@ public static class NavigationManager
         var landing = _history.FirstOrDefault(IsLanding);
         if (landing != null)
         {
-            _history.Clear();
-            MasterPage.Detail = landing;
+            NavigateTo(landing);
         }
         else if (MasterPage != null && !IsLanding(MasterPage.Detail))
         {

@@ -33,6 +33,7 @@ public class BaseViewModel : BindabbleBase
     public ImageSource ImagePicture => ImagesCache.GetImageFromResource("imagepicture.png");
     public ImageSource ImageCamera => ImagesCache.GetImageFromResource("imagecamera.png");
     public ImageSource ImageClose => ImagesCache.GetImageFromResource("close.png");
+    public ImageSource EditImage => ImagesCache.GetImageFromResource("edit.png");
     public ImageSource WalletImage => ImagesCache.GetImageFromResource("wallet.png");
 
     public string EmailPlaceholderColor => "Gray";

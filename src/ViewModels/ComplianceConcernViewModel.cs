@@ -156,7 +156,7 @@ public class ComplianceConcernViewModel : FormBaseViewModel
                     NonComplianceState = NonComplianceState,
                     NonComplianceZip = NonComplianceZip,
                     Description = Description,
-                    Attachments = FilesToAttachments()
+                    Attachments = ToAttachments(Files)
                 });
                 if (response.IsSuccessStatusCode)
                 {

@@ -44,17 +44,17 @@ namespace PelraNor.ViewModels
         public FormBaseViewModel()
         {
             PickImageVisibility = DeviceInfo.Platform == DevicePlatform.iOS;
-            FileAddCommand = new Command(() => AddAttachment(AttachmentsHelper.GetFileForAttachment), () => _canExecuteCommands);
-            PickPhotoCommand = new Command(() => AddAttachment(AttachmentsHelper.PickPhotoForAttachment), () => _canExecuteCommands);
-            TakePhotoCommand = new Command(() => AddAttachment(AttachmentsHelper.TakePhotoForAttachment), () => _canExecuteCommands);
+            FileAddCommand = new Command(() => AddAttachment(Files, AttachmentsHelper.GetFileForAttachment), () => _canExecuteCommands);
+            PickPhotoCommand = new Command(() => AddAttachment(Files, AttachmentsHelper.PickPhotoForAttachment), () => _canExecuteCommands);
+            TakePhotoCommand = new Command(() => AddAttachment(Files, AttachmentsHelper.TakePhotoForAttachment), () => _canExecuteCommands);
             FileRemoveCommand = new Command<LocalFile>(file => Files.Remove(file), _ => _canExecuteCommands);
-            OpenAttachmentCommand = new Command<LocalFile>(OpenAttachment, _ => _canExecuteCommands);
+            OpenAttachmentCommand = new Command<LocalFile>(file => OpenAttachment(Files, file), _ => _canExecuteCommands);
         }
 
-        /// <summary>Adds the picked file to Files, up to Constants.MaxAttachedFilesCount; nothing when the pick gave none.</summary>
-        private async void AddAttachment(Func<Task<LocalFile>> pick)
+        /// <summary>Adds the picked file to the list, up to Constants.MaxAttachedFilesCount; nothing when the pick gave none.</summary>
+        protected async void AddAttachment(ObservableCollection<LocalFile> list, Func<Task<LocalFile>> pick)
         {
-            if (Files.Count >= Constants.MaxAttachedFilesCount)
+            if (list.Count >= Constants.MaxAttachedFilesCount)
             {
                 await AlertMessageHelper.ShowAlert(string.Empty, Resource.AttachFileError, Resource.OK);
                 return;
@@ -63,24 +63,25 @@ namespace PelraNor.ViewModels
             if (file?.Data == null || file.Data.Length == 0)
                 return;
             file.ImageInternal ??= ImagesCache.FileImage;
-            Files.Add(file);
+            list.Add(file);
         }
 
         /// <summary>Images open in the preview, whose rotation comes back through UpdateLocalFile; other files open outside the app.</summary>
-        private async void OpenAttachment(LocalFile file)
+        protected async void OpenAttachment(ObservableCollection<LocalFile> list, LocalFile file)
         {
             if (file.Type == FileTypes.Internal)
             {
-                FilesListToUpdate = Files;
+                FilesListToUpdate = list;
                 var image = new LocalImage { ImageSource = file.ImageInternal, FileData = file.Data, RotationDegree = 0 };
-                await NavigationManager.NavigateTo(new NavigationPage(new ImagePreviewPage(new ImagePreviewViewModel(file.Name, image, UpdateLocalFile, Files.IndexOf(file)))));
+                await NavigationManager.NavigateTo(new NavigationPage(new ImagePreviewPage(new ImagePreviewViewModel(file.Name, image, UpdateLocalFile, list.IndexOf(file)))));
             }
             else
                 await FileManagerHelper.SaveAndOpen(file.Name, file.Data);
         }
 
-        protected List<Attachment> FilesToAttachments() =>
-            Files.Select(f => new Attachment { Name = f.Name, Data = f.Data }).ToList();
+        /// <summary>The files picked on this device (a task's files already on the server have no data here).</summary>
+        protected static List<Attachment> ToAttachments(IEnumerable<LocalFile> files) =>
+            files.Where(f => f.Data != null).Select(f => new Attachment { Name = f.Name, Data = f.Data }).ToList();
 
         protected void UpdateLocalFile(LocalImage image, int ndx)
         {

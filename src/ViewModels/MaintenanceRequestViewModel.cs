@@ -132,7 +132,7 @@ public class MaintenanceRequestViewModel : FormBaseViewModel
                     EmailAddress = EmailAddress,
                     MaintenanceLocation = MaintenanceLocation,
                     Description = Description,
-                    Attachments = FilesToAttachments()
+                    Attachments = ToAttachments(Files)
                 });
                 if (response.IsSuccessStatusCode)
                 {

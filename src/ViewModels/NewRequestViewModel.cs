@@ -45,12 +45,12 @@ public class NewRequestViewModel : FormBaseViewModel
     {
         _community = community;
         _submitted = submitted;
-        FileAddToListCommand = new Command<string>(key => AddToList(key, AttachmentsHelper.GetFileForAttachment), _ => _canExecuteCommands);
-        PickPhotoToListCommand = new Command<string>(key => AddToList(key, AttachmentsHelper.PickPhotoForAttachment), _ => _canExecuteCommands);
-        TakePhotoToListCommand = new Command<string>(key => AddToList(key, AttachmentsHelper.TakePhotoForAttachment), _ => _canExecuteCommands);
-        OpenAttachmentFilesCommand = new Command<LocalFile>(file => OpenInList(Files, file), _ => _canExecuteCommands);
-        OpenAttachmentColorsCommand = new Command<LocalFile>(file => OpenInList(ColorFiles, file), _ => _canExecuteCommands);
-        OpenAttachmentPlotsCommand = new Command<LocalFile>(file => OpenInList(PlotPlans, file), _ => _canExecuteCommands);
+        FileAddToListCommand = new Command<string>(key => AddAttachment(ListFor(key), AttachmentsHelper.GetFileForAttachment), _ => _canExecuteCommands);
+        PickPhotoToListCommand = new Command<string>(key => AddAttachment(ListFor(key), AttachmentsHelper.PickPhotoForAttachment), _ => _canExecuteCommands);
+        TakePhotoToListCommand = new Command<string>(key => AddAttachment(ListFor(key), AttachmentsHelper.TakePhotoForAttachment), _ => _canExecuteCommands);
+        OpenAttachmentFilesCommand = new Command<LocalFile>(file => OpenAttachment(Files, file), _ => _canExecuteCommands);
+        OpenAttachmentColorsCommand = new Command<LocalFile>(file => OpenAttachment(ColorFiles, file), _ => _canExecuteCommands);
+        OpenAttachmentPlotsCommand = new Command<LocalFile>(file => OpenAttachment(PlotPlans, file), _ => _canExecuteCommands);
         FileRemoveFromFilesCommand = new Command<LocalFile>(file => Files.Remove(file), _ => _canExecuteCommands);
         FileRemoveFromColorsCommand = new Command<LocalFile>(file => ColorFiles.Remove(file), _ => _canExecuteCommands);
         FileRemoveFromPlotsCommand = new Command<LocalFile>(file => PlotPlans.Remove(file), _ => _canExecuteCommands);
@@ -119,35 +119,6 @@ public class NewRequestViewModel : FormBaseViewModel
         "plots" => PlotPlans,
         _ => Files,
     };
-
-    async void AddToList(string key, Func<Task<LocalFile>> pick)
-    {
-        var list = ListFor(key);
-        if (list.Count >= Constants.MaxAttachedFilesCount)
-        {
-            await AlertMessageHelper.ShowAlert(string.Empty, Resource.AttachFileError, Resource.OK);
-            return;
-        }
-        var file = await pick();
-        if (file?.Data != null && file.Data.Length != 0)
-            list.Add(file);
-    }
-
-    /// <summary>Images open in the preview, whose rotation comes back through UpdateLocalFile; other files open outside the app.</summary>
-    async void OpenInList(ObservableCollection<LocalFile> list, LocalFile file)
-    {
-        if (file.Type == FileTypes.Internal)
-        {
-            FilesListToUpdate = list;
-            var image = new LocalImage { ImageSource = file.ImageInternal, FileData = file.Data, RotationDegree = 0 };
-            await NavigationManager.NavigateTo(new NavigationPage(new ImagePreviewPage(new ImagePreviewViewModel(file.Name, image, UpdateLocalFile, list.IndexOf(file)))));
-        }
-        else
-            await FileManagerHelper.SaveAndOpen(file.Name, file.Data);
-    }
-
-    static List<Attachment> ToAttachments(IEnumerable<LocalFile> files) =>
-        files.Select(f => new Attachment { Name = f.Name, Data = f.Data }).ToList();
 
     async void FillContacts()
     {

@@ -105,6 +105,12 @@ namespace PelraNor.ViewModels
         /// </summary>
         private async void CheckFeatureAvailable()
         {
+            CanExecuteCommands(false);
+            IsBusy = true;
+            await CommunityFeaturesHelper.FeaturesData.UpdateFeaturesForCommunity(SelectedCommunity, false);
+            IsBusy = false;
+            CanExecuteCommands(true);
+
             if (SelectedCommunity.Role == Roles.Homeowner)
             {
                 NavigationManager.NavigateTo(new NavigationPage(new LandingPage()));

@@ -119,7 +119,7 @@ public class RegisterViewModel : BaseViewModel
         if (!EmailValidation.IsValid(Email))
         {
             EmailPlaceholderColor = "Red";
-            await AlertMessageHelper.ShowAlert("", "Please enter a valid email address.", Localization.Resource.OK);
+            await AlertMessageHelper.ShowAlert("", Localization.Resource.IncorrectEmailAddress, Localization.Resource.OK);
             return;
         }
         EmailPlaceholderColor = "Gray";
@@ -191,7 +191,7 @@ public class RegisterViewModel : BaseViewModel
     {
         if (!EmailValidation.IsValid(EnteredNewEmail))
         {
-            await AlertMessageHelper.ShowAlert("", "Please enter a valid email address.", Localization.Resource.OK);
+            await AlertMessageHelper.ShowAlert("", Localization.Resource.IncorrectEmailAddress, Localization.Resource.OK);
             return;
         }
 

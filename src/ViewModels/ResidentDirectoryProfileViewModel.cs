@@ -45,7 +45,6 @@ public class ResidentDirectoryProfileViewModel : BaseViewModel
     public ICommand CancelCommand { get; protected set; }
     public ICommand SubmitCommand { get; protected set; }
 
-    public ImageSource EditImage => ImagesCache.GetImageFromResource("edit.png");
 
     public ObservableCollection<Community> Communities
     {

@@ -74,8 +74,6 @@ namespace PelraNor.ViewModels
             set => SetProperty(ref _currentDate, value);
         }
 
-        public ImageSource EditImage => ImagesCache.GetImageFromResource("edit.png");
-        public ImageSource ImageClose => ImagesCache.GetImageFromResource("close.png");
 
         public List<string> Reoccurrences => SharePointConstants.Reoccurrences;
         public List<string> Priorities => SharePointConstants.Priorities;
@@ -188,7 +186,7 @@ namespace PelraNor.ViewModels
             Task.CommunityBoardTaskType = SelectedCommunityBoardTaskType?.Id;
             Task.CommunityCommittee = SelectedCommunityCommittee?.Id;
             Task.CompletionDate = SelectedInternalTaskStatus == CompletedStatus ? CompletionDate ?? DateTime.Today : null;
-            Task.Attachments = Files.Where(x => x.Data != null).Select(x => new Attachment { Name = x.Name, Data = x.Data }).ToList();
+            Task.Attachments = ToAttachments(Files);
 
             CanExecuteCommands(false);
             IsBusy = true;

@@ -339,6 +339,7 @@ public class eStatementsViewModel : BaseViewModel
         // The timestamp is the current Mountain time minus one hour. The lookup uses the
         // "US/Mountain" id, which must exist on the device or it throws.
         var mountainTime = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById("US/Mountain")).AddHours(-1);
+        var Mountain_TimeZone = TimeZoneInfo.GetSystemTimeZones().Where(x=>x.Id.Contains("Mountain")).ToList();
         note.OwnerNoteID = "0";
         note.ReferenceID = updatedPreferences.Previous.ResidentKey.ToString();
         note.Category1 = "All Access";

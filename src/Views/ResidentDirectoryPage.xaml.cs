@@ -2,6 +2,7 @@ using PelraNor.Converters;
 using System;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
+using PelraNor.Behaviours;
 using PelraNor.ViewModels;
 using PelraNor.Models;
 using PelraNor.Controls;

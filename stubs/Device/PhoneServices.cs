@@ -40,8 +40,9 @@ static class PhoneServices
         // Device.GetNamedSize (FontSize="Medium" in XAML) asks the DependencyService for this.
 #pragma warning disable CS0612, CS0618
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new NamedSizes());
-        DependencyService.RegisterSingleton<PelraNor.Services.IFingerprintService>(new Biometrics());
-        DependencyService.RegisterSingleton<PelraNor.Services.INotificationSettingsService>(new Biometrics());
+        var biometrics = new Biometrics();
+        DependencyService.RegisterSingleton<PelraNor.Services.IFingerprintService>(biometrics);
+        DependencyService.RegisterSingleton<PelraNor.Services.INotificationSettingsService>(biometrics);
     }
 
     sealed class NamedSizes : IFontNamedSizeService

@@ -13,14 +13,12 @@ namespace Mopups.Events
 {
     public class PopupNavigationEventArgs : EventArgs
     {
-        public PopupNavigationEventArgs(PopupPage page, bool isAnimated)
+        public PopupNavigationEventArgs(PopupPage page)
         {
             Page = page;
-            IsAnimated = isAnimated;
         }
 
         public PopupPage Page { get; }
-        public bool IsAnimated { get; }
     }
 }
 
@@ -62,7 +60,7 @@ namespace Mopups.Services
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
             if (_stack.Remove(page))
-                Popped?.Invoke(this, new Mopups.Events.PopupNavigationEventArgs(page, animate));
+                Popped?.Invoke(this, new Mopups.Events.PopupNavigationEventArgs(page));
             return Task.CompletedTask;
         }
     }

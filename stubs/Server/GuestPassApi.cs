@@ -1,7 +1,6 @@
 // Stand-in for the association's servers (the real ones cannot be had): the dwelling guest-pass
 // system behind RestManager, and the guest pass portal (ABDi) with its pass images.
 using System.Net;
-using System.Security.Cryptography;
 
 namespace PelraNor.Server
 {
@@ -37,7 +36,7 @@ namespace PelraNor.Server
                 var dwelling = data.DwellingOf(request, communityId);
                 if (dwelling == null)
                     return Results.Text("No dwelling for this user.", statusCode: StatusCodes.Status404NotFound);
-                var auth = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+                var auth = IdentityApi.NewCode();
                 lock (data.Lock)
                     data.DwellingAuth[auth] = dwelling;
                 return Results.Text(auth);

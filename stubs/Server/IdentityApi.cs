@@ -141,7 +141,7 @@ namespace PelraNor.Server
                     return Results.BadRequest("Unknown contact.");
                 lock (data.Lock)
                 {
-                    if (data.Users.Any(u => string.Equals(u.Email, r.Email, StringComparison.OrdinalIgnoreCase)))
+                    if (data.FindUserByEmail(r.Email) != null)
                         return Results.Conflict("Already registered.");
                     var id = data.Users.Max(u => u.Id) + 1;
                     data.Users.Add(new UserRecord { Id = id, FirstName = contact.FirstName, LastName = contact.LastName, Email = contact.Email,

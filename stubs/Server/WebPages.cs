@@ -1,6 +1,6 @@
 // Stand-in for the outside web pages the app opens in a web view (terms and privacy, elections,
-// tickets and fitness, room schedule, the eTrack 3.0 pre-auth redirect): small pages that check what the app signs or
-// encrypts.
+// tickets and fitness, room schedule, the eTrack 3.0 pre-auth redirect): small pages that check
+// what the app signs or encrypts.
 using System.Globalization;
 using System.Net;
 using System.Security.Cryptography;

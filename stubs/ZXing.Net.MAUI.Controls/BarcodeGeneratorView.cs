@@ -19,7 +19,7 @@ namespace ZXing.Net.Maui.Controls
     public class BarcodeGeneratorView : ContentView
     {
         public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(string), typeof(BarcodeGeneratorView), propertyChanged: Redraw);
-        public static readonly BindableProperty FormatProperty = BindableProperty.Create(nameof(Format), typeof(BarcodeFormat), typeof(BarcodeGeneratorView), BarcodeFormat.Code39, propertyChanged: Redraw);
+        public static readonly BindableProperty FormatProperty = BindableProperty.Create(nameof(Format), typeof(BarcodeFormat), typeof(BarcodeGeneratorView), BarcodeFormat.Code39);
         public static readonly BindableProperty ForegroundColorProperty = BindableProperty.Create(nameof(ForegroundColor), typeof(Color), typeof(BarcodeGeneratorView), Colors.Black);
 
         public string Value { get => (string)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }

@@ -35,6 +35,12 @@ public static class Settings
         set => Preferences.Default.Set(nameof(RunsToShowAppUpdateMessage), value);
     }
 
+    public static bool RateDialogShown
+    {
+        get => Preferences.Default.Get(nameof(RateDialogShown), false);
+        set => Preferences.Default.Set(nameof(RateDialogShown), value);
+    }
+
     public static bool UseFingerprintAuthentication
     {
         get => Preferences.Default.Get(nameof(UseFingerprintAuthentication), false);

@@ -5,13 +5,11 @@ namespace PelraNor.Helpers;
 /// </summary>
 public static class RateHelper
 {
-    const string RateDialogShownKey = "RateDialogShown";
-
     public static async void ShowRateDialogIfNeed()
     {
-        if (Preferences.Default.Get(RateDialogShownKey, false))
+        if (Data.Settings.RateDialogShown)
             return;
-        Preferences.Default.Set(RateDialogShownKey, true);
+        Data.Settings.RateDialogShown = true;
         await AlertMessageHelper.ShowAlertWithAction("", Localization.Resource.RateAppMessage, Localization.Resource.RateApp, Localization.Resource.NotNow,
             async () => await Launcher.OpenAsync(new Uri("market://details?id=" + AppInfo.Current.PackageName)), null);
     }

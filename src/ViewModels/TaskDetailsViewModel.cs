@@ -145,23 +145,22 @@ namespace PelraNor.ViewModels
         }
 
         /// <summary>
-        /// A file added here is opened from memory; one already on the task is downloaded first.
+        /// A file added here opens as on the other forms; one already on the task is downloaded first.
         /// </summary>
         private async void OpenAttachment(LocalFile file)
         {
+            if (file.Data != null)
+            {
+                OpenAttachment(Files, file);
+                return;
+            }
             if (!Conn)
                 return;
             CanExecuteCommands(false);
             IsBusy = true;
-            var data = file.Data;
-            if (data == null)
-            {
-                var response = await new RestManager().GetSharePointTaskAttachmentAsync(Task.Id, file.FullPath);
-                if (response.StatusCode == HttpStatusCode.OK)
-                    data = await response.Content.ReadAsByteArrayAsync();
-            }
-            if (data != null)
-                await FileManagerHelper.SaveAndOpen(file.Name, data);
+            var response = await new RestManager().GetSharePointTaskAttachmentAsync(Task.Id, file.FullPath);
+            if (response.StatusCode == HttpStatusCode.OK)
+                await FileManagerHelper.SaveAndOpen(file.Name, await response.Content.ReadAsByteArrayAsync());
             IsBusy = false;
             CanExecuteCommands(true);
         }

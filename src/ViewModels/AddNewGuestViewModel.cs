@@ -117,9 +117,9 @@ public class AddNewGuestViewModel : BaseViewModel
         {
             SetProperty(ref _startDate, value);
             MinEndDate = value;
+            UpdateMaxEndDate();
             if (EndDate < value)
                 EndDate = value;
-            UpdateMaxEndDate();
         }
     }
 

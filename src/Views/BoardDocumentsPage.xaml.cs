@@ -21,6 +21,7 @@ public partial class BoardDocumentsPage : ContentPage
         try
 		{ NavigationManager.CustomBackKeyLogicNeeded += NavigationManager_CustomBackKeyLogicNeeded; }
 		catch { }
+		NavigationManager.HasCustomBackLogic = _vm.IsGoToParentVisible;
 
         base.OnAppearing();
 	}

@@ -303,6 +303,7 @@ public class BoardVueTests
     public void BoardDocuments_DropboxFileThatCannotBeRead_GivesAnAlertAndUploadsNothing()
     {
         var phone = _app.Open("Board Documents", "Willow Creek", BoardMember, BoardMemberPassword);
+        phone.Tap("Contracts");
         phone.Tap("dropbox.png");
         DropboxEntryRecord notes;
         lock (_app.Data.Lock)
@@ -319,6 +320,9 @@ public class BoardVueTests
             Assert.Equal("== BoardDocumentsPage ==", _app.PageTitle);
             Assert.DoesNotContain("Notes.txt", _app.Screen);
             Assert.DoesNotContain(_app.Data.BoardDocuments, d => d.Path.EndsWith("Notes.txt"));
+            // The back key still goes up to the parent folder.
+            Assert.True(phone.Back());
+            Assert.Contains("<Minutes>", _app.Screen);
         }
         finally
         {

@@ -86,9 +86,10 @@ public class GuestPassAndDirectoryTests
             phone.Tap("OK");
             Assert.Equal(before.Count, Guests().Count);
 
-            var start = DateTime.Today.AddDays(2);
+            var start = DateTime.Today.AddDays(3);
             phone.Pick("", "Weekend Pass");
             phone.SetDate(1, start);
+            Assert.Contains($"date 2 = {start:yyyy-MM-dd}", _app.Screen);
             phone.SetDate(2, start.AddDays(30));
             Assert.Contains($"date 2 = {start.AddDays(2):yyyy-MM-dd}", _app.Screen);
             phone.Fill("required #2", "Quinn");

@@ -44,10 +44,8 @@ public partial class ExpanderView : ContentView
 		get { return (IEnumerable<object>)GetValue(ItemsProperty); }
 		set 
 		{
+			// The views are built when ItemsProperty changes, so a binding builds them too.
 			SetValue(ItemsProperty, value); 
-			// A binding sets ItemsProperty directly and skips this setter, so then no views are
-			// built. Each call appends to stackItems.
-			PopulateData();
 		}
 	}
 
@@ -68,17 +66,22 @@ public partial class ExpanderView : ContentView
 	public static readonly BindableProperty ItemsProperty = BindableProperty.Create(
 		"Items",
 		typeof(IEnumerable<object>),
-		typeof(ExpanderView));
+		typeof(ExpanderView),
+		propertyChanged: (bindable, oldValue, newValue) => ((ExpanderView)bindable).PopulateData());
 
 	public static readonly BindableProperty HeaderProperty = BindableProperty.Create(
 		"Header",
 		typeof(string),
 		typeof(ExpanderView),
-		string.Empty);
+		string.Empty,
+		propertyChanged: (bindable, oldValue, newValue) => ((ExpanderView)bindable).lblHeader.Text = (string)newValue);
 
 	
 	private void PopulateData()
 	{
+		// New items replace the item views of earlier ones; subgroups stay.
+		foreach (var old in stackItems.Children.OfType<ItemView>().ToList())
+			stackItems.Children.Remove(old);
 		foreach (var item in Items)
 		{
 			var itemView = new ItemView

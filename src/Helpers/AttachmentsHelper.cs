@@ -28,11 +28,11 @@ namespace PelraNor.Helpers
 
                 filePath = file.FileName;
 
-                var fileStream = await file.OpenReadAsync();
+                using var fileStream = await file.OpenReadAsync();
                 if (fileStream != null)
                 {
                     byte[] buff = new byte[(int)fileStream.Length];
-                    await fileStream.ReadAsync(buff, 0, (int)fileStream.Length);
+                    await fileStream.ReadExactlyAsync(buff, 0, (int)fileStream.Length);
                     fileData = buff;
                 } 
                 else
@@ -130,11 +130,11 @@ namespace PelraNor.Helpers
                 var photo = await MediaPicker.CapturePhotoAsync();
                 filePath = photo.FileName;
 
-                var fileStream = await photo.OpenReadAsync();
+                using var fileStream = await photo.OpenReadAsync();
                 if (fileStream != null)
                 {
                     byte[] buff = new byte[(int)fileStream.Length];
-                    await fileStream.ReadAsync(buff, 0, (int)fileStream.Length);
+                    await fileStream.ReadExactlyAsync(buff, 0, (int)fileStream.Length);
                     fileData = buff;
                 }
                 else
@@ -197,11 +197,11 @@ namespace PelraNor.Helpers
                 var photo = await MediaPicker.PickPhotoAsync();
                 filePath = photo.FileName; ;
 
-                var fileStream = await photo.OpenReadAsync();
+                using var fileStream = await photo.OpenReadAsync();
                 if (fileStream != null)
                 {
                     byte[] buff = new byte[(int)fileStream.Length];
-                    await fileStream.ReadAsync(buff, 0, (int)fileStream.Length);
+                    await fileStream.ReadExactlyAsync(buff, 0, (int)fileStream.Length);
                     fileData = buff;
                 }
                 else

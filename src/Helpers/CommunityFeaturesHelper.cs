@@ -147,7 +147,7 @@ namespace PelraNor.Helpers
         public async Task UpdateFeaturesForCommunity(Community selectedCommunity, bool isForceUpdate = false)
         {
             // Skips the fetch when the same community is selected again, unless forced.
-            if ((CurrentCommunity == null || CurrentCommunity.Id != selectedCommunity.Id) || isForceUpdate)
+            if ((CurrentCommunity == null || CurrentCommunity.Id != selectedCommunity?.Id) || isForceUpdate)
             {
                 CurrentCommunity = selectedCommunity;
 

@@ -22,7 +22,7 @@ public class MediaService
         {
             // The width value caps the longer side and keeps the aspect ratio, so 4000x3000 with
             // width 1000 becomes 1000x750. Passing true disposes the decoded original.
-            var resImage = image.Downsize(width, true);
+            using var resImage = image.Downsize(width, true);
 
             using (var ms = new MemoryStream())
             {
@@ -47,6 +47,7 @@ public class MediaService
         // The rotated bitmap gets new bounds: a 400x300 source turned 90 degrees comes out
         // 300x400. The filter flag smooths angles that are not right angles.
         Android.Graphics.Bitmap result = Android.Graphics.Bitmap.CreateBitmap(bitmap, 0, 0, width, height, matrix, true);
+        bitmap.Recycle();
 
         if (isJpeg)
         {

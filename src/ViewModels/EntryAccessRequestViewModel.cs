@@ -247,7 +247,7 @@ public class EntryAccessRequestViewModel : FormBaseViewModel
         }
         else
         {
-            EmailAddress = PropertiesManager.GetValue<string>("Email").ToString();
+            EmailAddress = PropertiesManager.GetValue<string>("Email")?.ToString();
             DayTimePhoneNumber = community?.Phone?.Replace("(", "").Replace(")", "");
         }
     }

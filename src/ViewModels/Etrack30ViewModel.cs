@@ -102,7 +102,7 @@ public class Etrack30ViewModel : BaseViewModel
                 contactKey = _selectedCommunity.ResidentContactKey.Value;
             else
             {
-                contactKey = await CurrentUserAdditionalDataHelper.GetResidentContactKey(_selectedCommunity.ResidentKey, PropertiesManager.GetValue<string>("Email").ToString());
+                contactKey = await CurrentUserAdditionalDataHelper.GetResidentContactKey(_selectedCommunity.ResidentKey, PropertiesManager.GetValue<string>("Email")?.ToString());
             }
 
             if (contactKey != -1)
@@ -112,7 +112,7 @@ public class Etrack30ViewModel : BaseViewModel
                 {
                     FirstName = PropertiesManager.GetValue<string>("FirstName").ToString(),
                     LastName = PropertiesManager.GetValue<string>("LastName").ToString(),
-                    Email = PropertiesManager.GetValue<string>("Email").ToString(),
+                    Email = PropertiesManager.GetValue<string>("Email")?.ToString(),
                     UserId = long.Parse(PropertiesManager.GetValue<long>("UserId").ToString()),
                     ResidentKey = _selectedCommunity.ResidentKey,
                     ResidentContactKey = contactKey,

@@ -206,7 +206,7 @@ public class FeeWaiverViewModel : BaseViewModel
 		}
 		else
 		{
-			EmailAddress = PropertiesManager.GetValue<string>("Email").ToString();
+			EmailAddress = PropertiesManager.GetValue<string>("Email")?.ToString();
 			// Community.Phone may be null; the null-conditional then leaves the phone null rather
 			// than throwing.
 			DayTimePhoneNumber = community.Phone?.ToString().Replace("(", "").Replace(")", "");

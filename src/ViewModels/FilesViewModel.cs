@@ -217,8 +217,11 @@ public class FilesViewModel : BaseViewModel
                 if (dbFileData != null)
                     SelectedFile.Data = dbFileData;
                 else
+                {
                     await AlertMessageHelper.ShowAlert("",
                         "Error loading file from DropBox, please try again", "");
+                    return;
+                }
             }
             else if (currentStorage == CloudStorages.GoogleDrive)
             {
@@ -233,13 +236,15 @@ public class FilesViewModel : BaseViewModel
                 if (dbFileData != null)
                     SelectedFile.Data = dbFileData;
                 else
+                {
                     await AlertMessageHelper.ShowAlert("",
                         "Error loading file from Google Drive, please try again", "");
+                    return;
+                }
             }
 
 
-            // Listeners are notified even when the read failed, in which case Data keeps whatever
-            // value it had before.
+            // A failed read stays on this page, so the user can try again.
             SetSelectedFile?.Invoke(SelectedFile);
             NavigationManager.NavigateBack();
         }

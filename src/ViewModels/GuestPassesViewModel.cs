@@ -214,10 +214,11 @@ public class GuestPassesViewModel : BaseViewModel
         
             var rest = new RestManager();
             var res = await rest.GetDwellingAuthString(SelectedCommunity);
-            // A failed auth request keeps the earlier auth string, which may belong to the
-            // previous community.
+            // A failed auth request leaves no auth string, not the previous community's.
             if (res.IsSuccessStatusCode)
                 _dwellingAuthString = await res.Content.ReadAsStringAsync();
+            else
+                _dwellingAuthString = "";
         
             var response = await rest.GetDwellingCommunityData(SelectedCommunity);
 
@@ -234,6 +235,7 @@ public class GuestPassesViewModel : BaseViewModel
             else
             {
                 // A failed community data request shows an empty list in place of an error.
+                _currentDwellingCommunityData = null;
                 _guestList = new List<Guest>();
                 PopulateFilteredGuestList();
                 IsNoGuestPassesData = true;
@@ -445,8 +447,6 @@ public class GuestPassesViewModel : BaseViewModel
 
     private void CanExecuteCommands(bool value)
     {
-        // EditGuestCommand and ComposeEmailCommand are not refreshed here, so their enabled state
-        // may lag behind _canExecuteCommands.
         _canExecuteCommands = value;
         ((Command)ShowMenuCommand).ChangeCanExecute();
         ((Command)BackCommand).ChangeCanExecute();
@@ -455,6 +455,8 @@ public class GuestPassesViewModel : BaseViewModel
         ((Command)PrevPageCommand).ChangeCanExecute();
         ((Command)NextPageCommand).ChangeCanExecute();
         ((Command)AddGuestCommand).ChangeCanExecute();
+        ((Command)EditGuestCommand).ChangeCanExecute();
+        ((Command)ComposeEmailCommand).ChangeCanExecute();
     }
 
     #endregion

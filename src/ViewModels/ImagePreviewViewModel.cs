@@ -89,8 +89,9 @@ namespace PelraNor.ViewModels
                     bool isJpg = Path.GetExtension(Title).ToLower() != ".png";
                     byte[] cropFile = MediaService.RotateImage(updatedImage.FileData, updatedImage.RotationDegree, isJpg);
                     // The same LocalImage is changed in place before the owner gets it, so every
-                    // holder of this object sees the rotated bytes.
+                    // holder of this object sees the rotated bytes, no longer to be turned.
                     updatedImage.FileData = cropFile;
+                    updatedImage.RotationDegree = 0;
                     _updateImageAction.Invoke(updatedImage, _fileNdx);
                 }
                 

@@ -138,7 +138,7 @@ public class MembershipCardViewModel : BaseViewModel
     {
         IsBusy = true;
         var response =
-            await new RestManager().GetMembershipCardName(PropertiesManager.GetValue<string>("Email").ToString(),
+            await new RestManager().GetMembershipCardName(PropertiesManager.GetValue<string>("Email")?.ToString(),
                 SelectedCommunity.ResidentKey);
         IsBusy = false;
         if (response.StatusCode == System.Net.HttpStatusCode.OK)

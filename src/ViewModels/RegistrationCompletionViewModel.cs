@@ -143,25 +143,34 @@ public class RegistrationCompletionViewModel: BaseViewModel
         // Called from the constructor: a redirect must land after the caller has shown this page.
         await Task.Yield();
 
-        var response = await new IdpRestManager().CheckOneTimeLink(RegistrationCompletionCode);
-
-        if (response.IsSuccessStatusCode)
+        try
         {
-            var resString = await response.Content.ReadAsStringAsync();
-            var respTran = JsonConvert.DeserializeObject<ReturnIdpTransport>(resString);
-            if (respTran.IsSuccess)
+            var response = await new IdpRestManager().CheckOneTimeLink(RegistrationCompletionCode);
+
+            if (response.IsSuccessStatusCode)
             {
-                LoginEmail = respTran.Message;
-                
+                var resString = await response.Content.ReadAsStringAsync();
+                var respTran = JsonConvert.DeserializeObject<ReturnIdpTransport>(resString);
+                if (respTran.IsSuccess)
+                {
+                    LoginEmail = respTran.Message;
+                    
+                }
+                else
+                {
+                    await AlertMessageHelper.ShowAlert("", respTran.Message);
+                    RedirectToSilentLogin();
+                }
             }
             else
             {
-                await AlertMessageHelper.ShowAlert("", respTran.Message);
+                await AlertMessageHelper.ShowAlert("", "Password reset link validation failed. Please try again later.");
                 RedirectToSilentLogin();
             }
         }
-        else
+        catch
         {
+            // No answer, or an empty one.
             await AlertMessageHelper.ShowAlert("", "Password reset link validation failed. Please try again later.");
             RedirectToSilentLogin();
         }
@@ -175,13 +184,20 @@ public class RegistrationCompletionViewModel: BaseViewModel
         IsBusy = true;
         CanExecuteCommands(false);
 
-        var client = new HttpClient();
+        using var client = new HttpClient();
         client.DefaultRequestHeaders.ExpectContinue = false;
         var uri = new Uri(Constants.RestUrl + $"user/decodecontactdata");
         var content = new StringContent("\"" + RegistrationCompletionCode + "\"", Encoding.UTF8, "application/json");
-        var response = await client.PostAsync(uri, content);
+        HttpResponseMessage response = null;
+        try
+        {
+            response = await client.PostAsync(uri, content);
+        }
+        catch
+        {
+        }
 
-        if (response.StatusCode == HttpStatusCode.OK)
+        if (response?.StatusCode == HttpStatusCode.OK)
         {
             var resString = await response.Content.ReadAsStringAsync();
             var contactData = JsonConvert.DeserializeObject<ResidentContactToVerify>(resString );
@@ -218,7 +234,7 @@ public class RegistrationCompletionViewModel: BaseViewModel
         }
         else
         {
-            if (response.StatusCode == HttpStatusCode.NoContent) //verification is obsolete
+            if (response?.StatusCode == HttpStatusCode.NoContent) //verification is obsolete
             {
                 await AlertMessageHelper.ShowAlert("",
                     "You have already registered. Sign in with your email and password. If you do not remember your password, please click Forgot Password");
@@ -296,13 +312,20 @@ public class RegistrationCompletionViewModel: BaseViewModel
         };
 
         var json = JsonConvert.SerializeObject(contactToRegister);
-        var client = new HttpClient();
+        using var client = new HttpClient();
         client.DefaultRequestHeaders.ExpectContinue = false;
         var uri = new Uri(Constants.RestUrl + $"user/registeruserbycontactinfo");
         var content = new StringContent(json, Encoding.UTF8, "application/json");
-        var response = await client.PostAsync(uri, content);
+        HttpResponseMessage response = null;
+        try
+        {
+            response = await client.PostAsync(uri, content);
+        }
+        catch
+        {
+        }
 
-        if (response.StatusCode == HttpStatusCode.OK)
+        if (response?.StatusCode == HttpStatusCode.OK)
         {
             RedirectToSilentLogin();
         }
@@ -314,16 +337,23 @@ public class RegistrationCompletionViewModel: BaseViewModel
 
     private async Task ChangePasswordForExistedUser()
     {
-        var client = new HttpClient();
+        using var client = new HttpClient();
         client.DefaultRequestHeaders.ExpectContinue = false;
         var controlString = LoginEmail + "." + Password + ".CONTROL_SECRET_PLACEHOLDER";
         var hash = HashingService.GetHash(controlString);
         var uri = new Uri(Constants.RestUrl + $"user/ChangePasswordFromIdp?control={hash}");
         var json = JsonConvert.SerializeObject(new {email = LoginEmail, newPassword = Password});
         var content = new StringContent(json, Encoding.UTF8, "application/json");
-        var response = await client.PostAsync(uri, content);
+        HttpResponseMessage response = null;
+        try
+        {
+            response = await client.PostAsync(uri, content);
+        }
+        catch
+        {
+        }
 
-        if (response.StatusCode == HttpStatusCode.OK)
+        if (response?.StatusCode == HttpStatusCode.OK)
         {
             RedirectToSilentLogin();
         }

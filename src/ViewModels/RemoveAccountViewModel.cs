@@ -55,5 +55,6 @@ public class RemoveAccountViewModel : BaseViewModel
     {
         _canExecuteCommands = value;
         ((Command)RemoveAccountCommand).ChangeCanExecute();
+        ((Command)CancelCommand).ChangeCanExecute();
     }
 }

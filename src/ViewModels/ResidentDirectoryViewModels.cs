@@ -281,6 +281,7 @@ namespace PelraNor.ViewModels
             }
             catch 
             {
+                await Helpers.AlertMessageHelper.ShowAlert(string.Empty, "Phone calls are not supported on this device.", Localization.Resource.OK);
             }
 
             CanExecuteCommands(true);

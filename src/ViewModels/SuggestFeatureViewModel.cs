@@ -58,13 +58,24 @@ namespace PelraNor.ViewModels
                     {
                         MessageText = AddUserData(),
                         Community = Data.PropertiesManager.GetValue<Community>("Community") as Community,
-                        replyTo = Data.PropertiesManager.GetValue<string>("Email").ToString()
+                        replyTo = Data.PropertiesManager.GetValue<string>("Email")?.ToString()
                     };
 
-                    // The send result is not checked; the success alert and the navigation follow
-                    // whenever the call returns.
-                    await new Data.RestManager().SuggestFeature(messageToSend);
+                    // A failed send keeps the message, so it can be sent again.
+                    HttpResponseMessage response = null;
+                    try
+                    {
+                        response = await new Data.RestManager().SuggestFeature(messageToSend);
+                    }
+                    catch
+                    {
+                    }
                     IsBusy = false;
+                    if (response?.IsSuccessStatusCode != true)
+                    {
+                        await Helpers.AlertMessageHelper.ShowAlert(string.Empty, Localization.Resource.AssociationInfoEmailNotSent, Localization.Resource.OK);
+                        return;
+                    }
                     Message = string.Empty;
                     await Helpers.AlertMessageHelper.ShowAlertWithAction(string.Empty, Localization.Resource.SuggestHasBeenSent, Localization.Resource.OK, () => 
                     {

@@ -163,7 +163,7 @@ namespace PelraNor.ViewModels
             if (_selectedCommunity.ResidentContactKey.HasValue)
                 return _selectedCommunity.ResidentContactKey.Value.ToString();
 
-            var rKey = await CurrentUserAdditionalDataHelper.GetResidentContactKey(_selectedCommunity.ResidentKey, PropertiesManager.GetValue<string>("Email").ToString());
+            var rKey = await CurrentUserAdditionalDataHelper.GetResidentContactKey(_selectedCommunity.ResidentKey, PropertiesManager.GetValue<string>("Email")?.ToString());
 
             return rKey == -1 ? "" : rKey.ToString();
         }

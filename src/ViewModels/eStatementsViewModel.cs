@@ -159,12 +159,14 @@ public class eStatementsViewModel : BaseViewModel
         // Writes the backing field directly so the reset raises no change notification before the
         // server value arrives.
         selectedIndex = -1;
+        // Another community's contact id is not kept: a save needs this community's own.
+        refid = string.Empty;
         lst.Add(0, "Paper statement \n(Send my statement for this account via mail)");
         lst.Add(1, "Electronic statement \n(Send my statement for this account via email)");
         MyList = lst;
         // The stored login email is the default. It is replaced below when the server returns a
         // non-empty one.
-        CurrentEmail = PropertiesManager.GetValue<string>("Email").ToString();
+        CurrentEmail = PropertiesManager.GetValue<string>("Email")?.ToString();
         try
         {
             var response = await new RestManager().GetIdForeStatements(SelectedCommunity.ResidentKey.ToString());
@@ -281,6 +283,7 @@ public class eStatementsViewModel : BaseViewModel
                 bool res = response.IsSuccessStatusCode;
                 if (res)
                 {
+                    newownerContact = ownerContact;
                     var responses = await new RestManager().GetOwnerContacts(_community.ResidentKey);
                     if (responses.StatusCode == HttpStatusCode.OK)
                     {
@@ -310,10 +313,13 @@ public class eStatementsViewModel : BaseViewModel
                     updatedPreferences.Previous.LastName = oldownerContact.LastName;
                     var strStatus = string.Empty;
                     var note = CreateOwnerNote(updatedPreferences);
-                    // The note is created first and the notification is sent after it; a failure
-                    // in either is not reported to the user.
-                    await new RestManager().CreateResidentNote(note.Serialize());
-                    await new RestManager().SendEstatementsNotification(updatedPreferences);
+                    // The note is created first and the notification is sent after it, only when
+                    // something changed; a failure in either is not reported to the user.
+                    if (!string.IsNullOrEmpty(note.Type))
+                    {
+                        await new RestManager().CreateResidentNote(note.Serialize());
+                        await new RestManager().SendEstatementsNotification(updatedPreferences);
+                    }
 
                 }
                 IsBusy = false;

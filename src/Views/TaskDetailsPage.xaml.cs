@@ -53,7 +53,7 @@ public partial class TaskDetailsPage : ContentPage
         }
         else
         {
-            if (height > 680)
+            if (height > 690)
                 mainGrid.HeightRequest = height + 130;
             else
                 mainGrid.HeightRequest = 820;

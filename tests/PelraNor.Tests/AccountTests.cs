@@ -220,11 +220,19 @@ public class AccountTests
         phone.Tap("OK");
         try
         {
+            _app.Offline(() => phone.Link(link));
+            Assert.Contains("Password reset link validation failed.", _app.Screen);
+            phone.Tap("OK");
+            Assert.Equal("== LoginPage ==", _app.PageTitle);
+
             phone.Link(link);
             Assert.StartsWith("== SetNewPasswordPage ==", _app.Screen);
             Assert.Contains(Homeowner, _app.Screen);
             phone.Fill("Password", "Renewed123");
             phone.Fill("Confirm Password", "Renewed123");
+            _app.Offline(() => phone.Tap("NEXT"));
+            Assert.Contains("An error occurred while changing the password.", _app.Screen);
+            phone.Tap("OK");
             phone.Tap("NEXT");
             Assert.StartsWith("== LandingPage ==", _app.Screen);
 
@@ -382,6 +390,11 @@ public class AccountTests
         Assert.Equal(count, _app.Data.Feedback.Count);
 
         phone.Fill("Your message", "Please add a dark mode.");
+        _app.Offline(() => phone.Tap("Send"));
+        Assert.Contains("Your message could not be sent.", _app.Screen);
+        phone.Tap("OK");
+        Assert.Equal(count, _app.Data.Feedback.Count);
+
         phone.Tap("Send");
         Assert.Contains("Your feedback has been sent.", _app.Screen);
         var sent = _app.Data.Feedback.Last();

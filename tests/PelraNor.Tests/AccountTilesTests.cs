@@ -1,3 +1,4 @@
+using PelraNor.Server;
 using Xunit;
 using static PelraNor.Tests.AppFixture;
 
@@ -106,6 +107,24 @@ public class AccountTilesTests
         phone.Tap("OK");
         Assert.StartsWith("== eStatementsPage ==", _app.Screen);
         Assert.Equal("No", _app.Data.OwnerContacts.First(c => c.ContactID == "88101").SendMail);
+
+        // In Cedar Ridge no statement delivery is found: Willow Creek's contact is not saved there.
+        var feature = new FeatureRecord { Id = 990, CommunityId = 2, Feature = "eStatements", IsActive = true, FeatureId = 4 };
+        lock (_app.Data.Lock)
+            _app.Data.Features.Add(feature);
+        try
+        {
+            phone.Pick("", "Cedar Ridge");
+            phone.Pick("Statement delivery", "Electronic statement");
+            phone.Fill("Email Address", Homeowner);
+            phone.Tap("Save");
+            Assert.Contains("No data was found for your account.", _app.Screen);
+        }
+        finally
+        {
+            lock (_app.Data.Lock)
+                _app.Data.Features.Remove(feature);
+        }
     }
 
     [Fact]

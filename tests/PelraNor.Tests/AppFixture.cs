@@ -79,6 +79,28 @@ public sealed class AppFixture : IAsyncLifetime
         return Phone.PickedFile;
     }
 
+    /// <summary>Runs steps while nothing answers at the app's server addresses, as when the network is down.</summary>
+    public void Offline(Action steps)
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var closed = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var rest = Environment.GetEnvironmentVariable("PELRANOR_REST_URL");
+        var idp = Environment.GetEnvironmentVariable("PELRANOR_IDP_URL");
+        Environment.SetEnvironmentVariable("PELRANOR_REST_URL", closed + "/api/");
+        Environment.SetEnvironmentVariable("PELRANOR_IDP_URL", closed + "/idp/");
+        try
+        {
+            steps();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PELRANOR_REST_URL", rest);
+            Environment.SetEnvironmentVariable("PELRANOR_IDP_URL", idp);
+        }
+    }
+
     public string Screen => Phone.Render();
 
     public string PageTitle => Screen.Split('\n')[0];

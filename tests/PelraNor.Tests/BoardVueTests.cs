@@ -317,9 +317,11 @@ public class BoardVueTests
 
             Assert.Contains("Error loading file from DropBox, please try again", _app.Screen);
             phone.Tap("OK");
+            Assert.Equal("== FilesPage ==", _app.PageTitle);
+            Assert.DoesNotContain(_app.Data.BoardDocuments, d => d.Path.EndsWith("Notes.txt"));
+            Assert.True(phone.Back());
             Assert.Equal("== BoardDocumentsPage ==", _app.PageTitle);
             Assert.DoesNotContain("Notes.txt", _app.Screen);
-            Assert.DoesNotContain(_app.Data.BoardDocuments, d => d.Path.EndsWith("Notes.txt"));
             // The back key still goes up to the parent folder.
             Assert.True(phone.Back());
             Assert.Contains("<Minutes>", _app.Screen);

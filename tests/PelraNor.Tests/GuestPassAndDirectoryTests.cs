@@ -67,6 +67,25 @@ public class GuestPassAndDirectoryTests
         screen = _app.Screen;
         Assert.Contains("Diaz, Sofia", screen);
         Assert.DoesNotContain("Brooks, Emma", screen);
+
+        // Cedar Ridge's guest passes have no home of this user: none is listed, and none is added.
+        var before = Guests();
+        _app.Data.SetFeatureActive(2, 11, true);
+        try
+        {
+            phone.Pick("", "Cedar Ridge");
+            Assert.DoesNotContain("Diaz, Sofia", _app.Screen);
+            phone.Tap("Add Guest");
+            phone.Fill("required", "Nora");
+            phone.Fill("required #2", "Quinn");
+            phone.Tap("Save");
+            Assert.Equal(before.Count, Guests().Count);
+        }
+        finally
+        {
+            _app.Data.SetFeatureActive(2, 11, false);
+            RestoreGuests(before);
+        }
     }
 
     [Fact]

@@ -51,7 +51,7 @@ public class BoardDocumentsViewModel : BaseViewModel
         PrevPageCommand = new Command(LoadPrevPage, () => _canExecuteCommands);
 
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
-        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }
 
     public bool BackButtonIsVisible => true;

@@ -41,7 +41,7 @@ public class CommunityFaqViewModel : BaseViewModel
         ClearSearchCommand = new Command(() => { SearchText = string.Empty; FilterFaqItems(); }, () => _canExecuteCommands);
         CanExecuteCommands(false);
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
-        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }
 
     public ICommand SearchCommand { get; protected set; }

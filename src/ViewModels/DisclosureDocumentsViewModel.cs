@@ -24,7 +24,7 @@ public class DisclosureDocumentsViewModel : BaseViewModel
         FileSelectCommand = new Command<BindableLocalFile>(FileSelect, file => _canExecuteCommands);
         CanExecuteCommands(false);
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
-        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }
 
     public ICommand FileSelectCommand { get; protected set; }

@@ -66,7 +66,7 @@ public class EntryAccessRequestViewModel : FormBaseViewModel
         // Restores the previously chosen community by Id, falling back to the first one.
         // Communities[0] throws when the helper list is empty. Assigning here runs the setter,
         // which starts the feature check and contact load.
-        SelectedCommunity = Communities.FirstOrDefault(x=>x.Id==(PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];   
+        SelectedCommunity = Communities.FirstOrDefault(x=>x.Id==PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];   
     }
 
     #region commands

@@ -34,7 +34,7 @@ public class Etrack30ViewModel : BaseViewModel
 		Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
 		// Restores the community saved in PropertiesManager by Id; if none matches, falls back to
 		// the first community, so the list must not be empty.
-		SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+		SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
 	}
 
 	public string TicketsUrl

@@ -247,7 +247,7 @@ public class EntryAccessRequestViewModel : FormBaseViewModel
         }
         else
         {
-            EmailAddress = PropertiesManager.GetValue<string>("Email")?.ToString();
+            EmailAddress = PropertiesManager.GetValue<string>("Email");
             DayTimePhoneNumber = community?.Phone?.Replace("(", "").Replace(")", "");
         }
     }
@@ -271,8 +271,7 @@ public class EntryAccessRequestViewModel : FormBaseViewModel
                 _community = SelectedCommunity;
                 _userId = PropertiesManager.GetValue<long>("UserId").ToString();
                 BusyIndicatorText = "Submitting. This operation might take some time to complete.";
-                RestManager rest = new RestManager();
-                var res = await rest.EntryAccessRequest(new EntryAccessRequest()
+                var res = await new RestManager().EntryAccessRequest(new EntryAccessRequest()
                 {
                     Community = _community,
                     UserId = _userId,
@@ -340,7 +339,6 @@ public class EntryAccessRequestViewModel : FormBaseViewModel
     /// </summary>
     private bool ModelIsValid()
     {
-        var result = true;
         if (string.IsNullOrEmpty(DayTimePhoneNumber) || string.IsNullOrEmpty(EmailAddress) || string.IsNullOrEmpty(SelectedEntryAccessItem))
         {
              AlertMessageHelper.ShowAlertWithoutTask(string.Empty, Resource.AllFieldsAreRequired, Resource.OK);
@@ -358,7 +356,7 @@ public class EntryAccessRequestViewModel : FormBaseViewModel
              AlertMessageHelper.ShowAlertWithoutTask(string.Empty, Resource.IncorrectEmailAddress, Resource.OK);
             return false;
         }
-        return result;
+        return true;
     }
 
     /// <summary>

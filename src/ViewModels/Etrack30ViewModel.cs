@@ -29,7 +29,7 @@ public class Etrack30ViewModel : BaseViewModel
 
 	public Etrack30ViewModel()
 	{
-		BackCommand = new Command(Back, new Func<bool>(() => _canExecuteCommands));
+		BackCommand = new Command(Back, () => _canExecuteCommands);
 
 		Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
 		// Restores the community saved in PropertiesManager by Id; if none matches, falls back to
@@ -102,7 +102,7 @@ public class Etrack30ViewModel : BaseViewModel
                 contactKey = _selectedCommunity.ResidentContactKey.Value;
             else
             {
-                contactKey = await CurrentUserAdditionalDataHelper.GetResidentContactKey(_selectedCommunity.ResidentKey, PropertiesManager.GetValue<string>("Email")?.ToString());
+                contactKey = await CurrentUserAdditionalDataHelper.GetResidentContactKey(_selectedCommunity.ResidentKey, PropertiesManager.GetValue<string>("Email"));
             }
 
             if (contactKey != -1)
@@ -112,8 +112,8 @@ public class Etrack30ViewModel : BaseViewModel
                 {
                     FirstName = PropertiesManager.GetValue<string>("FirstName").ToString(),
                     LastName = PropertiesManager.GetValue<string>("LastName").ToString(),
-                    Email = PropertiesManager.GetValue<string>("Email")?.ToString(),
-                    UserId = long.Parse(PropertiesManager.GetValue<long>("UserId").ToString()),
+                    Email = PropertiesManager.GetValue<string>("Email"),
+                    UserId = PropertiesManager.GetValue<long>("UserId"),
                     ResidentKey = _selectedCommunity.ResidentKey,
                     ResidentContactKey = contactKey,
                     CommunityId = _selectedCommunity.CommunityId,

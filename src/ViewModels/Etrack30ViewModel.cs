@@ -191,12 +191,12 @@ public class Etrack30ViewModel : BaseViewModel
 			{
                 string subject = $"Account #{SelectedCommunity.ResidentKey} not connecting to eTrak 3.0 from AllAccess";
 
-                List<string> emails2 = new List<string> { "support@assistance.example" };
+                List<string> emails = new List<string> { "support@assistance.example" };
                 var message = new Microsoft.Maui.ApplicationModel.Communication.EmailMessage
                 {
                     Subject = subject,
                     BodyFormat = Microsoft.Maui.ApplicationModel.Communication.EmailBodyFormat.PlainText,
-                    To = emails2
+                    To = emails
                 };
 
                 await Microsoft.Maui.ApplicationModel.Communication.Email.Default.ComposeAsync(message);

@@ -52,7 +52,7 @@ public class FeeWaiverViewModel : BaseViewModel
 		CanExecuteCommands(false);
 
 		Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
-		SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+		SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
 	}
 
 	public Community SelectedCommunity
@@ -206,10 +206,10 @@ public class FeeWaiverViewModel : BaseViewModel
 		}
 		else
 		{
-			EmailAddress = PropertiesManager.GetValue<string>("Email")?.ToString();
+			EmailAddress = PropertiesManager.GetValue<string>("Email");
 			// Community.Phone may be null; the null-conditional then leaves the phone null rather
 			// than throwing.
-			DayTimePhoneNumber = community.Phone?.ToString().Replace("(", "").Replace(")", "");
+			DayTimePhoneNumber = community.Phone?.Replace("(", "").Replace(")", "");
 		}
 	}
 
@@ -223,7 +223,7 @@ public class FeeWaiverViewModel : BaseViewModel
 			{
 				// Reads the community again from PropertiesManager, the value the setter saved,
 				// rather than trusting _community.
-				_community = (Community)PropertiesManager.GetValue<Community>("Community");
+				_community = PropertiesManager.GetValue<Community>("Community");
 				_userId = PropertiesManager.GetValue<long>("UserId").ToString();
 				var response = await new RestManager().FeeWaiver(new FeeWaiver
 				{

@@ -56,7 +56,7 @@ public class GuestPassesViewModel : BaseViewModel
         // Restores the saved community if it is still in the list and falls back to the first one;
         // an empty community list throws here.
         SelectedCommunity =
-            Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>(nameof(Community)) as Community)?.Id) ??
+            Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>(nameof(Community))?.Id) ??
             Communities[0];
     }
 

@@ -18,7 +18,7 @@ public class InvoicesViewModel : BaseViewModel
         CanExecuteCommands(false);
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
         SelectedCommunity = Communities.FirstOrDefault(x =>
-            x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+            x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }
 
     ObservableCollection<Community> _communities;

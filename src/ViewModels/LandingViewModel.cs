@@ -23,7 +23,7 @@ public class LandingViewModel : BaseViewModel
         ItemTappedCommand = new Command<QuickAccessItemData>(MenuViewModel.Open, item => _canExecuteCommands);
 
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
-        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id)
+        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id)
             ?? Communities.FirstOrDefault();
     }
 

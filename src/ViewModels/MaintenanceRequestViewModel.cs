@@ -36,7 +36,7 @@ public class MaintenanceRequestViewModel : FormBaseViewModel
 
         CanExecuteCommands(false);
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
-        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }
 
     public Community SelectedCommunity

@@ -34,7 +34,7 @@ public class MembershipCardViewModel : BaseViewModel
         // Communities[0] throws if the list is empty. The assignment goes through the setter, so
         // the feature check and card load run here too.
         SelectedCommunity = Communities.FirstOrDefault(x =>
-            x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+            x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }
 
     private string _code;
@@ -138,7 +138,7 @@ public class MembershipCardViewModel : BaseViewModel
     {
         IsBusy = true;
         var response =
-            await new RestManager().GetMembershipCardName(PropertiesManager.GetValue<string>("Email")?.ToString(),
+            await new RestManager().GetMembershipCardName(PropertiesManager.GetValue<string>("Email"),
                 SelectedCommunity.ResidentKey);
         IsBusy = false;
         if (response.StatusCode == System.Net.HttpStatusCode.OK)

@@ -26,7 +26,7 @@ public class NotificationsViewModel : BaseViewModel
         ManageCommand = new Command(() => AppInfo.Current.ShowSettingsUI());
         NotificationRemoveCommand = new Command<object>(id => RemoveNotification(Convert.ToInt64(id)), id => _canExecuteCommands);
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
-        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id)
+        SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id)
             ?? Communities.FirstOrDefault();
     }
 

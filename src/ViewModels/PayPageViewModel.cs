@@ -23,7 +23,7 @@ public class PayPageViewModel : BaseViewModel
         CanExecuteCommands(false);
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
         SelectedCommunity = Communities.FirstOrDefault(x =>
-            x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+            x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }
 
     public ICommand PayCommand { get; protected set; }

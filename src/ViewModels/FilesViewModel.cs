@@ -228,13 +228,13 @@ public class FilesViewModel : BaseViewModel
                 CanExecuteCommands(false);
                 IsBusy = true;
 
-                var dbFileData = await _googleDriveService.ReadFile(SelectedFile.FullPath);
+                var fileData = await _googleDriveService.ReadFile(SelectedFile.FullPath);
 
                 IsBusy = false;
                 CanExecuteCommands(true);
 
-                if (dbFileData != null)
-                    SelectedFile.Data = dbFileData;
+                if (fileData != null)
+                    SelectedFile.Data = fileData;
                 else
                 {
                     await AlertMessageHelper.ShowAlert("",

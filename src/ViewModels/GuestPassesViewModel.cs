@@ -315,8 +315,8 @@ public class GuestPassesViewModel : BaseViewModel
 
         var filteredList = new ObservableCollection<Guest>();
 
-        var lightBackColor = ColorsHelper.ListGrayBackColor;
-        var darkBackColor = ColorsHelper.ListWhiteBackColor;
+        var grayBackColor = ColorsHelper.ListGrayBackColor;
+        var whiteBackColor = ColorsHelper.ListWhiteBackColor;
 
         var i = 0;
         if (collection != null)
@@ -325,7 +325,7 @@ public class GuestPassesViewModel : BaseViewModel
                 i++;
                 // Rows alternate colours, starting with the white colour on the first row of each
                 // page.
-                item.BackColor = i % 2 == 0 ? lightBackColor : darkBackColor;
+                item.BackColor = i % 2 == 0 ? grayBackColor : whiteBackColor;
                 filteredList.Add(item);
             }
 

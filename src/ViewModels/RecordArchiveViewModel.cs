@@ -48,7 +48,7 @@ namespace PelraNor.ViewModels
             PrevPageCommand = new Command(() => ShowPage(_pageIndex - 1), () => _canExecuteCommands);
 
             Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
-            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
         }
 
         public ObservableCollection<Community> Communities

@@ -28,7 +28,7 @@ public class RemoveAccountViewModel : BaseViewModel
         IsBusy = true;
         CanExecuteCommands(false);
 
-        var acntData = await new RestManager().RemoveUserAccount(Convert.ToInt64(PropertiesManager.GetValue<long>("UserId")));
+        var acntData = await new RestManager().RemoveUserAccount(PropertiesManager.GetValue<long>("UserId"));
         if (acntData.IsSuccessStatusCode)
         {
             UserViewModel.SignOut();

@@ -65,7 +65,7 @@ namespace PelraNor.ViewModels
             // Reuses the community stored from an earlier session when it is still in the list,
             // else falls back to the first one, so an empty list throws here. Setting it starts
             // the feature check and the first load.
-            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (Data.PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == Data.PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
         }
 
         #endregion

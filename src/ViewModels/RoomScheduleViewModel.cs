@@ -37,7 +37,7 @@ namespace PelraNor.ViewModels
             // SelectedCommunity finishes.
             CanExecuteCommands(false);
             Communities = new ObservableCollection<Community>(Helpers.CommunityListHelpers.Communities);
-            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (Data.PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == Data.PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
 
             // Refreshes the URL when the app resumes; the handler is removed only in Back, so
             // leaving the screen any other way keeps it subscribed.

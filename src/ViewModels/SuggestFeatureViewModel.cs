@@ -57,8 +57,8 @@ namespace PelraNor.ViewModels
                     var messageToSend = new FeatureSuggest
                     {
                         MessageText = AddUserData(),
-                        Community = Data.PropertiesManager.GetValue<Community>("Community") as Community,
-                        replyTo = Data.PropertiesManager.GetValue<string>("Email")?.ToString()
+                        Community = Data.PropertiesManager.GetValue<Community>("Community"),
+                        replyTo = Data.PropertiesManager.GetValue<string>("Email")
                     };
 
                     // A failed send keeps the message, so it can be sent again.
@@ -95,21 +95,21 @@ namespace PelraNor.ViewModels
             string messageToSend;
             // Every platform other than iOS is reported as "Android".
             var mobilePlatform = Microsoft.Maui.Devices.DeviceInfo.Platform == Microsoft.Maui.Devices.DevicePlatform.iOS ? "iOS" : "Android";
-            var community = Data.PropertiesManager.GetValue<Community>("Community") as Community;
+            var community = Data.PropertiesManager.GetValue<Community>("Community");
             // A missing stored community throws here, before anything is sent.
             long residentKey = community.ResidentKey;
             // Appends two blank lines, then "Account # <key>" with the name, the address, the
             // e-mail and the platform; missing stored values become empty strings.
             messageToSend = Message + System.Environment.NewLine + System.Environment.NewLine +
                             string.Format("Account # {0} ", residentKey) +
-                            Data.PropertiesManager.GetValue<string>("FirstName")?.ToString() + " " +
-                            Data.PropertiesManager.GetValue<string>("LastName")?.ToString() +
+                            Data.PropertiesManager.GetValue<string>("FirstName") + " " +
+                            Data.PropertiesManager.GetValue<string>("LastName") +
                             System.Environment.NewLine +
-                            Data.PropertiesManager.GetValue<string>("StreetAndUnitNumber")?.ToString() + ", " +
-                            Data.PropertiesManager.GetValue<string>("City")?.ToString() + ", " +
-                            Data.PropertiesManager.GetValue<string>("State")?.ToString() +
+                            Data.PropertiesManager.GetValue<string>("StreetAndUnitNumber") + ", " +
+                            Data.PropertiesManager.GetValue<string>("City") + ", " +
+                            Data.PropertiesManager.GetValue<string>("State") +
                             System.Environment.NewLine +
-                            Data.PropertiesManager.GetValue<string>("Email")?.ToString()
+                            Data.PropertiesManager.GetValue<string>("Email")
                             + System.Environment.NewLine
                             + System.Environment.NewLine
                             + "Platform: " + mobilePlatform;

@@ -87,7 +87,7 @@ namespace PelraNor.ViewModels
             // Restores the community saved on an earlier visit by Id, falling back to the first
             // one. This throws if the community list is empty. Setting SelectedCommunity here also
             // starts the feature check and the task load.
-            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
 
         }
         public bool BackButtonIsVisible => true;

@@ -40,7 +40,7 @@ namespace PelraNor.ViewModels
 
             // Restores the stored community by Id, falling back to the first one; this throws if
             // the community list is empty.
-            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+            SelectedCommunity = Communities.FirstOrDefault(x => x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
 
             // Unsubscribed only in Back, so the handler keeps firing for as long as the user has
             // not navigated back through this view model.
@@ -163,7 +163,7 @@ namespace PelraNor.ViewModels
             if (_selectedCommunity.ResidentContactKey.HasValue)
                 return _selectedCommunity.ResidentContactKey.Value.ToString();
 
-            var rKey = await CurrentUserAdditionalDataHelper.GetResidentContactKey(_selectedCommunity.ResidentKey, PropertiesManager.GetValue<string>("Email")?.ToString());
+            var rKey = await CurrentUserAdditionalDataHelper.GetResidentContactKey(_selectedCommunity.ResidentKey, PropertiesManager.GetValue<string>("Email"));
 
             return rKey == -1 ? "" : rKey.ToString();
         }

@@ -21,7 +21,7 @@ public class ViolationsViewModel : BaseViewModel
         CanExecuteCommands(false);
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
         SelectedCommunity = Communities.FirstOrDefault(x =>
-            x.Id == (PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+            x.Id == PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }
 
     public ICommand OpenAttachmentCommand { get; protected set; }

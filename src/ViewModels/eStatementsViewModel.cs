@@ -44,7 +44,7 @@ public class eStatementsViewModel : BaseViewModel
         SelectedIndex = -1;
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
 
-        SelectedCommunity = Communities.FirstOrDefault(x=>x.Id==(PropertiesManager.GetValue<Community>("Community") as Community)?.Id) ?? Communities[0];
+        SelectedCommunity = Communities.FirstOrDefault(x=>x.Id==PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }   
 
     public ICommand ChangePasswordCommand { get; protected set; }
@@ -166,7 +166,7 @@ public class eStatementsViewModel : BaseViewModel
         MyList = lst;
         // The stored login email is the default. It is replaced below when the server returns a
         // non-empty one.
-        CurrentEmail = PropertiesManager.GetValue<string>("Email")?.ToString();
+        CurrentEmail = PropertiesManager.GetValue<string>("Email");
         try
         {
             var response = await new RestManager().GetIdForeStatements(SelectedCommunity.ResidentKey.ToString());

@@ -289,8 +289,7 @@ namespace PelraNor.ViewModels
             await Task.Delay(5);
             // LoadInitialBlockOfTasks is passed as a callback, so the details page can reload this
             // list from page one.
-            var taskVM = new TaskDetailsViewModel(task, LoadInitialBlockOfTasks, _selectedCommunity.Office);
-            return taskVM;
+            return new TaskDetailsViewModel(task, LoadInitialBlockOfTasks, _selectedCommunity.Office);
         }
 
         private async void TaskAdd()

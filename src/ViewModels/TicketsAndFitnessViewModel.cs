@@ -275,9 +275,7 @@ namespace PelraNor.ViewModels
 
             // The time value in the link must be the same one used in the hash, or the signature
             // won't match.
-            string result = $"{_currentCommunityFeature.Endpoint}&vmsid={userContactKey}&time={(long)unixTimestampInMilliseconds}&auth={GetAuthHash(((long)unixTimestampInMilliseconds).ToString(), userContactKey)}";
-
-            return result;
+            return $"{_currentCommunityFeature.Endpoint}&vmsid={userContactKey}&time={(long)unixTimestampInMilliseconds}&auth={GetAuthHash(((long)unixTimestampInMilliseconds).ToString(), userContactKey)}";
         }
 
         private string GetAuthHash(string timeString, string userContactKey)
@@ -286,9 +284,7 @@ namespace PelraNor.ViewModels
             // shared secret; for example, "ab12", 1500 and secret "s" give "AB121500s".
             var authToken = userContactKey.ToUpper() + timeString + _currentCommunityFeature.SharedSecret;
 
-            var serverHash = HashingService.GetHash(authToken);
-
-            return serverHash;
+            return HashingService.GetHash(authToken);
         }
 
         private void CanExecuteCommands(bool value)

@@ -28,8 +28,8 @@ public class RemoveAccountViewModel : BaseViewModel
         IsBusy = true;
         CanExecuteCommands(false);
 
-        var acntData = await new RestManager().RemoveUserAccount(PropertiesManager.GetValue<long>("UserId"));
-        if (acntData.IsSuccessStatusCode)
+        var response = await new RestManager().RemoveUserAccount(PropertiesManager.GetValue<long>("UserId"));
+        if (response.IsSuccessStatusCode)
         {
             UserViewModel.SignOut();
         }

@@ -23,7 +23,7 @@ namespace PelraNor.ViewModels
         private ObservableCollection<TaxonomyItem> _users;
         private ObservableCollection<string> _userSelectionFilterList;
 
-        public delegate void SetSelectedUsersEventHandler(List<TaxonomyItem> User);
+        public delegate void SetSelectedUsersEventHandler(List<TaxonomyItem> users);
 
         public UsersViewModel(ObservableCollection<TaxonomyItem> users)
         {

@@ -37,10 +37,10 @@ public class eStatementsViewModel : BaseViewModel
     private string? _currentEmail;
     public eStatementsViewModel()
     {
-        ChangePasswordCommand = new Command(ChangePassword, () => _canExecuteCommands);
+        ChangePasswordCommand = new Command(SaveStatementChoice, () => _canExecuteCommands);
         CanExecuteCommands(false);
         myList = new Dictionary<int, string>() { };
-        // -1 means no choice is known yet. ChangePassword refuses to save while it stays -1.
+        // -1 means no choice is known yet. SaveStatementChoice refuses to save while it stays -1.
         SelectedIndex = -1;
         Communities = new ObservableCollection<Community>(CommunityListHelpers.Communities);
 
@@ -188,14 +188,14 @@ public class eStatementsViewModel : BaseViewModel
                 {
                     SelectedIndex = 0;
                 }
-                // This snapshot is replaced by the server's own record just below. ChangePassword
+                // This snapshot is replaced by the server's own record just below. SaveStatementChoice
                 // later uses it as the previous state.
                 ownerContact = new OwnerContact() { ContactID = refid, ReferenceID = SelectedCommunity.ResidentKey.ToString(), Email = CurrentEmail };
                 if (SelectedIndex == 0)
                     ownerContact.SendMail = "No";
                 else ownerContact.SendMail = "Yes";
 
-                var obj = ownerContact.Serialize();
+                var ownerContactXml = ownerContact.Serialize();
                 string _partnerKey = "2";
                 bool isProduct = true;
                 string _vendorID = Constants.productionVendor;
@@ -209,8 +209,8 @@ public class eStatementsViewModel : BaseViewModel
                 var responses = await new RestManager().GetOwnerContacts(_community.ResidentKey);
                 if (responses.StatusCode == HttpStatusCode.OK)
                 {
-                    var contentq = responses.Content.ReadAsStringAsync().Result;
-                    var ownerContacts = JsonConvert.DeserializeObject<List<OwnerContact>>(contentq);
+                    var content = responses.Content.ReadAsStringAsync().Result;
+                    var ownerContacts = JsonConvert.DeserializeObject<List<OwnerContact>>(content);
                     // Keeps the snapshot when no returned contact has the same ContactID.
                     ownerContact = ownerContacts.FirstOrDefault(b => b.ContactID == ownerContact.ContactID) ?? ownerContact;
                 }
@@ -234,7 +234,7 @@ public class eStatementsViewModel : BaseViewModel
     /// Saves the statement choice. The clicked flag drops re-entrant taps while an earlier save is
     /// still awaiting.
     /// </summary>
-    private async void ChangePassword()
+    private async void SaveStatementChoice()
     {
         if (Conn)
         {
@@ -268,7 +268,7 @@ public class eStatementsViewModel : BaseViewModel
                 if (SelectedIndex == 0)
                     ownerContact.SendMail = "No";
                 else ownerContact.SendMail = "Yes";
-                var obj = ownerContact.Serialize();
+                var ownerContactXml = ownerContact.Serialize();
                 string _partnerKey = "2";
                 bool isProduct = true;
                 string _vendorID = Constants.productionVendor;
@@ -279,7 +279,7 @@ public class eStatementsViewModel : BaseViewModel
                     _vendorID = Constants.testVendor;
                     _vendorPassword = Constants.testPassword;
                 }
-                var response = await new RestManager().UpdateOwnerContact(obj);
+                var response = await new RestManager().UpdateOwnerContact(ownerContactXml);
                 bool res = response.IsSuccessStatusCode;
                 if (res)
                 {
@@ -287,8 +287,8 @@ public class eStatementsViewModel : BaseViewModel
                     var responses = await new RestManager().GetOwnerContacts(_community.ResidentKey);
                     if (responses.StatusCode == HttpStatusCode.OK)
                     {
-                        var contentq = responses.Content.ReadAsStringAsync().Result;
-                        var ownerContacts = JsonConvert.DeserializeObject<List<OwnerContact>>(contentq);
+                        var content = responses.Content.ReadAsStringAsync().Result;
+                        var ownerContacts = JsonConvert.DeserializeObject<List<OwnerContact>>(content);
                         newownerContact = ownerContacts.FirstOrDefault(b => b.ContactID == ownerContact.ContactID) ?? ownerContact;
                     }
 

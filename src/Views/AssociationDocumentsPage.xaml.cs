@@ -41,13 +41,13 @@ public partial class AssociationDocumentsPage : ContentPage
             foreach (DocumentsGroup documentsYear in docType.Groups)
             {
                 // number two childs control
-                var root = new PelraNor.Controls.ExpanderView(this.Resources["documentItemTemplate"] as ControlTemplate)
+                var yearExpander = new PelraNor.Controls.ExpanderView(this.Resources["documentItemTemplate"] as ControlTemplate)
                 {
                     Header = documentsYear.GroupName
                 };
-                root.Items = documentsYear.Documents;
-                root.DocumentClicked += ExpanderYear_DocumentClicked;
-                itemTwoList.Add(root);
+                yearExpander.Items = documentsYear.Documents;
+                yearExpander.DocumentClicked += ExpanderYear_DocumentClicked;
+                itemTwoList.Add(yearExpander);
             }
             itemOne.SubGroups = itemTwoList;
             contentStack.Children.Add(itemOne);

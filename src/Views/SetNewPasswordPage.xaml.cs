@@ -22,8 +22,8 @@ public partial class SetNewPasswordPage : ContentPage
         base.OnSizeAllocated(width, height);
 
         // Logo is 60% of the width, capped at 350: at width 400 it is 240.
-        var padding = 0.6 * width;
-        LogoImage.WidthRequest = Math.Min(padding, 350.0);
+        var size = 0.6 * width;
+        LogoImage.WidthRequest = Math.Min(size, 350.0);
         LogoImage.HeightRequest = LogoImage.WidthRequest;
 
         // Picks the logo bitmap by the longer screen side: up to 568 gets logo_288, 569 to 667

@@ -27,12 +27,11 @@ public partial class TaskDetailsPage : ContentPage
     }
     double GetMainGridHeight()
     {
-        double height = TitleEntry.Height + StartDateDatePicker.Height + DueDateDatePicker.Height
+        return TitleEntry.Height + StartDateDatePicker.Height + DueDateDatePicker.Height
             + ReoccurrencesPicker.Height + SelectedUsersGrid.Height + CommunityBoardTaskTypePicker.Height
             + RequestedByEntry.Height + TaskDescriptionEditor.Height + PriorityPicker.Height
             + TaskStatusPicker.Height + CompletionDateDatePicker.Height + CommunityCommitteePicker.Height
             + NoteEntry.Height + BtnCancel.Height + stackAttchments.Height;
-        return height;
     }
     void NoteEntry_SizeChanged(object sender, EventArgs e)
     {

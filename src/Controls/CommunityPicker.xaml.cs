@@ -20,7 +20,7 @@ public partial class CommunityPicker : ContentView
         Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.Picker.SetUpdateMode(Picker.On<Microsoft.Maui.Controls.PlatformConfiguration.iOS>(), Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
         // A stored UserId of -100 switches the control to employee mode, where taps open the
         // searchable pop-up instead of the native picker.
-        IsEmployeeMode = Convert.ToInt64(PropertiesManager.GetValue<long>("UserId")) == -100;
+        IsEmployeeMode = PropertiesManager.GetValue<long>("UserId") == -100;
         _defaultBackground = Picker.BackgroundColor;
         _defaultTextColor = Picker.TextColor;
 

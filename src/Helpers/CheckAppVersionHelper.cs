@@ -30,7 +30,7 @@ namespace PelraNor.Helpers
                 if (int.TryParse(arrVerions[2], out buildNumber)) versionNum += buildNumber;
             }
 
-            var response = await new RestManager().CheckApplicationVersion(new Tuple<int, string>(versionNum, PropertiesManager.GetValue<string>("Email")?.ToString()));
+            var response = await new RestManager().CheckApplicationVersion(new Tuple<int, string>(versionNum, PropertiesManager.GetValue<string>("Email")));
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 var content = await response.Content.ReadAsStringAsync();

@@ -20,7 +20,7 @@ public class CommunityListHelpers
         {
             if (_communities == null)
             {
-                var response = new RestManager().CommunityGetAllByUser(new User { Id = Convert.ToInt64(PropertiesManager.GetValue<long>("UserId")) });
+                var response = new RestManager().CommunityGetAllByUser(new User { Id = PropertiesManager.GetValue<long>("UserId") });
                 var content = response.Content.ReadAsStringAsync().Result;
                 if (response.StatusCode == HttpStatusCode.OK)
                 {

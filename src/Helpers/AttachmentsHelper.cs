@@ -73,12 +73,12 @@ namespace PelraNor.Helpers
                     
                     // Images are resized before the size check, so only the resized bytes count
                     // against the limit.
-                    byte[] cropFile = MediaService.ResizeImage(fileData, 1080, 1080, isJpeg);
+                    byte[] resizedFile = MediaService.ResizeImage(fileData, 1080, 1080, isJpeg);
                     
                     localFile = new LocalFile
                     {
                         FullPath = filePath,
-                        Data = cropFile
+                        Data = resizedFile
                     };
                 }
                 else

@@ -406,8 +406,7 @@ public sealed class Phone
     {
         while (e is TargetInvocationException or AggregateException && e.InnerException != null)
             e = e.InnerException;
-        var text = $"! {e.GetType().Name}: {e.Message}";
-        Say(text);
+        Say($"! {e.GetType().Name}: {e.Message}");
         foreach (var frame in (e.StackTrace ?? "").Split('\n').Take(6))
             Say("!   " + frame.Trim());
     }

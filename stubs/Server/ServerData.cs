@@ -67,7 +67,7 @@ namespace PelraNor.Server
         }
 
         /// <summary>Turns one of a community's features on or off.</summary>
-        public void SetFeatureActive(long communityId, int featureId, bool isActive)
+        public void SetFeatureActive(long communityId, long featureId, bool isActive)
         {
             lock (Lock)
                 Features.First(f => f.CommunityId == communityId && f.FeatureId == featureId).IsActive = isActive;

@@ -70,7 +70,7 @@ public class GuestPassAndDirectoryTests
 
         // Cedar Ridge's guest passes have no home of this user: none is listed, and none is added.
         var before = Guests();
-        _app.Data.SetFeatureActive(2, 11, true);
+        _app.Data.SetFeatureActive(2, Constants.CommunityGuestPassesMenuFeature, true);
         try
         {
             phone.Pick("", "Cedar Ridge");
@@ -83,7 +83,7 @@ public class GuestPassAndDirectoryTests
         }
         finally
         {
-            _app.Data.SetFeatureActive(2, 11, false);
+            _app.Data.SetFeatureActive(2, Constants.CommunityGuestPassesMenuFeature, false);
             RestoreGuests(before);
         }
     }
@@ -186,7 +186,7 @@ public class GuestPassAndDirectoryTests
     [Fact]
     public void GuestPassPortal_ShowsThePortal_APassLinkShowsItsImage_BackClosesTheImageFirst()
     {
-        _app.Data.SetFeatureActive(2, 27, true);
+        _app.Data.SetFeatureActive(2, Constants.CommunityGuestPassesABDiMenuFeature, true);
         try
         {
             var phone = _app.SignIn(Homeowner, HomeownerPassword);
@@ -215,7 +215,7 @@ public class GuestPassAndDirectoryTests
         }
         finally
         {
-            _app.Data.SetFeatureActive(2, 27, false);
+            _app.Data.SetFeatureActive(2, Constants.CommunityGuestPassesABDiMenuFeature, false);
         }
     }
 
@@ -284,7 +284,7 @@ public class GuestPassAndDirectoryTests
     [Fact]
     public void ResidentDirectory_InACommunityWithoutIt_GoesToTheLandingPage()
     {
-        _app.Data.SetFeatureActive(2, 16, true);
+        _app.Data.SetFeatureActive(2, Constants.ResidentDirectoryMenuFeature, true);
         try
         {
             var phone = _app.SignIn(Homeowner, HomeownerPassword);
@@ -296,7 +296,7 @@ public class GuestPassAndDirectoryTests
         }
         finally
         {
-            _app.Data.SetFeatureActive(2, 16, false);
+            _app.Data.SetFeatureActive(2, Constants.ResidentDirectoryMenuFeature, false);
         }
     }
 

@@ -188,7 +188,7 @@ public class StartTests
         var phone = _app.SignIn(Homeowner, HomeownerPassword);
         Assert.DoesNotContain("<Room Schedule>", _app.Screen);
 
-        _app.Data.SetFeatureActive(1, 7, true);
+        _app.Data.SetFeatureActive(1, Constants.CommunityRoomScheduleMenuFeature, true);
         try
         {
             phone.Resume();
@@ -196,7 +196,7 @@ public class StartTests
         }
         finally
         {
-            _app.Data.SetFeatureActive(1, 7, false);
+            _app.Data.SetFeatureActive(1, Constants.CommunityRoomScheduleMenuFeature, false);
         }
     }
 

@@ -1,3 +1,4 @@
+using PelraNor.Data;
 using PelraNor.Server;
 using SkiaSharp;
 using Xunit;
@@ -332,7 +333,7 @@ public class FormsTests
         phone.Tap("OK");
         Assert.DoesNotContain("<image: close.png>", _app.Screen);
 
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < Constants.MaxAttachedFilesCount; i++)
         {
             _app.PickFile("note" + i + ".txt", new byte[] { 65 });
             phone.Tap("imageplus.png");
@@ -342,7 +343,7 @@ public class FormsTests
         phone.Tap("OK");
 
         Assert.DoesNotContain("note10", _app.Screen);
-        Assert.Equal(10, _app.Screen.Split('\n').Count(l => l == "<image: close.png>"));
+        Assert.Equal(Constants.MaxAttachedFilesCount, _app.Screen.Split('\n').Count(l => l == "<image: close.png>"));
         Assert.Empty(sent());
     });
 }

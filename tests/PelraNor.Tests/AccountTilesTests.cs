@@ -62,8 +62,8 @@ public class AccountTilesTests
     public void eStatements_SavingEmailDelivery_UpdatesTheContact_WritesTheNote_AndNotifies()
     {
         var contact = _app.Data.OwnerContacts.First(c => c.ContactID == "88101");
-        var notes = _app.Data.ResidentNotes.Count;
-        var notifications = _app.Data.EstatementsNotifications.Count;
+        var notesBefore = _app.Data.ResidentNotes.Count;
+        var notificationsBefore = _app.Data.EstatementsNotifications.Count;
         try
         {
             var phone = _app.SignIn(Homeowner, HomeownerPassword);
@@ -80,10 +80,10 @@ public class AccountTilesTests
             phone.Tap("OK");
             Assert.StartsWith("== LandingPage ==", _app.Screen);
             Assert.Equal(("jane.carter@example.com", "Yes"), (contact.Email, contact.SendMail));
-            var note = _app.Data.ResidentNotes[notes];
+            var note = _app.Data.ResidentNotes[notesBefore];
             Assert.Equal("Property: Email, Email Only", note["Type"]);
             Assert.Equal("Estatement: Jane Carter changed 'Email' from 'homeowner@example.com' to 'jane.carter@example.com' and 'Email Only' from 'No' to 'Yes' via GALVARA All Access/Estatements.", note["Memo"]);
-            var sent = _app.Data.EstatementsNotifications[notifications];
+            var sent = _app.Data.EstatementsNotifications[notificationsBefore];
             Assert.Equal((500100101L, "No", "Yes"), (sent.New.ResidentKey, sent.Previous.StatementViaEmail, sent.New.StatementViaEmail));
         }
         finally

@@ -117,8 +117,7 @@ public class GoogleDriveService
             HttpResponseMessage response = await _httpClient.GetAsync(fileUri);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                byte[] content = await response.Content.ReadAsByteArrayAsync();
-                return content;
+                return await response.Content.ReadAsByteArrayAsync();
             }
             return null;
         }

@@ -292,8 +292,7 @@ public class SelridorDirectService
     public static T? ConvertNode<T>(XmlNode node) where T : class
     {
         string? json = JsonConvert.SerializeXmlNode(node);
-        T? serializeObj = JsonConvert.DeserializeObject<T>(json);
-        return serializeObj;
+        return JsonConvert.DeserializeObject<T>(json);
     }
 
     // Json Classes

@@ -78,8 +78,6 @@ public class SelridorDirectService
     /// </summary>
     public async Task<IList<RecordInfo>?> GetRecords(string searchLine)
     {
-        var tcs = new TaskCompletionSource<IList<RecordInfo>?>();
-
         ExpressAPI.getDataRecordsSearchResponse? resp = await _expressoService.getDataRecordsSearchAsync(Constants.ApiUserName, Constants.ApiAccessCode, Constants.ClientId, Constants.UserType, searchLine);
         if (resp != null && resp.Body != null)
         {
@@ -92,7 +90,6 @@ public class SelridorDirectService
 
                 if (document.SelectNodes("//Record") == null)
                 {
-                    tcs.TrySetResult(null);
                     return null; 
                 }
 
@@ -117,8 +114,6 @@ public class SelridorDirectService
     /// </summary>
     public async Task<string?> GetUrlPdf(int recordId)
     {
-        var tcs = new TaskCompletionSource<string?>();
-
         ExpressAPI.getRecordFilePathResponse? resp = await _expressoService.getRecordFilePathAsync(Constants.ApiUserName, Constants.ApiAccessCode, Constants.ClientId, Constants.UserType, recordId);
         if (resp != null && resp.Body != null)
         {
@@ -150,8 +145,6 @@ public class SelridorDirectService
     /// </summary>
     public async Task<Status> GetRecordPreview(int recordId, string email)
     {
-        var tcs = new TaskCompletionSource<Status>();
-
         ExpressAPI.getRecordPreviewResponse? resp = await _expressoService.getRecordPreviewAsync(Constants.ApiUserName, Constants.ApiAccessCode, Constants.ClientId, Constants.UserType, email, recordId);
         if (resp != null && resp.Body != null)
         {
@@ -243,8 +236,6 @@ public class SelridorDirectService
     /// </summary>
     public async Task<Status> GetRecordPreviewStatus(int recordId)
     {
-        var tcs = new TaskCompletionSource<Status>();
-
         ExpressAPI.getRecordPreviewStatusResponse? resp = await _expressoService.getRecordPreviewStatusAsync(Constants.ApiUserName, Constants.ApiAccessCode, Constants.ClientId, Constants.UserType, recordId);
         if (resp != null && resp.Body != null)
         {

@@ -113,8 +113,6 @@ public class GuestPassesViewModel : BaseViewModel
         get => _selectedCommunity;
         set
         {
-            // This value is computed but never read afterwards.
-            var isFirstSelection = _selectedCommunity == null;
             if (_selectedCommunity == value) return;
             
             SetProperty(ref _selectedCommunity, value);

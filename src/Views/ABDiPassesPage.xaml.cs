@@ -67,7 +67,6 @@ public partial class ABDiPassesPage : ContentPage
 
     private void WebView_Navigated(object sender, WebNavigatedEventArgs e)
     {
-		var u = e.Url;
     }
 
     protected override void OnAppearing()

@@ -140,10 +140,5 @@ public partial class AssociationInfoPage : ContentPage
 
     private void TapGestureRecognizer_Tapped(object sender, TappedEventArgs e)
     {
-        int x = 1;
-        foreach (IView view in this.contactStack.Children)
-        {
-            x++;
-        }
     }
 }

@@ -24,7 +24,6 @@ public partial class InputStringAlertPage
 
     private async void BtnOK_Clicked(object sender, EventArgs e)
     {
-        var s = BindingContext;
         await Mopups.Services.MopupService.Instance.RemovePageAsync(this);
     }
 

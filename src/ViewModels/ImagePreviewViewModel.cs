@@ -87,10 +87,10 @@ namespace PelraNor.ViewModels
                     // The format comes from the extension of Title, not of the file. Any extension
                     // other than ".png", or none at all, is treated as JPEG.
                     bool isJpg = Path.GetExtension(Title).ToLower() != ".png";
-                    byte[] cropFile = MediaService.RotateImage(updatedImage.FileData, updatedImage.RotationDegree, isJpg);
+                    byte[] rotatedFile = MediaService.RotateImage(updatedImage.FileData, updatedImage.RotationDegree, isJpg);
                     // The same LocalImage is changed in place before the owner gets it, so every
                     // holder of this object sees the rotated bytes, no longer to be turned.
-                    updatedImage.FileData = cropFile;
+                    updatedImage.FileData = rotatedFile;
                     updatedImage.RotationDegree = 0;
                     _updateImageAction.Invoke(updatedImage, _fileNdx);
                 }
@@ -182,11 +182,11 @@ namespace PelraNor.ViewModels
                     RotationDegree = 0,
                 };
                 bool isJpg = Path.GetExtension(Title).ToLower() != ".png";
-                byte[] cropFile = MediaService.RotateImage(img.FileData, img.RotationDegree, isJpg);
-                image.FileData = cropFile;
+                byte[] rotatedFile = MediaService.RotateImage(img.FileData, img.RotationDegree, isJpg);
+                image.FileData = rotatedFile;
                 // The factory makes a new MemoryStream on each call, so the source can be read
                 // more than once.
-                image.ImageSource = ImageSource.FromStream(() => new MemoryStream(cropFile));
+                image.ImageSource = ImageSource.FromStream(() => new MemoryStream(rotatedFile));
             }
             else
             {

@@ -37,7 +37,7 @@ public class eStatementsViewModel : BaseViewModel
     private string? _currentEmail;
     public eStatementsViewModel()
     {
-        ChangePasswordCommand = new Command(SaveStatementChoice, () => _canExecuteCommands);
+        SaveCommand = new Command(SaveStatementChoice, () => _canExecuteCommands);
         CanExecuteCommands(false);
         myList = new Dictionary<int, string>() { };
         // -1 means no choice is known yet. SaveStatementChoice refuses to save while it stays -1.
@@ -47,7 +47,7 @@ public class eStatementsViewModel : BaseViewModel
         SelectedCommunity = Communities.FirstOrDefault(x=>x.Id==PropertiesManager.GetValue<Community>("Community")?.Id) ?? Communities[0];
     }   
 
-    public ICommand ChangePasswordCommand { get; protected set; }
+    public ICommand SaveCommand { get; protected set; }
 
     public string Community => SelectedCommunity.Name;
 
@@ -389,7 +389,7 @@ public class eStatementsViewModel : BaseViewModel
     private void CanExecuteCommands(bool value)
     {
         _canExecuteCommands = value;
-        ((Command)ChangePasswordCommand).ChangeCanExecute();
+        ((Command)SaveCommand).ChangeCanExecute();
         ((Command)ShowMenuCommand).ChangeCanExecute();
     }
 

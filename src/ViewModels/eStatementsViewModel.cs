@@ -188,8 +188,8 @@ public class eStatementsViewModel : BaseViewModel
                 {
                     SelectedIndex = 0;
                 }
-                // This snapshot is replaced by the server's own record just below. SaveStatementChoice
-                // later uses it as the previous state.
+                // This snapshot is replaced by the server's own record just below.
+                // SaveStatementChoice later uses it as the previous state.
                 ownerContact = new OwnerContact() { ContactID = refid, ReferenceID = SelectedCommunity.ResidentKey.ToString(), Email = CurrentEmail };
                 if (SelectedIndex == 0)
                     ownerContact.SendMail = "No";
